@@ -1,0 +1,10 @@
+namespace Dalsalix.Blocks.Business.Signature.Services.Commands;
+
+public class SendABTestCampaignResponse {
+  /// <summary>
+  /// Success is true whenever Error is blank.
+  /// </summary>
+  public bool Success => string.IsNullOrWhiteSpace(Error);
+  public string? Error { get; set; }
+
+}

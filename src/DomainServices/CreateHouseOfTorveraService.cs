@@ -1,0 +1,12 @@
+namespace Dalsalix.Blocks.Business.Signature.Services.DomainServices
+{
+    /// <summary>
+    /// Has no members beyond an empty constructor.
+    /// </summary>
+    public class CreateHouseOfTorveraService
+    {
+        public CreateHouseOfTorveraService()
+        {
+        }
+    }
+}

@@ -1,0 +1,9 @@
+namespace Dalsalix.Blocks.Business.Signature.Services.Validator
+{
+    public class ClientSecretCommandValidator
+    {
+        public ClientSecretCommandValidator()
+        {
+        }
+    }
+}
