@@ -1,0 +1,14 @@
+#!/usr/bin/env bash
+# Starts the MongoDB stand-in and the platform-services stand-in in the background, then the
+# service in the foreground; stops the two when the service ends.
+set -euo pipefail
+cd "$(dirname "$0")"
+dotnet build src >/dev/null
+dotnet build stubs/MongoServer >/dev/null
+dotnet build stubs/PlatformServices >/dev/null
+dotnet run --no-build --project stubs/MongoServer -- --port 27027 &
+MONGO=$!
+dotnet run --no-build --project stubs/PlatformServices --urls http://127.0.0.1:5090 &
+SERVICES=$!
+trap 'kill $MONGO $SERVICES 2>/dev/null' EXIT
+dotnet run --no-build --project src
