@@ -8,7 +8,7 @@ dotnet build stubs/MongoServer >/dev/null
 dotnet build stubs/PlatformServices >/dev/null
 dotnet run --no-build --project stubs/MongoServer -- --port 27027 &
 MONGO=$!
-dotnet run --no-build --project stubs/PlatformServices --urls http://127.0.0.1:5090 &
+dotnet run --no-build --project stubs/PlatformServices --urls "http://127.0.0.1:5090;http://127.0.0.1:80" &
 SERVICES=$!
 trap 'kill $MONGO $SERVICES 2>/dev/null' EXIT
 dotnet run --no-build --project src

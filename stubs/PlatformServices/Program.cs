@@ -1,0 +1,102 @@
+// Stand-in for the platform's other services over HTTP: logs each request and answers with the fields its caller in src/ reads.
+// Paths that src/ calls (base url + version as the callers join them; matched here on the path's end, so any base or version reaches them):
+//   POST {MsIdentity}identity/token, {Microservice_Base_Url}/{Identity_Version}/identity/token  (form; IdentityHelperService, InitiateEsignetureCommandHandler,
+//        CcwFairParticipateCommandHandler, ExternalUILMCommandHandler) -> { access_token, refresh_token }: an unsigned JWT with user_id, user_name, organization_id;
+//        grant_type client_credentials names client_id, exchange_token carries the claims of jwt_token, switch_organization those of refresh_token with organization_id.
+//   POST {Microservice_Base_Url}/{StorageServiceBaseUrl_Version}/StorageService/StorageCommand/CloneFiles  { FileIds } -> [ { OldFileId, NewFileId } ]
+//   POST {Microservice_Base_Url}/{CampaignService}/Campaign/Campaign/MakeCampaign -> CommandResponse (valid)
+//   POST {Microservice_Base_Url}/{CampaignService}/Campaign/Campaign/SendScheduledCampaign -> { ExecutionStatus: true }
+//   POST {UamUrl}UserAccessManagement/SecurityCommand/ResendActivationEmail,
+//        {Microservice_Base_Url}/{UserAccessManagementServiceBaseUri_Version}/UserAccessManagement/SecurityCommand/CreateUser | CreateLogInLink,
+//        {UserAccessManagementServiceBaseUri} + version + UserAccessManagement/SecurityCommand/CreateLogInLink -> CommandResponse (valid)
+//   POST {MailServiceBaseUrl} + {MailServiceBaseUrl_Version} + MailService/MailCommand/EnqueueMail -> CommandResponse (valid)
+//   GET|POST {Microservice_Base_Url}/api/uilm/{UILM_Version}/{path} -> {} (the caller passes the body on as it is)
+//   POST {Microservice_Base_Url}/api/pdfgenerator2/{PDFGenerator_VERSION}/PdfGeneratorHost/Commands/CreatePdfsFromHtmlUsingTemplateEngine -> 200 {}
+//   POST {Microservice_Base_Url}/api/payment-service/PaymentService/PaymentCommand/ValidatePayment | AuthorizeRecurringPayment -> { StatusCode: 1, ErrorMessage }: unpaid, always
+//   POST {WorkflowBaseUrl}/{WorkflowServiceBaseUrl_Version}/WorkflowService/WorkflowCommand/CreateWorkflowInstance | RunWorkflowInstance -> 200 {}
+//   POST {PriveTecBaseUrl}/{PriveTecBaseUrl_Version}/PriveTec/Commands/AddDocument | AddSignatory -> 200 {}
+//   POST http://{host of NotifierServerBaseUrl}/{NotifierServerBaseUrl_Version}/api/Notifier/Notify (port dropped by the callers) -> 200 {}
+//   POST {ArcService}/Token/GetIgb2bSpecific -> { OrganizationId } from the bearer token's organization_id
+//   POST {ArcService}/Esig/SetEsignetureDocumentCommand -> { Success, Url }
+//   POST {ApiConfiguration:LeadServiceUrl} (set to .../api/lead-service/Contacts) -> 200 {}
+//   any other path: logged as unknown, 200 {}
+using System.Text.Json;
+using System.Text.Json.Nodes;
+using Microsoft.AspNetCore.WebUtilities;
+
+var builder = WebApplication.CreateBuilder(args);
+builder.Logging.AddFilter("Microsoft.AspNetCore", LogLevel.Warning);
+var app = builder.Build();
+var web = new JsonSerializerOptions(JsonSerializerDefaults.Web);
+var valid = new { StatusCode = 0, ErrorMessages = Array.Empty<string>(), Errors = new { Errors = Array.Empty<object>() } };
+
+app.Map("{**path}", async (HttpContext context) =>
+{
+    var path = context.Request.Path.Value ?? "";
+    var body = await new StreamReader(context.Request.Body).ReadToEndAsync();
+    Console.WriteLine($"{context.Request.Method} {path} {body}");
+    (int Status, object Body) answer = path switch
+    {
+        _ when path.EndsWith("/identity/token") => Token(QueryHelpers.ParseQuery(body)),
+        _ when path.EndsWith("/StorageService/StorageCommand/CloneFiles") => (200,
+            (JsonSerializer.Deserialize<FileIdsBody>(body, web)?.FileIds ?? [])
+                .Select(id => new { OldFileId = id, NewFileId = Guid.NewGuid().ToString() })),
+        _ when path.EndsWith("/Campaign/Campaign/MakeCampaign") => (200, valid),
+        _ when path.EndsWith("/Campaign/Campaign/SendScheduledCampaign") => (200, new { ExecutionStatus = true }),
+        _ when path.Contains("/UserAccessManagement/SecurityCommand/") => (200, valid),
+        _ when path.EndsWith("/MailService/MailCommand/EnqueueMail") => (200, valid),
+        _ when path.Contains("/PaymentService/PaymentCommand/") => (200, new { StatusCode = 1, ErrorMessage = "Payment not completed" }),
+        _ when path.EndsWith("/Token/GetIgb2bSpecific") => (200, new
+        {
+            OrganizationId = Claims(context.Request.Headers.Authorization.ToString().Split(' ').Last())?["organization_id"]?.ToString() ?? ""
+        }),
+        _ when path.EndsWith("/Esig/SetEsignetureDocumentCommand") => (200, SignatureDocument(Guid.NewGuid().ToString())),
+        _ when path.Contains("/api/uilm/") || path.EndsWith("/PdfGeneratorHost/Commands/CreatePdfsFromHtmlUsingTemplateEngine")
+            || path.Contains("/WorkflowService/WorkflowCommand/") || path.Contains("/PriveTec/Commands/")
+            || path.EndsWith("/api/Notifier/Notify") || path.EndsWith("/api/lead-service/Contacts") => (200, new { }),
+        _ => Unknown(path)
+    };
+    context.Response.StatusCode = answer.Status;
+    context.Response.ContentType = "application/json";
+    await context.Response.WriteAsync(JsonSerializer.Serialize(answer.Body));
+});
+
+app.Run(builder.Configuration["urls"] ?? "http://127.0.0.1:5090");
+
+static (int, object) Unknown(string path)
+{
+    Console.WriteLine($"unknown path {path}: answered 200 {{}}");
+    return (200, new { });
+}
+
+static object SignatureDocument(string id) => new { Success = true, Url = $"/e-signature/{id}?documentId={id}" };
+
+// The token endpoint: an unsigned JWT whose claims name the client or carry those of the token sent in.
+static (int, object) Token(Dictionary<string, Microsoft.Extensions.Primitives.StringValues> form)
+{
+    string Field(string key) => form.TryGetValue(key, out var value) ? value.ToString() : null;
+    var claims = Field("grant_type") switch
+    {
+        "client_credentials" => new JsonObject { ["client_id"] = Field("client_id"), ["user_id"] = Field("client_id"), ["user_name"] = Field("client_id") },
+        "exchange_token" => Claims(Field("jwt_token")),
+        "switch_organization" => Claims(Field("refresh_token")),
+        _ => null
+    };
+    if (claims == null)
+        return (400, new { error = "invalid_grant" });
+    claims["user_id"] ??= claims["sub"]?.DeepClone();
+    claims["user_name"] ??= claims["email"]?.DeepClone();
+    if (Field("organization_id") != null)
+        claims["organization_id"] = Field("organization_id");
+    var jwt = WebEncoders.Base64UrlEncode(JsonSerializer.SerializeToUtf8Bytes(new { alg = "none", typ = "JWT" })) + "."
+        + WebEncoders.Base64UrlEncode(JsonSerializer.SerializeToUtf8Bytes(claims)) + ".";
+    return (200, new { access_token = jwt, refresh_token = jwt });
+}
+
+static JsonObject Claims(string jwt)
+{
+    try { return JsonNode.Parse(WebEncoders.Base64UrlDecode(jwt.Split('.')[1])) as JsonObject; }
+    catch { return null; }
+}
+
+record FileIdsBody(string[] FileIds);
