@@ -29,7 +29,7 @@ namespace Dalsalix.Blocks.Business.Signature.Services.CommandHandlers
             _logger.LogInformation("{DeclaringTypeFullName} - {CurrentMethodName} - Time {DateTimeNow} -For Command - {Command}",
                 System.Reflection.MethodBase.GetCurrentMethod().DeclaringType.FullName, System.Reflection.MethodBase.GetCurrentMethod().Name, DateTime.Now, JsonConvert.SerializeObject(command));
 
-            var campaignConfig = await _campaignRepository.GetCampaignConfig();
+            var campaignConfig = await _campaignRepository.GetCampaignConfig(null);
 
             var requiredPlaceHoulders = new Dictionary<string, string>();
             foreach (var (placeholderName, placeholderValue) in campaignConfig.PlaceHolders)

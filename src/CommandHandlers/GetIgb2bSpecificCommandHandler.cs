@@ -70,7 +70,7 @@ namespace Dalsalix.Blocks.Business.Signature.Services.CommandHandlers
 
                 // Roles are built from the distinct plan names, so several subscriptions on one
                 // plan add that plan's roles only once.
-                var  roles = Constants.GetIgb2bUserRoles(currentOrganizationOfIgb2b, hasSubscriptions.Select(x => x.PlanName).Distinct().ToList());
+                var  roles = Contacts.Constants.GetIgb2bUserRoles(currentOrganizationOfIgb2b, hasSubscriptions.Select(x => x.PlanName).Distinct().ToList());
                 // Membership is written before roles, since roles are tied to this organization.
                 await _arcBusinessRepository.PutOrganizationInPerson(command.UserName, currentOrganizationOfIgb2b, "companyuser");
                 await _arcBusinessRepository.UpdateUserRoles(command.UserId, roles);

@@ -398,7 +398,7 @@ namespace Dalsalix.Blocks.Business.Signature.Services.CommandHandlers
             {
                 CorrelationId = Guid.NewGuid().ToString(),
                 ScheduleEventOperation = ScheduleEventOperation.Save,
-                Schedule = new Schedule
+                Schedule = new Dalsalix.Arc.Entities.ArcScheduler.Schedule
                 {
                     ItemId = Guid.NewGuid().ToString(),
                     TenantId = securityContext.TenantId,
@@ -442,7 +442,7 @@ namespace Dalsalix.Blocks.Business.Signature.Services.CommandHandlers
             {
                 CorrelationId = Guid.NewGuid().ToString(),
                 ScheduleEventOperation = ScheduleEventOperation.Save,
-                Schedule = new Schedule
+                Schedule = new Dalsalix.Arc.Entities.ArcScheduler.Schedule
                 {
                     ItemId = Guid.NewGuid().ToString(),
                     TenantId = securityContext.TenantId,

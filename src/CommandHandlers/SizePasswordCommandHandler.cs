@@ -1,4 +1,5 @@
 using Dalsalix.Blocks.Business.Signature.Services.Commands;
+using Dalsalix.Blocks.Business.Signature.Services.Repositories;
 using DalsalixBlocks.Genesis.Framework.Infrastructure;
 using Microsoft.Extensions.Logging;
 using Newtonsoft.Json;
@@ -11,9 +12,11 @@ namespace Dalsalix.Blocks.Business.Signature.Services.CommandHandlers;
 public class SizePasswordCommandHandler : ICommandHandler<SizePasswordCommand, SizePasswordResponse>
 {
     private readonly ILogger<SizePasswordCommandHandler> _logger;
-    public SizePasswordCommandHandler(ILogger<SizePasswordCommandHandler> logger)
+    private readonly IArcBusinessRepository _arcBusinessRepository;
+    public SizePasswordCommandHandler(ILogger<SizePasswordCommandHandler> logger, IArcBusinessRepository arcBusinessRepository)
     {
         _logger = logger;
+        _arcBusinessRepository = arcBusinessRepository;
     }
     public SizePasswordResponse Handle(SizePasswordCommand command)
     {
@@ -23,6 +26,6 @@ public class SizePasswordCommandHandler : ICommandHandler<SizePasswordCommand, S
     public Task<SizePasswordResponse> HandleAsync(SizePasswordCommand command)
     {
         _logger.LogInformation($"{MethodBase.GetCurrentMethod().DeclaringType.FullName} - {MethodBase.GetCurrentMethod().Name} - Time {DateTime.Now} -For Command - {JsonConvert.SerializeObject(command)}");
-        throw new NotImplementedException();
+        return _arcBusinessRepository.SizePassword(command);
     }
 }

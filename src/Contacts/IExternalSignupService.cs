@@ -8,5 +8,5 @@ public interface IExternalSignupService
     /// <summary>
     /// Returns a string together with a success flag.
     /// </summary>
-    Task<(string, bool)> Process(ExternalSignupCommand command);
+    Task<(string message, bool success)> Process(ExternalSignupCommand command);
 }

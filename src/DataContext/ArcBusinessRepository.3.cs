@@ -150,7 +150,7 @@ namespace Dalsalix.Blocks.Business.Signature.Services.DataContext
         /// user and the current user may read, write and update it, but only the current user may
         /// delete it.
         /// </summary>
-        public async Task<string> AddPersonForEsignature(string email, string phone, string firstName, string lastName, string itemId, string proposedUserId)
+        public async Task<string> AddPersonForEsignature(string email, string phone, string firstName, string lastName, string language, string itemId, string proposedUserId)
         {
             var organizationName= await GetNameOfOrganizationById(_securityContextProvider.GetSecurityContext().OrganizationId);
             List<string> roleList=new List<string> {
@@ -168,7 +168,7 @@ namespace Dalsalix.Blocks.Business.Signature.Services.DataContext
             .InsertOneAsync(new Person
             {
                 OrganizationId=_securityContextProvider.GetSecurityContext().OrganizationId,
-                Language = "en-US",
+                Language = language,
                 IdsAllowedToDelete=new[] { _securityContextProvider.GetSecurityContext().UserId },
                 ItemId= itemId,
                 IdsAllowedToRead = idAllowed,

@@ -58,25 +58,25 @@ namespace Dalsalix.Blocks.Business.Signature.Services.DataContext
         /// With no command, or with blank Type and AppName, every feature is returned. Set fields
         /// are combined with AND.
         /// </summary>
-        public async Task<List<Entities.ArcFeature>> GetArcFeatures(Commands.ArcFeatureCommand command = default)
+        public async Task<List<global::Dalsalix.Blocks.Business.Signature.Services.Entities.ArcFeature>> GetArcFeatures(Commands.ArcFeatureCommand command = default)
         {
-            MongoDB.Driver.FilterDefinition<Entities.ArcFeature> filter = null;
+            MongoDB.Driver.FilterDefinition<global::Dalsalix.Blocks.Business.Signature.Services.Entities.ArcFeature> filter = null;
             if (command != null)
             {
                 if (!string.IsNullOrWhiteSpace(command.Type))
-                    filter = Builders<Entities.ArcFeature>.Filter.Eq(x => x.Type, command.Type);
+                    filter = Builders<global::Dalsalix.Blocks.Business.Signature.Services.Entities.ArcFeature>.Filter.Eq(x => x.Type, command.Type);
 
                 if (!string.IsNullOrWhiteSpace(command.AppName))
                 {
-                    var localFilter = Builders<Entities.ArcFeature>.Filter.Eq(x => x.AppName, command.AppName);
+                    var localFilter = Builders<global::Dalsalix.Blocks.Business.Signature.Services.Entities.ArcFeature>.Filter.Eq(x => x.AppName, command.AppName);
                     // Starts the filter from AppName alone when Type was blank, otherwise ANDs it
                     // onto the Type filter.
                     filter = filter == null ? localFilter : filter & localFilter;
                 }
             }
 
-            return filter == null ? (await _blocksMongoDbDataContextProvider.GetTenantDataContext().GetCollection<Entities.ArcFeature>(nameof(Entities.ArcFeature) + "s").FindAsync(_ => true)).ToList()
-                : (await _blocksMongoDbDataContextProvider.GetTenantDataContext().GetCollection<Entities.ArcFeature>(nameof(Entities.ArcFeature) + "s").FindAsync(filter)).ToList();
+            return filter == null ? (await _blocksMongoDbDataContextProvider.GetTenantDataContext().GetCollection<global::Dalsalix.Blocks.Business.Signature.Services.Entities.ArcFeature>(nameof(global::Dalsalix.Blocks.Business.Signature.Services.Entities.ArcFeature) + "s").FindAsync(_ => true)).ToList()
+                : (await _blocksMongoDbDataContextProvider.GetTenantDataContext().GetCollection<global::Dalsalix.Blocks.Business.Signature.Services.Entities.ArcFeature>(nameof(global::Dalsalix.Blocks.Business.Signature.Services.Entities.ArcFeature) + "s").FindAsync(filter)).ToList();
         }
 
         public async Task<string> GetUserNameFromId(string userId)

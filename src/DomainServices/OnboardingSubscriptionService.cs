@@ -120,7 +120,7 @@ public class OnboardingSubscriptionService
     {
         _logger.LogInformation($"IGB2B Subscription Onboarding Update - {MethodBase.GetCurrentMethod().DeclaringType.FullName} - {MethodBase.GetCurrentMethod().Name} - Time {DateTime.Now} -For Command - {JsonConvert.SerializeObject(command)}");
 
-        var subscription = await _arcBusinessRepository.GetRalnovoMarketplaceSubscription(command.customerId, command.subscriptionId);
+        var subscription = await _arcBusinessRepository.GetRalnovoMarketplaceSubscription(command.customerId, command.subscriptionId, null, null);
         if (subscription != null)
         {
             // Each event copies only its own fields. An unknown action falls through with no field

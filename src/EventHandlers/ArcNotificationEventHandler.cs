@@ -56,7 +56,7 @@ namespace Dalsalix.Blocks.Business.Signature.Services.EventHandlers
             var notification = JsonConvert.DeserializeObject<NotificationEventPayload>(@event.Payload);
             if (IsAVaildNotification(@event, notification))
             {
-                if (Constants.Organization_AdminSpecific_Notification_Keys.Contains(notification.ResponseKey))
+                if (Contacts.Constants.Organization_AdminSpecific_Notification_Keys.Contains(notification.ResponseKey))
                 {
                     await InsertNotificationsForOrganizationAdmin(@event, notification);
                     return true;
@@ -97,15 +97,15 @@ namespace Dalsalix.Blocks.Business.Signature.Services.EventHandlers
                         // Keys are excluded when they are an exact ignored key or contain any
                         // ignored partial key.
                         if (
-                            !Constants.Ignored_Notification_Keys.Contains(payload.ResponseKey) &&
-                            Constants.Ignored_Notification_Partial_Keys.FindIndex(x => payload.ResponseKey.Contains(x)) < 0
+                            !Contacts.Constants.Ignored_Notification_Keys.Contains(payload.ResponseKey) &&
+                            Contacts.Constants.Ignored_Notification_Partial_Keys.FindIndex(x => payload.ResponseKey.Contains(x)) < 0
                             )
                         {
                             // E-signature notifications pass only when their ResponseValue
                             // contains one of the allowed messages.
                             if (payload.ResponseKey == "Dalsalix.Ecap.ESignature")
                             {
-                                return Constants.Allowed_EsigNotification_Messages.Find(x => payload.ResponseValue.Contains(x)) != null;
+                                return Contacts.Constants.Allowed_EsigNotification_Messages.Find(x => payload.ResponseValue.Contains(x)) != null;
                             }
                             return true;
                         }

@@ -35,7 +35,7 @@ namespace Dalsalix.Blocks.Business.Signature.Services.EventHandlers
         {
             // The tenant id is upper-cased before the lookup, so the allowed list must hold
             // upper-case entries.
-            if (!Constants.Allowed_Tenants_Event.Contains(@event.TenantId.ToString().ToUpperInvariant()))
+            if (!Contacts.Constants.Allowed_Tenants_Event.Contains(@event.TenantId.ToString().ToUpperInvariant()))
                 return false;
 
             return true;

@@ -127,7 +127,7 @@ namespace Dalsalix.Blocks.Business.Signature.Services.Repositories
         IEnumerable<TorveraLead> GetTorveraLeads(int skip, int limit);
         Task<bool> FileExistsAsync(string fileId);
         Task<bool> EntityShareWithOrganizationsAllowed(List<string> organizations);
-        Task<ArcTask.ArcTaskConfig> GetTaskConfigByListId(string listId);
+        Task<DalsalixBlocks.Entities.Series.Two.PrimaryEntities.Arc.ArcTask.ArcTaskConfig> GetTaskConfigByListId(string listId);
         /// <summary>
         /// The items come back as raw BsonDocuments because the collection is chosen at run time by
         /// entityName and has no fixed type.

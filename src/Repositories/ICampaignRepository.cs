@@ -21,7 +21,7 @@ namespace Dalsalix.Blocks.Business.Signature.Services.Repositories
         /// The tuple returns one page of items together with the total count of all matches, so a
         /// caller can page without making a second count query.
         /// </summary>
-        Task<(IEnumerable<ABTestCampaign> items, long count)> GetABTestCampaigns(GetABTestCampaignsCommand command);
+        Task<(IEnumerable<ABTestCampaign> ABTestCampaigns, long totalCount)> GetABTestCampaigns(GetABTestCampaignsCommand command);
         /// <summary>
         /// The organization id is optional and defaults to null, so a caller may fetch the campaign
         /// by its id alone.
@@ -40,7 +40,7 @@ namespace Dalsalix.Blocks.Business.Signature.Services.Repositories
         /// given organization.
         /// </summary>
         Task<ArcCampaign> GetWinningCampaign(string ACampaignId, string BCampaignId, string EventType, string OrganizationId);
-        Task<(IEnumerable<CampaignSurveyForm> items, long count)> GetCampaignSurveyForms(GetCampaignSurveysCommand command);
+        Task<(IEnumerable<CampaignSurveyForm> campaignSurveyForms, long totalCount)> GetCampaignSurveyForms(GetCampaignSurveysCommand command);
         Task<IEnumerable<CampaignCustomEventCount>> GetCampaignCustomEventsCount(GetCampaignCustomEventsCountCommand command);
         Task<CampaignSurveyForm> GetCampaignSurveyForm(string campaignSurveyFormId);
         Task<ArcCampaign> GetArcCampaign(string campaignId);
@@ -51,7 +51,7 @@ namespace Dalsalix.Blocks.Business.Signature.Services.Repositories
         Task<long> GetTotalResponsesRecordedBySurveyFormId(string surveyFormId);
         Task<CampaignSurveyFormResponse> GetCampaignSurveyFormResponseById(string campaignSurveyFormResponseId);
         Task<bool> UpdateCampaignSurveyFormOptionResponses(CampaignSurveyForm campaignSurveyForm);
-        Task<(IEnumerable<CampaignSurveySubmissionResponseData> items, long count)> GetCampaignSurveyFormResponses(GetCampaignSurveySubmissionsCommand command);
+        Task<(IEnumerable<CampaignSurveySubmissionResponseData>, long totalCount)> GetCampaignSurveyFormResponses(GetCampaignSurveySubmissionsCommand command);
         /// <summary>
         /// Counts survey responses that match the filter query and fall between the two DateTime
         /// bounds.

@@ -1,4 +1,5 @@
 using Microsoft.AspNetCore.Http;
+using Dalsalix.Blocks.Business.Signature.Services.Commands.Schedule;
 using Dalsalix.Blocks.Business.Signature.Services.Commands.TaskBoard;
 using Dalsalix.Blocks.Business.Signature.Services.DataContext;
 using DalsalixBlocks.Genesis.Framework;

@@ -124,9 +124,9 @@ namespace Dalsalix.Blocks.Business.Signature.Services.Utilities
             // interface, because the concrete repository types are not registered on their own.
             serviceCollection.AddSingleton<IAdjustRepository, AdjustRepository>();
             serviceCollection.AddSingleton<IArcBusinessRepository, ArcBusinessRepository>();
-            serviceCollection.AddSingleton<IESingatureRepository, ESingatureRepository>();
-            serviceCollection.AddSingleton<IExternalIssueRepository, ExternalIssueRepository>();
-            serviceCollection.AddSingleton<IExternalRepository, ExternalRepository>();
+            serviceCollection.AddSingleton<IESingatureRepository, ArcBusinessRepository>();
+            serviceCollection.AddSingleton<IExternalIssueRepository, ArcBusinessRepository>();
+            serviceCollection.AddSingleton<IExternalRepository, ArcBusinessRepository>();
             serviceCollection.AddSingleton<IFeatureRepository, FeatureRepository>();
             serviceCollection.AddSingleton<IFunctionsRepository, FunctionsRepository>();
             serviceCollection.AddSingleton<IMarketPlaceRepository, MarketPlaceRepository>();

@@ -2,6 +2,7 @@ using FluentValidation;
 using FluentValidation.Validators;
 using Newtonsoft.Json.Linq;
 using Dalsalix.Blocks.Business.Signature.Services.Commands;
+using Dalsalix.Blocks.Business.Signature.Services.CommandHandlers.RestIntegration;
 using Dalsalix.Blocks.Business.Signature.Services.Repositories;
 using DalsalixBlocks.Genesis.Framework.Infrastructure;
 

@@ -16,5 +16,8 @@ namespace Dalsalix.Blocks.Business.Signature.Services.Commands.TaskBoard
         /// Not required, so this list may be null.
         /// </summary>
         public List<ArcTaskConfig> Configurations { get; set; }
+        public string ClickOnceSignInUriTemplate { get; set; }
+        public string UrlShortnerServiceUriWithVersion { get; set; }
+        public string LogInLinkExpirationTimeInHours { get; set; }
     }
 }

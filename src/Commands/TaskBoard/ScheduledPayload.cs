@@ -1,7 +1,7 @@
 using System;
 using System.ComponentModel.DataAnnotations;
 
-namespace Dalsalix.Blocks.Business.Signature.Services.Commands.TaskBoard
+namespace Dalsalix.Blocks.Business.Signature.Services.Commands.Schedule
 {
     /// <summary>
     /// Paging window over tasks whose end date falls between StartDate and EndDate.

@@ -1,3 +1,5 @@
+using Dalsalix.Blocks.Business.Signature.Services.Commands;
+
 namespace Dalsalix.Blocks.Business.Signature.Services.Entities.Adhoc;
 
 public class RunWorkflowInstance

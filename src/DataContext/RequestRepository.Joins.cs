@@ -1,0 +1,527 @@
+using System.Text.RegularExpressions;
+using Arc.Licensing.Management.Contracts;
+using MongoDB.Bson;
+using MongoDB.Driver;
+using Newtonsoft.Json;
+using Dalsalix.Arc.Entities.ArcETL;
+using Dalsalix.Blocks.Business.Signature.Services.Commands;
+using Dalsalix.Blocks.Business.Signature.Services.Commands.UAM;
+using Dalsalix.Blocks.Business.Signature.Services.Entities;
+using Dalsalix.Blocks.Business.Signature.Services.Repositories;
+using DalsalixBlocks.Entities.Series.Two.PrimaryEntities.Arc;
+using DalsalixBlocks.Entities.Series.Two.PrimaryEntities.PlatformDataService;
+using DalsalixBlocks.Entities.Series.Two.PrimaryEntities.Security;
+using DalsalixBlocks.Entities.Series.Two.PrimaryEntities.Torvera;
+using DalsalixBlocks.Genesis.Framework.Infrastructure;
+using DalsalixBlocks.Genesis.Framework.PDS.Entity;
+
+namespace Dalsalix.Blocks.Business.Signature.Services.DataContext
+{
+    /// <summary>
+    /// The rest of RequestRepository: its constructor and the members of IRequestRepository that
+    /// RequestRepository.cs does not hold. Members that ArcBusinessRepository already holds are
+    /// passed on to it.
+    /// </summary>
+    public partial class RequestRepository
+    {
+        private readonly IBlocksMongoDbDataContextProvider _blocksMongoDbDataContextProvider;
+        private readonly ISecurityContextProvider _securityContextProvider;
+        private readonly IArcBusinessRepository _arcBusinessRepository;
+
+        public RequestRepository(IBlocksMongoDbDataContextProvider blocksMongoDbDataContextProvider, ISecurityContextProvider securityContextProvider, IArcBusinessRepository arcBusinessRepository)
+        {
+            _blocksMongoDbDataContextProvider = blocksMongoDbDataContextProvider;
+            _securityContextProvider = securityContextProvider;
+            _arcBusinessRepository = arcBusinessRepository;
+        }
+
+        private IMongoCollection<T> Collection<T>(string name = null) =>
+            _blocksMongoDbDataContextProvider.GetTenantDataContext().GetCollection<T>(name ?? typeof(T).Name + "s");
+
+        private static BsonRegularExpression ContainsText(string text) => new BsonRegularExpression(Regex.Escape(text), "i");
+
+        /// <summary>
+        /// Narrows the lead filter by the search key (first name, last name or email, case-insensitive)
+        /// and by the custom filter, a MongoDB filter in JSON.
+        /// </summary>
+        private static FilterDefinition<ArcLead> FilterBySearchKeyWithCustomFilter(FilterDefinition<ArcLead> filter, string searchKey, string customFilter)
+        {
+            var builder = Builders<ArcLead>.Filter;
+            if (!string.IsNullOrWhiteSpace(searchKey))
+                filter &= builder.Regex(x => x.FirstName, ContainsText(searchKey)) | builder.Regex(x => x.LastName, ContainsText(searchKey)) | builder.Regex(x => x.Email, ContainsText(searchKey));
+            if (!string.IsNullOrWhiteSpace(customFilter))
+                filter &= (FilterDefinition<ArcLead>)customFilter;
+            return filter;
+        }
+
+        public Task<(IEnumerable<U>, long)> GetArcUsersForSuperByOrgId<T, U>(GetUsersForSuperByOrgIdCommand command) =>
+            GetUsersForSuperByOrgIdCommand<T, U>(command);
+
+        #region Users, persons and role maps
+
+        /// <summary>
+        /// The id of the user with this user name or email, or an empty string.
+        /// </summary>
+        public async Task<string> CheckIfTheUserExist(string email)
+        {
+            var user = await Collection<User>().Find(x => x.UserName == email || x.Email == email).FirstOrDefaultAsync();
+            return user == null ? string.Empty : user.ItemId;
+        }
+
+        public Task<bool> CheckIfThePersonExistByUserId(string userId) =>
+            Collection<Person>().Find(x => x.CreatedBy == userId).AnyAsync();
+
+        public Task<bool> CheckOrganizationSpecificRoleExist(string userId, string organizationId) =>
+            _arcBusinessRepository.CheckOrganizationSpecificRoleExist(userId, organizationId);
+
+        /// <summary>
+        /// True when the person is active and belongs to the organization.
+        /// </summary>
+        public Task<bool> CheckIsUserActive(string personId, string organizationId) =>
+            Collection<Person>().Find(x => x.ItemId == personId && x.Active && x.OrganizationList.Any(o => o.OrganizationId == organizationId)).AnyAsync();
+
+        public async Task<string> GetPersonIdFromLogInLinks(string linkId) =>
+            (await Collection<LogInLink>().Find(x => x.ItemId == linkId).FirstOrDefaultAsync())?.PersonId ?? string.Empty;
+
+        /// <summary>
+        /// The person of a user is the one the user created.
+        /// </summary>
+        public Task<Person> GetPersonByUserId(string userId) =>
+            Collection<Person>().Find(x => x.CreatedBy == userId).FirstOrDefaultAsync();
+
+        public Task<Person> GetPersonByEmailOrganizationId(string organizationId, string email) =>
+            Collection<Person>().Find(x => x.Email == email && x.OrganizationList.Any(o => o.OrganizationId == organizationId)).FirstOrDefaultAsync();
+
+        public Task<List<Person>> GetPersonsByEmail(string email) =>
+            Collection<Person>().Find(x => x.Email == email).ToListAsync();
+
+        public Task<List<Person>> GetPersonsBySearchKey(string searchKey, bool searchByName, string organizationId, int skip, int limit, string role) =>
+            GetUserByOrganizationId(organizationId, role, searchKey, searchByName, skip, limit);
+
+        public Task<User> GetUser(string userId) => _arcBusinessRepository.GetUser(userId);
+
+        public Task<User> GetUserByPersonCreatedByAndEmail(string createdBy, string email) =>
+            Collection<User>().Find(x => x.ItemId == createdBy && (x.Email == email || x.UserName == email)).FirstOrDefaultAsync();
+
+        /// <summary>
+        /// The user's role in the caller's organization ("admin_&lt;org&gt;" or "user_&lt;org&gt;"), or an
+        /// empty string.
+        /// </summary>
+        public async Task<string> GetRoleOfAUser(string userId)
+        {
+            var organizationId = _securityContextProvider.GetSecurityContext().OrganizationId;
+            var roles = (await GetUser(userId))?.Roles ?? Array.Empty<string>();
+            return new[] { $"admin_{organizationId}", $"user_{organizationId}" }.FirstOrDefault(roles.Contains) ?? string.Empty;
+        }
+
+        public Task<List<string>> GetUserRoles(string userId) => _arcBusinessRepository.GetUserRoles(userId);
+
+        /// <summary>
+        /// Replaces the user's roles with the given list.
+        /// </summary>
+        public async Task<bool> UpdateUserRoles(string userId, List<string> roles) =>
+            (await Collection<User>().UpdateOneAsync(x => x.ItemId == userId, Builders<User>.Update.Set(x => x.Roles, roles.ToArray()))).IsAcknowledged;
+
+        public Task<bool> UpdateUserRoles(User user) => UpdateUserRoles(user.ItemId, user.Roles.ToList());
+
+        public Task<bool> UpdateUser(User user) => _arcBusinessRepository.UpdateUser(user);
+
+        /// <summary>
+        /// Writes the caller's own names onto the person the user created and onto the user.
+        /// </summary>
+        public async Task UpdateUserSelf(DalsalixBlocks.Uam.Commands.UpdateUserCommand command)
+        {
+            var displayName = $"{command.FirstName} {command.LastName}";
+            await Collection<Person>().UpdateOneAsync(x => x.CreatedBy == command.UserId, Builders<Person>.Update
+                .Set(x => x.Salutation, command.Salutation).Set(x => x.FirstName, command.FirstName)
+                .Set(x => x.LastName, command.LastName).Set(x => x.DisplayName, displayName));
+            await Collection<User>().UpdateOneAsync(x => x.ItemId == command.UserId, Builders<User>.Update.Set(x => x.DisplayName, displayName));
+        }
+
+        public async Task<bool> UpdatePerson(Person person) =>
+            (await Collection<Person>().ReplaceOneAsync(x => x.ItemId == person.ItemId, person)).IsAcknowledged;
+
+        public async Task<bool> UpdatePersonRoles(string userId, List<string> roles) =>
+            (await Collection<Person>().UpdateOneAsync(x => x.CreatedBy == userId, Builders<Person>.Update.Set(x => x.Roles, roles.ToArray()))).IsAcknowledged;
+
+        public async Task<bool> UpdatePersonOrganizationList(Person person) =>
+            (await Collection<Person>().UpdateOneAsync(x => x.ItemId == person.ItemId, Builders<Person>.Update.Set(x => x.OrganizationList, person.OrganizationList))).IsAcknowledged;
+
+        public async Task<bool> UpdatePersonOrganizationListWithRoles(Person person) =>
+            (await Collection<Person>().UpdateOneAsync(x => x.ItemId == person.ItemId, Builders<Person>.Update
+                .Set(x => x.OrganizationList, person.OrganizationList).Set(x => x.Roles, person.Roles))).IsAcknowledged;
+
+        public Task<bool> PutOrganizationInPerson(string email, string organizationId, string role) =>
+            _arcBusinessRepository.PutOrganizationInPerson(email, organizationId, role);
+
+        public Task<bool> PutOrganizationTagsInUserRoleMap(string userId, string organizationId, string[] roles) =>
+            _arcBusinessRepository.PutOrganizationTagsInUserRoleMap(userId, organizationId, roles);
+
+        public Task<bool> GenerateUserRoleMapForUserForFirstTimeNewOrganizarion(string userId, string organizationId) =>
+            _arcBusinessRepository.GenerateUserRoleMapForUserForFirstTimeNewOrganizarion(userId, organizationId);
+
+        public Task<bool> GenerateUserRoleMapForUserForANewOrganizarion(string userId, string organizationId) =>
+            _arcBusinessRepository.GenerateUserRoleMapForUserForANewOrganizarion(userId, organizationId);
+
+        /// <summary>
+        /// Adds the organization to the Tags of the user's role maps named by the roles.
+        /// </summary>
+        public async Task<bool> InsertTagsUserRoleMap(string userId, string organizationId, List<string> roles) =>
+            (await Collection<UserRoleMap>().UpdateManyAsync(x => x.UserId == userId && roles.Contains(x.RoleName), Builders<UserRoleMap>.Update.AddToSet(x => x.Tags, organizationId))).IsAcknowledged;
+
+        /// <summary>
+        /// Removes the organization from the Tags of all the user's role maps.
+        /// </summary>
+        public async Task<bool> DeleteTagsUserRoleMap(string userId, string organizationId) =>
+            (await Collection<UserRoleMap>().UpdateManyAsync(x => x.UserId == userId, Builders<UserRoleMap>.Update.Pull(x => x.Tags, organizationId))).IsAcknowledged;
+
+        public Task<List<UserRoleMap>> GetUserRoleMapDetails(string userId) =>
+            Collection<UserRoleMap>().Find(x => x.UserId == userId).ToListAsync();
+
+        public async Task<bool> InsertRoleMapDetails(List<UserRoleMap> userRoleMaps)
+        {
+            if (userRoleMaps.Any()) await Collection<UserRoleMap>().InsertManyAsync(userRoleMaps);
+            return true;
+        }
+
+        public async Task<bool> UpdateRoleMapDetails(List<UserRoleMap> userRoleMaps)
+        {
+            foreach (var userRoleMap in userRoleMaps)
+                await Collection<UserRoleMap>().ReplaceOneAsync(x => x.ItemId == userRoleMap.ItemId, userRoleMap);
+            return true;
+        }
+
+        public async Task<bool> DeleteRoleMapDetails(List<UserRoleMap> userRoleMaps)
+        {
+            var itemIds = userRoleMaps.Select(x => x.ItemId).ToList();
+            return (await Collection<UserRoleMap>().DeleteManyAsync(x => itemIds.Contains(x.ItemId))).IsAcknowledged;
+        }
+
+        /// <summary>
+        /// The connection from the user to its person.
+        /// </summary>
+        public Task<Connection> GetConnectionByUserId(string userId) =>
+            Collection<Connection>().Find(x => x.ParentEntityID == userId && x.ParentEntityName == nameof(User)).FirstOrDefaultAsync();
+
+        public async Task<bool> UpdatePersonConnection(string userId, Connection connection) =>
+            (await Collection<Connection>().UpdateOneAsync(x => x.ParentEntityID == userId && x.ParentEntityName == nameof(User),
+                Builders<Connection>.Update.Set(x => x.ChildEntityID, connection.ChildEntityID))).IsAcknowledged;
+
+        public async Task<bool> InsertPerson(List<Person> persons)
+        {
+            await Collection<Person>().InsertManyAsync(persons);
+            return true;
+        }
+
+        public async Task<bool> InsertInPersonBackup(List<Person> persons)
+        {
+            await Collection<Person>("PersonBackups").InsertManyAsync(persons);
+            return true;
+        }
+
+        public async Task<bool> DeletePersons(List<string> personIds) =>
+            (await Collection<Person>().DeleteManyAsync(x => personIds.Contains(x.ItemId))).IsAcknowledged;
+
+        /// <summary>
+        /// Keeps the run record of the role map repair.
+        /// </summary>
+        public Task InserDratatia(GenerateUserRoleMapCommand command) =>
+            Collection<UserDratatiaInsurance>().InsertOneAsync(command);
+
+        /// <summary>
+        /// Sets two-factor sign-in of the calling user.
+        /// </summary>
+        public async Task<bool> EnableDisableUser2Fa(bool enable)
+        {
+            var userId = _securityContextProvider.GetSecurityContext().UserId;
+            return (await Collection<User>().UpdateOneAsync(x => x.ItemId == userId, Builders<User>.Update.Set(x => x.TwoFactorEnabled, enable))).IsAcknowledged;
+        }
+
+        public Task<bool> DisableUserForDeletion(string userId) => DeactivateUserAsync(userId);
+
+        public async Task<bool> DeactivatePersonAsync(string userId) =>
+            (await Collection<Person>().UpdateOneAsync(x => x.CreatedBy == userId, Builders<Person>.Update.Set(x => x.Active, false))).IsAcknowledged;
+
+        public async Task<bool> DeactivateUserAsync(string userId) =>
+            (await Collection<User>().UpdateOneAsync(x => x.ItemId == userId, Builders<User>.Update.Set(x => x.Active, false))).IsAcknowledged;
+
+        public async Task<bool> ReactivatePersonAsync(string userId) =>
+            (await Collection<Person>().UpdateOneAsync(x => x.CreatedBy == userId, Builders<Person>.Update.Set(x => x.Active, true))).IsAcknowledged;
+
+        public async Task<bool> ReactivateUserAsync(string userId) =>
+            (await Collection<User>().UpdateOneAsync(x => x.ItemId == userId, Builders<User>.Update.Set(x => x.Active, true))).IsAcknowledged;
+
+        public async Task<bool> InsertArcDeactivatedUser(ArcDeactivatedUser deactivatedUser)
+        {
+            await Collection<ArcDeactivatedUser>().InsertOneAsync(deactivatedUser);
+            return true;
+        }
+
+        public Task<ArcDeactivatedUser> GetArcDeactivatedUser(string itemId) =>
+            Collection<ArcDeactivatedUser>().Find(x => x.ItemId == itemId).FirstOrDefaultAsync();
+
+        /// <summary>
+        /// The deactivated users of the caller's organization that match the search filters.
+        /// </summary>
+        private FilterDefinition<ArcDeactivatedUser> DeactivatedUsersFilter(GetDeactivateUsersCommand command)
+        {
+            var builder = Builders<ArcDeactivatedUser>.Filter;
+            var filter = builder.Eq(x => x.OrganizationId, _securityContextProvider.GetSecurityContext().OrganizationId);
+            if (!string.IsNullOrWhiteSpace(command.SearchFilters?.DisplayName))
+                filter &= builder.Regex(x => x.AdditionalInfo.DisplayName, ContainsText(command.SearchFilters.DisplayName));
+            if (!string.IsNullOrWhiteSpace(command.SearchFilters?.Email))
+                filter &= builder.Eq(x => x.Email, command.SearchFilters.Email);
+            return filter;
+        }
+
+        public Task<List<ArcDeactivatedUser>> GetArcDeactivatedUsers(GetDeactivateUsersCommand command)
+        {
+            var orderBy = string.IsNullOrWhiteSpace(command.OrderBy) ? nameof(ArcDeactivatedUser.CreateDate) : command.OrderBy;
+            var sort = command.SortOrder?.ToUpper() == "DESC" ? Builders<ArcDeactivatedUser>.Sort.Descending(orderBy) : Builders<ArcDeactivatedUser>.Sort.Ascending(orderBy);
+            return Collection<ArcDeactivatedUser>().Find(DeactivatedUsersFilter(command)).Sort(sort)
+                .Skip(command.PageLimit * command.PageNumber).Limit(command.PageLimit).ToListAsync();
+        }
+
+        public Task<long> GetArcDeactivatedUsersCount(GetDeactivateUsersCommand command) =>
+            Collection<ArcDeactivatedUser>().CountDocumentsAsync(DeactivatedUsersFilter(command));
+
+        public async Task<bool> RemoveArcDeactivatedUser(string itemId) =>
+            (await Collection<ArcDeactivatedUser>().DeleteOneAsync(x => x.ItemId == itemId)).DeletedCount > 0;
+
+        public Task<bool> UsersExistWithOrganizationId(List<string> userIds, string organizationId) =>
+            CheckUserCanAccessOrganization(organizationId, userIds);
+
+        #endregion
+
+        #region Organizations, features and configuration
+
+        public Task<ArcCompany> GetOrganization(string organizationId) =>
+            Collection<ArcCompany>().Find(x => x.ItemId == organizationId).FirstOrDefaultAsync();
+
+        public Task<string> GetNameOfOrganizationById(string id) => _arcBusinessRepository.GetNameOfOrganizationById(id);
+
+        public async Task<bool> UpdateArcCompanyLanguage(string organizationId, string language) =>
+            (await Collection<ArcCompany>().UpdateOneAsync(x => x.ItemId == organizationId, Builders<ArcCompany>.Update.Set(x => x.Language, language))).IsAcknowledged;
+
+        public Task<List<ArcFeature>> GetArcFeatures(ArcFeatureCommand command = null) => _arcBusinessRepository.GetArcFeatures(command);
+
+        /// <summary>
+        /// The feature licences of the caller's organization that are licensed and not expired.
+        /// </summary>
+        public async Task<IEnumerable<ArcFeatureLicensing>> GetLicensedArcFeatureLicensings()
+        {
+            var organizationId = _securityContextProvider.GetSecurityContext().OrganizationId;
+            var now = DateTime.UtcNow;
+            return await Collection<ArcFeatureLicensing>().Find(x => x.OrganizationId == organizationId && x.IsLicensed && (!x.HasExpiryDate || x.ExpiryDate > now)).ToListAsync();
+        }
+
+        public Task<MicroservicesConfig> GetMicroservicesConfig() =>
+            Collection<MicroservicesConfig>().Find(_ => true).FirstOrDefaultAsync();
+
+        public Task<ArcEtlConfiguration> GetEtlConfiguration() =>
+            Collection<ArcEtlConfiguration>().Find(_ => true).FirstOrDefaultAsync();
+
+        public Task<List<CountryInfo>> GetAllCountryInfo() => _arcBusinessRepository.GetAllCountryInfo();
+
+        #endregion
+
+        #region Client secrets
+
+        /// <summary>
+        /// Stores a client credential of the caller's organization with the given role and tags.
+        /// </summary>
+        public async Task<ClientSecretResponse> GenerateClientSecret(string clientId, string clientSecret, string role, string[] tags)
+        {
+            var context = _securityContextProvider.GetSecurityContext();
+            await Collection<ClientCredential>().InsertOneAsync(new ClientCredential
+            {
+                ItemId = clientId,
+                ClientSecret = clientSecret,
+                OrganizationId = context.OrganizationId,
+                Roles = new[] { role },
+                Tags = tags,
+                CreatedBy = context.UserId,
+                CreateDate = DateTime.UtcNow
+            });
+            return new ClientSecretResponse(true, "Client secret created") { ClientId = clientId, ClientSecret = clientSecret };
+        }
+
+        /// <summary>
+        /// Action true activates the client, false marks it inactive.
+        /// </summary>
+        public async Task<ActiveDeactiveClientSecretResponse> ActiveDeactiveClientSecret(ActiveDeactiveClientSecretCommand command)
+        {
+            var result = await Collection<ClientCredential>().UpdateOneAsync(x => x.ItemId == command.ClientId, Builders<ClientCredential>.Update.Set(x => x.IsMarkedToDelete, !command.Action));
+            return result.MatchedCount > 0
+                ? new ActiveDeactiveClientSecretResponse { Success = true, Message = command.Action ? "Client activated" : "Client deactivated" }
+                : new ActiveDeactiveClientSecretResponse { Success = false, Message = "Client not found" };
+        }
+
+        public async Task<ClientSecretResponse> DeleteClientSecret(string clientId)
+        {
+            var result = await Collection<ClientCredential>().DeleteOneAsync(x => x.ItemId == clientId);
+            return result.DeletedCount > 0 ? new ClientSecretResponse(true, "Client secret deleted") { ClientId = clientId } : new ClientSecretResponse(false, "Client not found");
+        }
+
+        #endregion
+
+        #region Leads
+
+        /// <summary>
+        /// The id of a lead with this email, in the caller's organization unless all organizations
+        /// are searched, or an empty string.
+        /// </summary>
+        public async Task<string> CheckIfTheLeadExistsWithEmail(string email, bool searchAllOrganizations)
+        {
+            var organizationId = _securityContextProvider.GetSecurityContext().OrganizationId;
+            var lead = await Collection<ArcLead>().Find(x => (searchAllOrganizations || x.OrganizationId == organizationId) && x.Emails.Any(e => e.Email == email)).FirstOrDefaultAsync();
+            return lead?.ItemId ?? string.Empty;
+        }
+
+        public async Task<string> CheckIfTorveraLeadExistsWithEmail(string email) =>
+            (await Collection<TorveraLead>().Find(x => x.Emails.Any(e => e.Email == email)).FirstOrDefaultAsync())?.ItemId ?? string.Empty;
+
+        public async Task<string> CheckIfTorveraLeadExistsWithPhone(string phone) =>
+            (await Collection<TorveraLead>().Find(x => x.PhoneNumbers.Any(p => p.Phone == phone)).FirstOrDefaultAsync())?.ItemId ?? string.Empty;
+
+        public async Task<string> CheckIfUnsubscribedDeletedTorveraLeadExistsWithEmail(string email) =>
+            (await Collection<TorveraUnsubscribedDeletedLead>().Find(x => x.Emails.Any(e => e.Email == email)).FirstOrDefaultAsync())?.ItemId ?? string.Empty;
+
+        public async Task<string> CheckIfUnsubscribedDeletedTorveraLeadExistsWithPhone(string phone) =>
+            (await Collection<TorveraUnsubscribedDeletedLead>().Find(x => x.PhoneNumbers.Any(p => p.Phone == phone)).FirstOrDefaultAsync())?.ItemId ?? string.Empty;
+
+        /// <summary>
+        /// Null when no customer has this id.
+        /// </summary>
+        public Task<TorveraLead> GetTorveraCustomer(string itemId) =>
+            Collection<TorveraLead>().Find(x => x.ItemId == itemId).FirstOrDefaultAsync();
+
+        public async Task<bool> UpsertTorveraCustomers(TorveraLead torveraLead) =>
+            (await Collection<TorveraLead>().ReplaceOneAsync(x => x.ItemId == torveraLead.ItemId, torveraLead, new ReplaceOptions { IsUpsert = true })).IsAcknowledged;
+
+        public async Task<bool> AddLabelToLeads(IList<string> leadIds, IList<string> tags) =>
+            (await Collection<ArcLead>().UpdateManyAsync(x => leadIds.Contains(x.ItemId), Builders<ArcLead>.Update.AddToSetEach(x => x.MetaTags, tags))).IsAcknowledged;
+
+        /// <summary>
+        /// Moves the leads into the deleted-leads collection, from where UndoDeletedLeads brings them
+        /// back.
+        /// </summary>
+        public Task<bool> DeleteTheLeads(IList<string> leadIds) => MoveLeads(leadIds, Collection<ArcLead>(), Collection<ArcLead>(nameof(ArcLead) + "sDeleted"));
+
+        public Task<bool> UndoDeletedLeads(IList<string> leadIds) => MoveLeads(leadIds, Collection<ArcLead>(nameof(ArcLead) + "sDeleted"), Collection<ArcLead>());
+
+        private static async Task<bool> MoveLeads(IList<string> leadIds, IMongoCollection<ArcLead> from, IMongoCollection<ArcLead> to)
+        {
+            var leads = await from.Find(x => leadIds.Contains(x.ItemId)).ToListAsync();
+            if (leads.Count == 0) return false;
+            await to.InsertManyAsync(leads);
+            await from.DeleteManyAsync(x => leadIds.Contains(x.ItemId));
+            return true;
+        }
+
+        /// <summary>
+        /// One page of the leads with timeline that match the campaign filter (MongoDB filter in
+        /// JSON), with the total count.
+        /// </summary>
+        public async Task<(IEnumerable<ArcLeadAndTimeLineProjected>, long)> RunCampaignFilterOnArcLeadAndTimeLine(RunCampaignFilterCommand command)
+        {
+            var collection = Collection<BsonDocument>("ArcLeadAndTimeLines");
+            var filter = (FilterDefinition<BsonDocument>)command.Filter;
+            var data = await collection.Find(filter).Skip(command.PageNumber * command.PageSize).Limit(command.PageSize)
+                .Project(Builders<BsonDocument>.Projection.As<ArcLeadAndTimeLineProjected>()).ToListAsync();
+            return (data, await collection.CountDocumentsAsync(filter));
+        }
+
+        /// <summary>
+        /// The distinct values of the property over the documents of the entity collection that
+        /// match the filter (MongoDB filter in JSON).
+        /// </summary>
+        public async Task<IEnumerable<object>> FindDisctinctPropertyValues(string filter, string entity, string propertyName)
+        {
+            var values = await (await Collection<BsonDocument>(entity).DistinctAsync<BsonValue>(propertyName, filter)).ToListAsync();
+            return values.Select(BsonTypeMapper.MapToDotNetValue);
+        }
+
+        #endregion
+
+        #region Workflow copy
+
+        private const string WorkflowInstances = nameof(WorkflowCopy.WorkflowInstence) + "s";
+        private const string WorkflowInstanceActivityLogs = nameof(WorkflowCopy.WorkflowInstanceActivityLog) + "s";
+
+        /// <summary>
+        /// Stores a copy of the workflow instance under the new instance id; false when the instance
+        /// does not exist.
+        /// </summary>
+        public async Task<bool> CopyWorkFlowEntity(SkipWorkFlowCommand command, SkipWorkFlowResponse skipWorkFlowResponse)
+        {
+            var collection = Collection<BsonDocument>(WorkflowInstances);
+            var instance = await collection.Find(Builders<BsonDocument>.Filter.Eq("_id", command.WorkFlowInstanceId)).FirstOrDefaultAsync();
+            if (instance == null) return false;
+            instance["_id"] = skipWorkFlowResponse.WorkFlowInstanceId;
+            await collection.InsertOneAsync(instance);
+            return true;
+        }
+
+        /// <summary>
+        /// Copies the email templates that the workflow instance's data context names under new ids
+        /// and returns the map from old to new id.
+        /// </summary>
+        public async Task<Dictionary<string, string>> CopyEmailTemplet(SkipWorkFlowCommand command, SkipWorkFlowResponse skipWorkFlowResponse)
+        {
+            var guidValues = new Dictionary<string, string>();
+            var instance = await Collection<WorkflowCopy.WorkflowInstence>(WorkflowInstances).Find(x => x.ItemId == command.WorkFlowInstanceId).FirstOrDefaultAsync();
+            var templateIds = instance?.DataContext?.Where(x => x.Value?.EntityName == "EmailTemplate").Select(x => x.Value.ItemId).Distinct().ToList() ?? new List<string>();
+            var templates = Collection<BsonDocument>("EmailTemplates");
+            foreach (var template in await templates.Find(Builders<BsonDocument>.Filter.In("_id", templateIds)).ToListAsync())
+            {
+                var newId = Guid.NewGuid().ToString();
+                guidValues[template["_id"].AsString] = newId;
+                template["_id"] = newId;
+                await templates.InsertOneAsync(template);
+            }
+            return guidValues;
+        }
+
+        /// <summary>
+        /// Copies the activity log of the workflow instance to the new instance, with the copied
+        /// template ids in place of the old ones.
+        /// </summary>
+        public async Task<SkipWorkFlowResponse> CopyWorkFlowLog(SkipWorkFlowCommand command, SkipWorkFlowResponse skipWorkFlowResponse, Dictionary<string, string> guidValues)
+        {
+            var collection = Collection<BsonDocument>(WorkflowInstanceActivityLogs);
+            foreach (var log in await collection.Find(Builders<BsonDocument>.Filter.Eq("WorkflowInstanceId", command.WorkFlowInstanceId)).ToListAsync())
+            {
+                var json = guidValues.Aggregate(log.ToJson(), (text, pair) => text.Replace(pair.Key, pair.Value));
+                var copy = BsonDocument.Parse(json);
+                copy["_id"] = Guid.NewGuid().ToString();
+                copy["WorkflowInstanceId"] = skipWorkFlowResponse.WorkFlowInstanceId;
+                await collection.InsertOneAsync(copy);
+            }
+            return skipWorkFlowResponse;
+        }
+
+        #endregion
+
+        #region Shared entities
+
+        public Task<BsonDocument> GetEntityById(string entityName, string entityId) =>
+            Collection<BsonDocument>(entityName + "s").Find(Builders<BsonDocument>.Filter.Eq("_id", entityId)).FirstOrDefaultAsync();
+
+        public Task<List<BsonDocument>> GetDocuments(string entityName, FilterDefinition<BsonDocument> filter) =>
+            Collection<BsonDocument>(entityName + "s").Find(filter).ToListAsync();
+
+        public Task<BulkWriteResult<BsonDocument>> BulkWriteDocuments(string entityName, List<WriteModel<BsonDocument>> writeModels) =>
+            Collection<BsonDocument>(entityName + "s").BulkWriteAsync(writeModels);
+
+        /// <summary>
+        /// The timeline entries of the entity that record a share ("Shared Organizations" in their
+        /// description).
+        /// </summary>
+        public Task<List<ArcTimeline>> GetSharedTimelines(string entityName, string timelineEntityName, string entityId) =>
+            Collection<ArcTimeline>(timelineEntityName + "s").Find(Builders<ArcTimeline>.Filter.Eq(x => x.EntityId, entityId)
+                & Builders<ArcTimeline>.Filter.Regex(x => x.EventDescription, new BsonRegularExpression("Shared Organizations"))).ToListAsync();
+
+        #endregion
+    }
+}

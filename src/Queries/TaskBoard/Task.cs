@@ -1,0 +1,9 @@
+namespace Dalsalix.Blocks.Business.Signature.Services.Queries.TaskBoard;
+
+/// <summary>
+/// A scheduled task as returned by ITaskBoardService.GetScheduledTasks.
+/// </summary>
+public class Task
+{
+    public string ItemId { get; set; }
+}

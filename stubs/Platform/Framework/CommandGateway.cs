@@ -1,0 +1,51 @@
+// Stand-in for the maker's framework library (DalsalixBlocks.Genesis.Framework): the host's command gateway in place of the message bus consumer.
+using System.Reflection;
+using Microsoft.AspNetCore.Builder;
+using Microsoft.AspNetCore.Http;
+using Microsoft.Extensions.DependencyInjection;
+using Newtonsoft.Json;
+
+namespace DalsalixBlocks.Genesis.Framework.Infrastructure;
+
+public static class CommandGatewayExtensions
+{
+    /// <summary>
+    /// POST /commands/{TypeName}, /queries/{TypeName}, /events/{TypeName}: the JSON body becomes the type of that simple name
+    /// among the assemblies' types, goes to its registered handler's HandleAsync, and the result is written back as JSON.
+    /// </summary>
+    public static void MapCommandGateway(this WebApplication app, params Assembly[] assemblies)
+    {
+        var types = assemblies.Distinct().SelectMany(a => a.GetTypes()).ToList();
+        Map(app, "commands", typeof(ICommandHandler<,>), types);
+        Map(app, "queries", typeof(IQueryHandler<,>), types);
+        Map(app, "events", typeof(IEventHandler<,>), types);
+    }
+
+    private static void Map(WebApplication app, string route, Type openGeneric, List<Type> types)
+    {
+        app.MapPost("/" + route + "/{typeName}", async (HttpContext context, string typeName) =>
+        {
+            var registry = context.RequestServices.GetService<HandlerRegistry>();
+            var handlerInterface = types.Where(t => t.Name == typeName).Select(t => registry?.Find(openGeneric, t)).FirstOrDefault(i => i != null);
+            if (handlerInterface == null)
+            {
+                context.Response.StatusCode = StatusCodes.Status404NotFound;
+                await context.Response.WriteAsync("Unknown " + route + " type: " + typeName);
+                return;
+            }
+            try
+            {
+                var body = await new StreamReader(context.Request.Body).ReadToEndAsync();
+                var message = JsonConvert.DeserializeObject(body, handlerInterface.GetGenericArguments()[0]);
+                var result = await HandlerRegistry.InvokeAsync(context.RequestServices, handlerInterface, message);
+                context.Response.ContentType = "application/json";
+                await context.Response.WriteAsync(JsonConvert.SerializeObject(result));
+            }
+            catch (Exception e)
+            {
+                context.Response.StatusCode = StatusCodes.Status500InternalServerError;
+                await context.Response.WriteAsync(e.Message);
+            }
+        });
+    }
+}
