@@ -143,7 +143,7 @@ public class SetSignatoriesCommandHandler : ICommandHandler<SetSignatoriesComman
 
     private async Task<string> EditLead(SetSignatoriesCommand command, ArcLead lead)
     {
-        var editResult = await _leadHelperService.EditLeadThroughLeadService(lead, command.Phone, command.FirstName, command.LastName, EventSources.ArcEsig);
+        await _leadHelperService.EditLeadThroughLeadService(lead, command.Phone, command.FirstName, command.LastName, EventSources.ArcEsig);
 
         return lead.ItemId ?? String.Empty;
     }

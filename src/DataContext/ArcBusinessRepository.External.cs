@@ -60,7 +60,7 @@ public partial class ArcBusinessRepository : IExternalRepository, IExternalIssue
     /// a configuration is created when the organization has none.
     /// </summary>
     public Task<ArcCampaignConfig> UpdateCampaignConfigFromEmailByOrganization(string organizationId, string email) =>
-        TenantCollection<ArcCampaignConfig>().FindOneAndUpdateAsync(x => x.OrganizationId == organizationId,
+        TenantCollection<ArcCampaignConfig>().FindOneAndUpdateAsync(Builders<ArcCampaignConfig>.Filter.Eq(x => x.OrganizationId, organizationId),
             Builders<ArcCampaignConfig>.Update.Set("FromEmail", email),
             new FindOneAndUpdateOptions<ArcCampaignConfig> { IsUpsert = true, ReturnDocument = ReturnDocument.After });
 

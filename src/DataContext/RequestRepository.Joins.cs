@@ -4,6 +4,7 @@ using MongoDB.Bson;
 using MongoDB.Driver;
 using Newtonsoft.Json;
 using Dalsalix.Arc.Entities.ArcETL;
+using Dalsalix.Arc.Entities.ArcLead;
 using Dalsalix.Blocks.Business.Signature.Services.Commands;
 using Dalsalix.Blocks.Business.Signature.Services.Commands.UAM;
 using Dalsalix.Blocks.Business.Signature.Services.Entities;
@@ -317,6 +318,12 @@ namespace Dalsalix.Blocks.Business.Signature.Services.DataContext
 
         public Task<MicroservicesConfig> GetMicroservicesConfig() =>
             Collection<MicroservicesConfig>().Find(_ => true).FirstOrDefaultAsync();
+
+        /// <summary>
+        /// Account deletion is enabled when the tenant's microservices configuration allows it.
+        /// </summary>
+        public async Task<bool> IsAccountDeletionEnabled() =>
+            (await GetMicroservicesConfig())?.IsAllowedToDeleteUserPermanently ?? false;
 
         public Task<ArcEtlConfiguration> GetEtlConfiguration() =>
             Collection<ArcEtlConfiguration>().Find(_ => true).FirstOrDefaultAsync();

@@ -84,6 +84,7 @@ namespace Dalsalix.Blocks.Business.Signature.Services.Repositories
         Task<List<ArcFeature>> GetArcFeatures(ArcFeatureCommand command = null);
         Task<IEnumerable<ArcFeatureLicensing>> GetLicensedArcFeatureLicensings();
         Task<MicroservicesConfig> GetMicroservicesConfig();
+        Task<bool> IsAccountDeletionEnabled();
         Task<ArcEtlConfiguration> GetEtlConfiguration();
         Task<List<CountryInfo>> GetAllCountryInfo();
 

@@ -15,3 +15,8 @@ public class GetNexusUserByEmailCommand
 public class CreateUserCommand
 {
 }
+
+public class User
+{
+    public string Email { get; set; }
+}

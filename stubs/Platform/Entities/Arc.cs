@@ -1,6 +1,8 @@
 // Stand-in for the maker's entity library (DalsalixBlocks.Entities.Series.Two.PrimaryEntities.Arc): written from the callers in src/.
+using MongoDB.Bson.Serialization.Attributes;
 using DalsalixBlocks.Entities.Series.Two.BaseEntity;
 using DalsalixBlocks.Entities.Series.Two.PrimaryEntities.UltimateCampaign;
+using DalsalixBlocks.Genesis.Framework.Infrastructure;
 using DalsalixBlocks.Genesis.Framework.PDS.Entity;
 
 namespace DalsalixBlocks.Entities.Series.Two.PrimaryEntities.Arc;
@@ -58,6 +60,7 @@ public class ArcLeadTimeLine : EntityBase, IArcLeadTimeLine
     public string LeadId { get; set; }
 }
 
+[BsonIgnoreExtraElements]
 public class Coversation
 {
     public DateTime DateTime { get; set; }
@@ -70,6 +73,7 @@ public class Coversation
     public string BodyText { get; set; }
 }
 
+[BsonIgnoreExtraElements]
 public class LeadEventSummary
 {
     public string ActionType { get; set; }
@@ -95,6 +99,7 @@ public class ArcCompany : EntityBase
     public List<EmailDetail> Emails { get; set; }
 }
 
+[BsonIgnoreExtraElements]
 public class OrganizationList
 {
     public string OrganizationId { get; set; }
@@ -128,6 +133,7 @@ public class ABTestCampaign : EntityBase
     public string SegmentationExternalInfo { get; set; }
 }
 
+[BsonIgnoreExtraElements]
 public class CampaignIds
 {
     public string ACampaignId { get; set; }
@@ -135,12 +141,14 @@ public class CampaignIds
     public string WinningCampaignId { get; set; }
 }
 
+[BsonIgnoreExtraElements]
 public class WinningMetric
 {
     public string Type { get; set; }
     public decimal? Value { get; set; }
 }
 
+[BsonIgnoreExtraElements]
 public class TestParameterDetails
 {
     public SubjectLines SubjectLines { get; set; }
@@ -148,23 +156,27 @@ public class TestParameterDetails
     public Contents Contents { get; set; }
 }
 
+[BsonIgnoreExtraElements]
 public class SubjectLines
 {
     public string BSubjectLine { get; set; }
 }
 
+[BsonIgnoreExtraElements]
 public class FromNames
 {
     public string AFromName { get; set; }
     public string BFromName { get; set; }
 }
 
+[BsonIgnoreExtraElements]
 public class Contents
 {
     public CampaignPublisherDetail AContent { get; set; }
     public CampaignPublisherDetail BContent { get; set; }
 }
 
+[BsonIgnoreExtraElements]
 public class CampaignMediaDetails
 {
     public string MediaId { get; set; }
@@ -177,18 +189,21 @@ public class CampaignMediaDetails
     public bool FooterRequired { get; set; }
 }
 
+[BsonIgnoreExtraElements]
 public class SegmentationCriteriaString
 {
     public string Type { get; set; }
     public string[] Value { get; set; }
 }
 
+[BsonIgnoreExtraElements]
 public class SegmentationCriteriaDateTime
 {
     public int Min { get; set; }
     public int Max { get; set; }
 }
 
+[BsonIgnoreExtraElements]
 public class Between
 {
     public int Min { get; set; }
@@ -207,12 +222,14 @@ public class CampaignSurveyForm : EntityBase
     public List<OptionResponses> OptionResponses { get; set; }
 }
 
+[BsonIgnoreExtraElements]
 public class OptionResponses
 {
     public string Name { get; set; }
     public List<OptionResponseCount> OptionResponsesCount { get; set; }
 }
 
+[BsonIgnoreExtraElements]
 public class OptionResponseCount
 {
     public string Value { get; set; }

@@ -1,4 +1,5 @@
 // Stand-in for the maker's entity library (DalsalixBlocks.Entities.Series.Two.PrimaryEntities.Arc.ArcMarketplace): written from the callers in src/.
+using MongoDB.Bson.Serialization.Attributes;
 using DalsalixBlocks.Genesis.Framework.PDS.Entity;
 
 namespace DalsalixBlocks.Entities.Series.Two.PrimaryEntities.Arc.ArcMarketplace;
@@ -37,6 +38,7 @@ public class MarketplacePackageDetail : EntityBase
     public List<ConsumptionDetail> ConsumptionDetails { get; set; }
 }
 
+[BsonIgnoreExtraElements]
 public class ConsumptionDetail
 {
     public string ItemId { get; set; }
@@ -50,6 +52,7 @@ public class ConsumptionDetail
     public List<FeatureDetail> FeatureDetails { get; set; }
 }
 
+[BsonIgnoreExtraElements]
 public class FeatureDetail
 {
     public string ItemId { get; set; }

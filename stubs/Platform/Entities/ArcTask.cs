@@ -1,4 +1,5 @@
 // Stand-in for the maker's entity library (DalsalixBlocks.Entities.Series.Two.PrimaryEntities.Arc.ArcTask): written from the callers in src/.
+using MongoDB.Bson.Serialization.Attributes;
 using DalsalixBlocks.Genesis.Framework.PDS.Entity;
 
 namespace DalsalixBlocks.Entities.Series.Two.PrimaryEntities.Arc.ArcTask;
@@ -19,6 +20,7 @@ public class ArcTaskConfig : EntityBase
     public List<ArcTaskList> BoardList { get; set; }
 }
 
+[BsonIgnoreExtraElements]
 public class ArcTaskList
 {
     public string ItemId { get; set; }

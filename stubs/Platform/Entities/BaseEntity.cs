@@ -1,6 +1,9 @@
 // Stand-in for the maker's entity library (DalsalixBlocks.Entities.Series.Two.BaseEntity): written from the callers in src/.
+using MongoDB.Bson.Serialization.Attributes;
+
 namespace DalsalixBlocks.Entities.Series.Two.BaseEntity;
 
+[BsonIgnoreExtraElements]
 public class BaseAddress
 {
     public string ItemId { get; set; }
@@ -13,38 +16,33 @@ public class BaseAddress
     public BaseCountry Country { get; set; }
 }
 
+[BsonIgnoreExtraElements]
 public class BaseCountry
 {
     public string Name { get; set; }
     public string ShortCode { get; set; }
 }
 
+[BsonIgnoreExtraElements]
 public class BaseNationality
 {
     public string Name { get; set; }
     public BaseCountry Country { get; set; }
 }
 
+[BsonIgnoreExtraElements]
 public class BaseUrl
 {
     public string Name { get; set; }
     public string Link { get; set; }
 }
 
+[BsonIgnoreExtraElements]
 public class BaseImage
 {
 }
 
-public class EmailDetail
-{
-    public string Email { get; set; }
-}
-
-public class PhoneDetail
-{
-    public string Phone { get; set; }
-}
-
+[BsonIgnoreExtraElements]
 public class BaseFamilyMember
 {
 }

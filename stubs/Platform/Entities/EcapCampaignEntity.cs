@@ -1,8 +1,10 @@
 // Stand-in for the maker's entity library (Dalsalix.Ecap.Campaign.Service.Entity): written from the callers in src/.
+using MongoDB.Bson.Serialization.Attributes;
 using DalsalixBlocks.Genesis.Framework.PDS.Entity;
 
 namespace Dalsalix.Ecap.Campaign.Service.Entity;
 
+[BsonIgnoreExtraElements]
 public class AnalyticsDetails
 {
     public int EmailSent { get; set; }
@@ -21,6 +23,7 @@ public class AnalyticsDetails
     public int SyntaxErrors { get; set; }
 }
 
+[BsonIgnoreExtraElements]
 public class AnalyticsSummary
 {
     public int EmailSent { get; set; }
@@ -47,25 +50,30 @@ public class ArcCampaignAnalytics : EntityBase
     public AnalyticsSummary AnalyticsSummary { get; set; }
 }
 
+[BsonIgnoreExtraElements]
 public class CampaignAnalyticsDomainWise
 {
 }
 
+[BsonIgnoreExtraElements]
 public class CampaignAnalyticsLocationWise
 {
 }
 
+[BsonIgnoreExtraElements]
 public class CampaignAnalyticsLeadWise
 {
     public List<OpenerEmail> OpenerEmails { get; set; }
 }
 
+[BsonIgnoreExtraElements]
 public class OpenerEmail
 {
     public string Email { get; set; }
     public List<string> OpenedTime { get; set; }
 }
 
+[BsonIgnoreExtraElements]
 public class LeadEvent
 {
     public string ActionType { get; set; }

@@ -1,7 +1,9 @@
 // Stand-in for the maker's entity library (DalsalixBlocks.Entities.Series.Two.PrimaryEntities.Torvera): written from the callers in src/.
+using MongoDB.Bson.Serialization.Attributes;
 using DalsalixBlocks.Entities.Series.Two.BaseEntity;
 using DalsalixBlocks.Entities.Series.Two.BaseEntity.Extended;
 using DalsalixBlocks.Entities.Series.Two.PrimaryEntities.Arc;
+using DalsalixBlocks.Genesis.Framework.Infrastructure;
 using DalsalixBlocks.Genesis.Framework.PDS.Entity;
 
 namespace DalsalixBlocks.Entities.Series.Two.PrimaryEntities.Torvera;
@@ -54,6 +56,7 @@ public class TorveraLead : EntityBase
     public List<TorveraEvent> Events { get; set; }
 }
 
+[BsonIgnoreExtraElements]
 public class TorveraEvent
 {
     public string ItemId { get; set; }

@@ -1,4 +1,5 @@
 // Stand-in for the maker's entity library (DalsalixBlocks.Entities.Series.Two.PrimaryEntities.UltimateCampaign): written from the callers in src/.
+using MongoDB.Bson.Serialization.Attributes;
 using DalsalixBlocks.Entities.Series.Two.PrimaryEntities.Arc;
 using DalsalixBlocks.Genesis.Framework.PDS.Entity;
 
@@ -32,6 +33,7 @@ public class ArcCampaign : EntityBase
     public string CronExpression { get; set; }
 }
 
+[BsonIgnoreExtraElements]
 public class ArcCampaignSchedule
 {
     public DateTime ScheduleDate { get; set; }
@@ -42,6 +44,7 @@ public class ArcCampaignSchedule
     public string CronExpression { get; set; }
 }
 
+[BsonIgnoreExtraElements]
 public class CampaignScheduleDate
 {
     public int Day { get; set; }
@@ -49,6 +52,7 @@ public class CampaignScheduleDate
     public int Year { get; set; }
 }
 
+[BsonIgnoreExtraElements]
 public class CampaignScheduleTime
 {
     public int Hour { get; set; }
@@ -57,12 +61,14 @@ public class CampaignScheduleTime
     public string TimeZone { get; set; }
 }
 
+[BsonIgnoreExtraElements]
 public class CampaignPublisherDetail
 {
     public string ItemId { get; set; }
     public string TemplateId { get; set; }
 }
 
+[BsonIgnoreExtraElements]
 public class CustomerGroupFilter
 {
     public string ItemId { get; set; }

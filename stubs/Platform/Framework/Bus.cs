@@ -15,6 +15,7 @@ namespace DalsalixBlocks.Genesis.Framework.Bus.Contracts.Event
     public class BlocksEvent
     {
         public string TenantId { get; set; }
+        public string UserId { get; set; }
         public AuthData AuthData { get; set; }
     }
 }

@@ -1,4 +1,5 @@
 // Stand-in for the maker's framework library (DalsalixBlocks.Genesis.Framework): the host's command gateway in place of the message bus consumer.
+using System.ComponentModel.DataAnnotations;
 using System.Reflection;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Http;
@@ -37,6 +38,15 @@ public static class CommandGatewayExtensions
             {
                 var body = await new StreamReader(context.Request.Body).ReadToEndAsync();
                 var message = JsonConvert.DeserializeObject(body, handlerInterface.GetGenericArguments()[0]);
+                // The bus consumer checks the message's validation attributes before its handler runs.
+                var invalid = new List<ValidationResult>();
+                if (message != null && !Validator.TryValidateObject(message, new ValidationContext(message), invalid, true))
+                {
+                    context.Response.StatusCode = StatusCodes.Status400BadRequest;
+                    context.Response.ContentType = "application/json";
+                    await context.Response.WriteAsync(JsonConvert.SerializeObject(invalid.Select(r => new { r.MemberNames, r.ErrorMessage })));
+                    return;
+                }
                 var result = await HandlerRegistry.InvokeAsync(context.RequestServices, handlerInterface, message);
                 context.Response.ContentType = "application/json";
                 await context.Response.WriteAsync(JsonConvert.SerializeObject(result));
