@@ -65,15 +65,15 @@ namespace Dalsalix.Blocks.Business.Signature.Services.CommandHandlers.Marketplac
                     // The token is issued for the plan's creator with admin roles for the plan's
                     // organization, so the licensing call runs with that organization's rights.
                     var accessToken = await GetToken(expiredMarketplacePlan.CreatedBy, expiredMarketplacePlan.OrganizationIdentity);
-                    var licensingSpecification = await _iLicensingServiceClient.GetLicensingSpecifications(new Arc.Licensing.Management.Contracts.GetLicensingSpecificationsCommand
+                    var licensingSpecification = await _iLicensingServiceClient.GetLicensingSpecifications(new global::Arc.Licensing.Management.Contracts.GetLicensingSpecificationsCommand
                     {
                         FeatureIds = featureIds,
                         OrganizationId = expiredMarketplacePlan.OrganizationIdentity
                     }, accessToken);
-                    var arcFeatureLicensings = new List<Arc.Licensing.Management.Contracts.ArcFeatureLicensing>();
+                    var arcFeatureLicensings = new List<global::Arc.Licensing.Management.Contracts.ArcFeatureLicensing>();
                     foreach (var subscription in licensingSpecification)
                     {
-                        arcFeatureLicensings.Add(new Arc.Licensing.Management.Contracts.ArcFeatureLicensing
+                        arcFeatureLicensings.Add(new global::Arc.Licensing.Management.Contracts.ArcFeatureLicensing
                         {
                             AllowedRoleIds = new List<string>(),
                             AllowedUserIds = new List<string>(),
