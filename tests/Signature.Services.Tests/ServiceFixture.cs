@@ -34,7 +34,8 @@ public sealed class ServiceFixture : WebApplicationFactory<Program>
             request.Headers.Add("X-Security-Context", JsonConvert.SerializeObject(securityContext));
         var response = await CreateClient().SendAsync(request);
         var text = await response.Content.ReadAsStringAsync();
-        return ((int)response.StatusCode, string.IsNullOrEmpty(text) ? null : JToken.Parse(text));
+        try { return ((int)response.StatusCode, string.IsNullOrEmpty(text) ? null : JToken.Parse(text)); }
+        catch (JsonReaderException) { return ((int)response.StatusCode, new JValue(text)); }
     }
 
     protected override void Dispose(bool disposing)
