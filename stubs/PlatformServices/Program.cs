@@ -61,7 +61,8 @@ app.Map("{**path}", async (HttpContext context) =>
     await context.Response.WriteAsync(JsonSerializer.Serialize(answer.Body));
 });
 
-app.Run(builder.Configuration["urls"] ?? "http://127.0.0.1:5090");
+if (builder.Configuration["urls"] == null) app.Urls.Add("http://127.0.0.1:5090");
+app.Run();
 
 static (int, object) Unknown(string path)
 {

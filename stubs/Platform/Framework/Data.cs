@@ -21,7 +21,10 @@ public class BlocksMongoDbDataContextProvider : IBlocksMongoDbDataContextProvide
 
     public BlocksMongoDbDataContextProvider(IConfiguration configuration, ISecurityContextProvider securityContextProvider)
     {
-        _client = new MongoClient(configuration["MongoDb:ConnectionString"] ?? "mongodb://127.0.0.1:27027");
+        // The service's queries are written for the driver's first LINQ provider (positional [-1], ElemMatch over Contains).
+        var settings = MongoClientSettings.FromConnectionString(configuration["MongoDb:ConnectionString"] ?? "mongodb://127.0.0.1:27027");
+        settings.LinqProvider = MongoDB.Driver.Linq.LinqProvider.V2;
+        _client = new MongoClient(settings);
         _securityContextProvider = securityContextProvider;
     }
 
