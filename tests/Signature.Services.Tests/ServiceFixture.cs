@@ -1,4 +1,6 @@
-using System.Net.Http.Headers;
+using System.Diagnostics;
+using System.Net;
+using System.Net.Sockets;
 using System.Text;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Mvc.Testing;
@@ -10,17 +12,64 @@ using Xunit;
 
 namespace Signature.Services.Tests;
 
-/// <summary>The service as Program builds it, against MongoServer started in process.</summary>
+/// <summary>
+/// The service as Program builds it, against MongoServer started in process and the
+/// platform-services stand-in started as a child process, both on free ports.
+/// </summary>
 public sealed class ServiceFixture : WebApplicationFactory<Program>
 {
     public MongoWireServer Mongo { get; } = new MongoWireServer();
 
-    public ServiceFixture() => Mongo.Start(0);
+    private readonly Process _platformServices;
+    private readonly StringBuilder _platformServicesLog = new();
+
+    /// <summary>The platform-services stand-in's log so far: one line a request, "METHOD path body".</summary>
+    public string PlatformServicesLog { get { lock (_platformServicesLog) return _platformServicesLog.ToString(); } }
+
+    public string PlatformServicesUrl { get; }
+
+    public ServiceFixture()
+    {
+        Mongo.Start(0);
+        var listener = new TcpListener(IPAddress.Loopback, 0);
+        listener.Start();
+        PlatformServicesUrl = $"http://127.0.0.1:{((IPEndPoint)listener.LocalEndpoint).Port}";
+        listener.Stop();
+        // Built beside the tests: in the project's own bin/ folder, or under the same artifacts path.
+        var dll = new[]
+        {
+            Path.Combine(AppContext.BaseDirectory, "../../../../../stubs/PlatformServices/bin/Debug/net10.0/PlatformServices.dll"),
+            Path.Combine(AppContext.BaseDirectory, "../../PlatformServices/debug/PlatformServices.dll"),
+        }.First(File.Exists);
+        _platformServices = Process.Start(new ProcessStartInfo("dotnet", $"\"{dll}\" --urls {PlatformServicesUrl}")
+        {
+            RedirectStandardOutput = true,
+            UseShellExecute = false,
+        })!;
+        var started = new TaskCompletionSource();
+        _platformServices.OutputDataReceived += (_, e) =>
+        {
+            if (e.Data == null) return;
+            lock (_platformServicesLog) _platformServicesLog.AppendLine(e.Data);
+            if (e.Data.Contains("Application started")) started.TrySetResult();
+        };
+        _platformServices.BeginOutputReadLine();
+        started.Task.Wait(TimeSpan.FromSeconds(30));
+    }
 
     protected override void ConfigureWebHost(IWebHostBuilder builder) =>
         builder.ConfigureAppConfiguration((_, config) => config.AddInMemoryCollection(new Dictionary<string, string>
         {
             ["MongoDb:ConnectionString"] = $"mongodb://127.0.0.1:{Mongo.Port}",
+            ["Microservice_Base_Url"] = PlatformServicesUrl,
+            ["MsIdentity"] = PlatformServicesUrl + "/",
+            ["UamUrl"] = PlatformServicesUrl + "/",
+            ["ArcService"] = PlatformServicesUrl,
+            ["WorkflowBaseUrl"] = PlatformServicesUrl,
+            ["PriveTecBaseUrl"] = PlatformServicesUrl,
+            ["MailServiceBaseUrl"] = PlatformServicesUrl,
+            ["UserAccessManagementServiceBaseUri"] = PlatformServicesUrl,
+            ["ApiConfiguration:LeadServiceUrl"] = PlatformServicesUrl + "/api/lead-service/Contacts",
         }));
 
     /// <summary>POSTs the body to the gateway: kind is commands, queries or events.</summary>
@@ -42,6 +91,7 @@ public sealed class ServiceFixture : WebApplicationFactory<Program>
     {
         base.Dispose(disposing);
         Mongo.Dispose();
+        if (!_platformServices.HasExited) _platformServices.Kill(true);
     }
 }
 
