@@ -36,7 +36,7 @@ namespace Dalsalix.Blocks.Business.Signature.Services.CommandHandlers
         public async Task<CommandResponse> HandleAsync(EntityShareCommand command)
         {
             _logger.LogInformation($"{MethodBase.GetCurrentMethod().DeclaringType.FullName} - {MethodBase.GetCurrentMethod().Name} - Time {DateTime.Now} -For Command - {JsonConvert.SerializeObject(command)}");
-            var validationResponse = _entityShareCommandValidator.Validate(command);
+            var validationResponse = await _entityShareCommandValidator.ValidateAsync(command);
             if (!validationResponse.IsValid)
             {
                 return new CommandResponse(validationResponse);

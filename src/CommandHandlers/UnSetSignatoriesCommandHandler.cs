@@ -29,7 +29,7 @@ public class UnSetSignatoriesCommandHandler : ICommandHandler<UnSetSignatoriesCo
     public async Task<UnSetSignatoriesRespose> HandleAsync(UnSetSignatoriesCommand command)
     {
         _logger.LogInformation($"{MethodBase.GetCurrentMethod()?.DeclaringType?.FullName} - {MethodBase.GetCurrentMethod()?.Name} - Time {DateTime.Now} -For Command - {JsonConvert.SerializeObject(command)}");
-        var validationResult = _unSetSignatoriesValidator.Validate(command);
+        var validationResult = await _unSetSignatoriesValidator.ValidateAsync(command);
         if (!validationResult.IsValid)
         {
             return new UnSetSignatoriesRespose() { Success = false };

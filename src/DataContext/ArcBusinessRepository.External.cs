@@ -61,7 +61,7 @@ public partial class ArcBusinessRepository : IExternalRepository, IExternalIssue
     /// </summary>
     public Task<ArcCampaignConfig> UpdateCampaignConfigFromEmailByOrganization(string organizationId, string email) =>
         TenantCollection<ArcCampaignConfig>().FindOneAndUpdateAsync(Builders<ArcCampaignConfig>.Filter.Eq(x => x.OrganizationId, organizationId),
-            Builders<ArcCampaignConfig>.Update.Set("FromEmail", email),
+            Builders<ArcCampaignConfig>.Update.Set("FromEmail", email).SetOnInsert(x => x.ItemId, Guid.NewGuid().ToString()),
             new FindOneAndUpdateOptions<ArcCampaignConfig> { IsUpsert = true, ReturnDocument = ReturnDocument.After });
 
     public Task<TorveraLead> GetTorveraLeadByEmail(string email) =>

@@ -2,8 +2,9 @@
 // Paths that src/ calls (base url + version as the callers join them; matched here on the path's end, so any base or version reaches them):
 //   POST {MsIdentity}identity/token, {Microservice_Base_Url}/{Identity_Version}/identity/token  (form; IdentityHelperService, InitiateEsignetureCommandHandler,
 //        CcwFairParticipateCommandHandler, ExternalUILMCommandHandler) -> { access_token, refresh_token }: an unsigned JWT with user_id, user_name, organization_id;
-//        grant_type client_credentials names client_id, exchange_token carries the claims of jwt_token, switch_organization those of refresh_token with organization_id.
+//        grant_type client_credentials names client_id (also as email, which CcwFairParticipateCommandHandler reads), exchange_token carries the claims of jwt_token, switch_organization those of refresh_token with organization_id.
 //   POST {Microservice_Base_Url}/{StorageServiceBaseUrl_Version}/StorageService/StorageCommand/CloneFiles  { FileIds } -> [ { OldFileId, NewFileId } ]
+//   POST {Microservice_Base_Url}/{StorageServiceBaseUrl_Version}/StorageService/StorageQuery/GetFiles  { ItemIds } -> [ { ItemId, Name, Url } ] (Url: a path here, any other path answers {})
 //   POST {Microservice_Base_Url}/{CampaignService}/Campaign/Campaign/MakeCampaign -> CommandResponse (valid)
 //   POST {Microservice_Base_Url}/{CampaignService}/Campaign/Campaign/SendScheduledCampaign -> { ExecutionStatus: true }
 //   POST {UamUrl}UserAccessManagement/SecurityCommand/ResendActivationEmail,
@@ -28,7 +29,7 @@ var builder = WebApplication.CreateBuilder(args);
 builder.Logging.AddFilter("Microsoft.AspNetCore", LogLevel.Warning);
 var app = builder.Build();
 var web = new JsonSerializerOptions(JsonSerializerDefaults.Web);
-var valid = new { StatusCode = 0, ErrorMessages = Array.Empty<string>(), Errors = new { Errors = Array.Empty<object>() } };
+var valid = new { StatusCode = 0, HttpStatusCode = 0, ErrorMessages = Array.Empty<string>(), Errors = new { Errors = Array.Empty<object>() } };
 
 app.Map("{**path}", async (HttpContext context) =>
 {
@@ -41,6 +42,9 @@ app.Map("{**path}", async (HttpContext context) =>
         _ when path.EndsWith("/StorageService/StorageCommand/CloneFiles") => (200,
             (JsonSerializer.Deserialize<FileIdsBody>(body, web)?.FileIds ?? [])
                 .Select(id => new { OldFileId = id, NewFileId = Guid.NewGuid().ToString() })),
+        _ when path.EndsWith("/StorageService/StorageQuery/GetFiles") => (200,
+            (JsonSerializer.Deserialize<ItemIdsBody>(body, web)?.ItemIds ?? [])
+                .Select(id => new { ItemId = id, Name = id + ".xlsx", Url = $"{context.Request.Scheme}://{context.Request.Host}/StorageService/Files/{id}" })),
         _ when path.EndsWith("/Campaign/Campaign/MakeCampaign") => (200, valid),
         _ when path.EndsWith("/Campaign/Campaign/SendScheduledCampaign") => (200, new { ExecutionStatus = true }),
         _ when path.Contains("/UserAccessManagement/SecurityCommand/") => (200, valid),
@@ -78,7 +82,7 @@ static (int, object) Token(Dictionary<string, Microsoft.Extensions.Primitives.St
     string Field(string key) => form.TryGetValue(key, out var value) ? value.ToString() : null;
     var claims = Field("grant_type") switch
     {
-        "client_credentials" => new JsonObject { ["client_id"] = Field("client_id"), ["user_id"] = Field("client_id"), ["user_name"] = Field("client_id") },
+        "client_credentials" => new JsonObject { ["client_id"] = Field("client_id"), ["user_id"] = Field("client_id"), ["user_name"] = Field("client_id"), ["email"] = Field("client_id") },
         "exchange_token" => Claims(Field("jwt_token")),
         "switch_organization" => Claims(Field("refresh_token")),
         _ => null
@@ -101,3 +105,4 @@ static JsonObject Claims(string jwt)
 }
 
 record FileIdsBody(string[] FileIds);
+record ItemIdsBody(string[] ItemIds);

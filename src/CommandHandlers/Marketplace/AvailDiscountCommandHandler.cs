@@ -50,7 +50,7 @@ namespace Dalsalix.Blocks.Business.Signature.Services.CommandHandlers.Marketplac
         {
             _logger.LogInformation($"{System.Reflection.MethodBase.GetCurrentMethod().DeclaringType.FullName} - {System.Reflection.MethodBase.GetCurrentMethod().Name} - Time {DateTime.Now} - For Command - {JsonConvert.SerializeObject(command)} - Entered");
 
-            ValidationResult result = _validator.Validate(command);
+            ValidationResult result = await _validator.ValidateAsync(command);
 
             // Validation runs before any repository access, so an invalid command never reaches
             // the lookup or the provider.

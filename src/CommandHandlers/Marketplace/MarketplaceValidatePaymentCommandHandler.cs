@@ -57,7 +57,7 @@ namespace Dalsalix.Blocks.Business.Signature.Services.CommandHandlers.Marketplac
             _logger.LogInformation($"{System.Reflection.MethodBase.GetCurrentMethod()?.DeclaringType?.FullName} - {System.Reflection.MethodBase.GetCurrentMethod()?.Name} - Time {DateTime.Now} -For Command - {JsonSerializer.Serialize(command)}");
             try
             {
-                var validation = _validator.Validate(command);
+                var validation = await _validator.ValidateAsync(command);
                 if (!validation.IsValid)
                     return MarketplaceCustomResponse.Build()
                             .WithErrors(validation.Errors.Select(x => new ErrorSpecification { PropertyName = x.PropertyName, ErrorMessage = x.ErrorMessage }).ToArray())

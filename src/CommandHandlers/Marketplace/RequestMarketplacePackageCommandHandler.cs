@@ -59,7 +59,7 @@ namespace Dalsalix.Blocks.Business.Signature.Services.CommandHandlers.Marketplac
             _logger.LogInformation($"{MethodBase.GetCurrentMethod().DeclaringType.FullName} - {MethodBase.GetCurrentMethod().Name} - Time {DateTime.Now} -For Command - {JsonConvert.SerializeObject(command)}");
             try
             {
-                var validationResult = _validator.Validate(command);
+                var validationResult = await _validator.ValidateAsync(command);
                 // Validation errors are returned per property with a 400, before anything is
                 // written.
                 if (!validationResult.IsValid)

@@ -76,6 +76,7 @@ namespace Dalsalix.Blocks.Business.Signature.Services.CommandHandlers.Marketplac
                 packageDetail.Region = command.Region;
                 packageDetail.AppName = command.AppName;
                 packageDetail.FeatureId = command.FeatureId;
+                packageDetail.MainFeatureId = command.MainFeatureId;
             }
             else
             {
@@ -97,7 +98,8 @@ namespace Dalsalix.Blocks.Business.Signature.Services.CommandHandlers.Marketplac
                     MetaTags = command.MetaTags,
                     Region = command.Region,
                     AppName = command.AppName,
-                    FeatureId = command.FeatureId
+                    FeatureId = command.FeatureId,
+                    MainFeatureId = command.MainFeatureId
                 };
 
             }

@@ -51,7 +51,7 @@ namespace Dalsalix.Blocks.Business.Signature.Services.CommandHandlers.Marketplac
             _logger.LogInformation(
                 $"{MethodBase.GetCurrentMethod()?.DeclaringType?.FullName} - {MethodBase.GetCurrentMethod()?.Name} - Time {DateTime.Now} - For Command - {JsonConvert.SerializeObject(command)} - Entered");
 
-            var validationResult = _validator.Validate(command);
+            var validationResult = await _validator.ValidateAsync(command);
             if (!validationResult.IsValid)
             {
                 // Joins all validation messages into one log line; the trim drops any trailing

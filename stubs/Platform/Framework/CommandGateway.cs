@@ -17,6 +17,8 @@ public static class CommandGatewayExtensions
     public static void MapCommandGateway(this WebApplication app, params Assembly[] assemblies)
     {
         var types = assemblies.Distinct().SelectMany(a => a.GetTypes()).ToList();
+        // Messages of the maker's libraries handled here (e.g. EntityShareCommand) are found through the handlers' interfaces.
+        types.AddRange(types.SelectMany(t => t.GetInterfaces()).Where(i => i.IsGenericType).Select(i => i.GetGenericArguments()[0]).Distinct().Except(types).ToList());
         Map(app, "commands", typeof(ICommandHandler<,>), types);
         Map(app, "queries", typeof(IQueryHandler<,>), types);
         Map(app, "events", typeof(IEventHandler<,>), types);

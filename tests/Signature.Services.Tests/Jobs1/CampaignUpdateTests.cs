@@ -1,0 +1,57 @@
+using MongoDB.Bson;
+using MongoDB.Driver;
+using Xunit;
+
+namespace Signature.Services.Tests.Jobs1;
+
+[Collection("service")]
+public class CampaignUpdateTests : Jobs1Base
+{
+    public CampaignUpdateTests(ServiceFixture service) : base(service) { }
+
+    [Fact]
+    public async Task CampaignUpdate_replaces_the_analytics_summary_of_the_campaign()
+    {
+        var campaignId = Guid.NewGuid().ToString();
+        await Coll("ArcCampaignAnalyticss").InsertOneAsync(new BsonDocument { { "_id", campaignId }, { "CampaignId", campaignId } });
+
+        var (status, body) = await Send("CampaignUpdateCommand", new { CampaignId = campaignId, AnalyticsDetails = new { EmailSent = 7, OpenTotal = 3, ReportingTime = "now" } });
+
+        Assert.Equal(200, status);
+        Assert.True((bool)body);
+        var summary = (await Coll("ArcCampaignAnalyticss").Find(new BsonDocument("_id", campaignId)).SingleAsync())["AnalyticsSummary"];
+        Assert.Equal(7, summary["EmailSent"].AsInt32);
+        Assert.Equal(3, summary["OpenTotal"].AsInt32);
+    }
+
+    [Fact]
+    public async Task CampaignLeadUpdate_records_one_open_event_on_the_leads_with_the_opener_email()
+    {
+        var campaignId = Guid.NewGuid().ToString();
+        var leadId = Guid.NewGuid().ToString();
+        await Coll("ArcCampaignAnalyticss").InsertOneAsync(new BsonDocument { { "_id", Guid.NewGuid().ToString() }, { "CampaignId", campaignId }, { "OrganizationId", Org } });
+        await Coll("ArcLeads").InsertOneAsync(new BsonDocument { { "_id", leadId }, { "OrganizationId", Org }, { "Emails", new BsonArray { new BsonDocument("Email", "o@127.0.0.1") } }, { "LeadEventSummaries", new BsonArray() } });
+
+        var (status, body) = await Send("CampaignLeadUpdateCommand", new
+        {
+            CampaignId = campaignId,
+            CampaignAnalyticsLeadWise = new { OpenerEmails = new[] { new { Email = "o@127.0.0.1", OpenedTime = new[] { "2024-01-02T03:04:05Z" } } } }
+        });
+
+        Assert.Equal(200, status);
+        Assert.False((bool)body); // the saves run unawaited; the job always answers false
+        BsonValue events = null;
+        for (var i = 0; i < 50 && (events == null || events.AsBsonArray.Count == 0); i++, await Task.Delay(100))
+            events = (await Coll("ArcLeads").Find(new BsonDocument("_id", leadId)).SingleAsync())["LeadEventSummaries"];
+        var opened = Assert.Single(events.AsBsonArray);
+        Assert.Equal("CampaignOpened", opened["ActionType"].AsString);
+        Assert.Equal(campaignId, opened["CampaignId"].AsString);
+    }
+
+    [Fact]
+    public async Task CampaignDomain_and_location_updates_are_accepted()
+    {
+        Assert.True((bool)(await Send("CampaignDomainUpdateCommand", new { CampaignId = "c", CampaignAnalyticsDomainWise = new { } })).Body);
+        Assert.True((bool)(await Send("CampaignLocationUpdateCommand", new { CampaignId = "c", CampaignAnalyticsLocationWise = new { } })).Body);
+    }
+}

@@ -1,0 +1,54 @@
+using MongoDB.Bson;
+using MongoDB.Driver;
+using Xunit;
+
+namespace Signature.Services.Tests.Uam;
+
+[Collection("service")]
+public class UserTests : UamBase
+{
+    public UserTests(ServiceFixture service) : base(service) { }
+
+    [Fact]
+    public async Task CreateUser_has_UAM_create_the_user_then_joins_it_to_the_organization()
+    {
+        var id = Guid.NewGuid().ToString();
+        // The person as the user access management service would have stored it.
+        await Coll("Persons").InsertOneAsync(new BsonDocument { { "_id", Guid.NewGuid().ToString() }, { "CreatedBy", id }, { "Email", "new.user@127.0.0.1" } });
+
+        var (status, body) = await Send("CreateUserCommand", new { ItemId = id, Email = "New.User@127.0.0.1", FirstName = "New", Roles = new[] { "companyadmin", "admin_" + Org }, PersonInfo = new { } });
+
+        Assert.True(status == 200, body?.ToString());
+        Assert.True((bool)body["Errors"]["IsValid"]);
+        Assert.Contains("/UserAccessManagement/SecurityCommand/CreateUser {", Service.PlatformServicesLog);
+        var membership = (await One("Persons", "CreatedBy", id))["OrganizationList"][0];
+        Assert.Equal(Org, membership["OrganizationId"].AsString);
+        Assert.Equal("companyadmin", membership["Role"].AsString);
+        var adminMap = await Coll("UserRoleMaps").Find(new BsonDocument { { "UserId", id }, { "RoleName", "admin_" + Org } }).SingleAsync();
+        Assert.Equal(new BsonArray { Org }, adminMap["Tags"]);
+    }
+
+    [Fact]
+    public async Task CreateUser_is_refused_without_an_organization_in_the_callers_context()
+    {
+        var (_, body) = await Service.Send("commands", "CreateUserCommand", new { ItemId = "x", Email = "x@127.0.0.1", Roles = new string[0], PersonInfo = new { } }, new { TenantId = Tenant, UserId });
+
+        Assert.Equal("Without organizationId you are not allowed to create user.", (string)body["Errors"]["Errors"][0]["ErrorMessage"]);
+    }
+
+    [Fact]
+    public async Task CreateUser_of_an_existing_email_updates_its_roles_in_the_organization()
+    {
+        var id = await SeedUser("known@127.0.0.1", "appuser", "user_other");
+
+        var (status, body) = await Send("CreateUserCommand", new { ItemId = id, Email = "known@127.0.0.1", Roles = new[] { "user_" + Org, "companyuser" }, PersonInfo = new { } });
+
+        Assert.True(status == 200, body?.ToString());
+        Assert.True((bool)body["Errors"]["IsValid"]);
+        var expected = new BsonArray { "appuser", "user_other", "user_" + Org, "companyuser" };
+        Assert.Equal(expected, (await One("Users", "_id", id))["Roles"]);
+        Assert.Equal(expected, (await One("Persons", "CreatedBy", id))["Roles"]);
+        var userMap = await Coll("UserRoleMaps").Find(new BsonDocument { { "UserId", id }, { "RoleName", "user_" + Org } }).SingleAsync();
+        Assert.Contains(Org, userMap["Tags"].AsBsonArray.Select(x => x.AsString));
+    }
+}
