@@ -26,9 +26,11 @@ public interface IEventHandler<TEvent, TResponse>
     Task<TResponse> HandleAsync(TEvent @event);
 }
 
-public enum CommandStatusEnum
+/// <summary>The values of CommandResponse.StatusCode; callers compare it with these and with plain 0.</summary>
+public static class CommandStatusEnum
 {
-    Success = 0
+    public const int Success = 0;
+    public const int Failed = 1;
 }
 
 public class CommandResponse
@@ -45,7 +47,14 @@ public class CommandResponse
 
     public ValidationResult Errors { get; set; }
     public HttpStatusCode HttpStatusCode { get; set; } = HttpStatusCode.OK;
-    public CommandStatusEnum StatusCode { get; set; }
+    private int? _statusCode;
+
+    /// <summary>Failed while the response carries errors, unless a status was set.</summary>
+    public int StatusCode
+    {
+        get => _statusCode ?? (Errors?.IsValid == false ? CommandStatusEnum.Failed : CommandStatusEnum.Success);
+        set => _statusCode = value;
+    }
     public string ExternalError { get; set; }
     public string RequestUri { get; set; }
 

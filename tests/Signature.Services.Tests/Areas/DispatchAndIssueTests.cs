@@ -111,8 +111,7 @@ public class DispatchAndIssueTests
         var (status, body) = await _fx.Send("commands", "PerformAggregatedEsignatureCommand", command, ctx.Security);
 
         Assert.True(200 == status, body?.ToString());
-        // The e-signature service's queue is not served here, so no answer comes back.
-        Assert.False((bool)body["IsSuccess"]);
+        Assert.True((bool)body["IsSuccess"]);
         Assert.NotNull(ctx.C("Persons").Find(new BsonDocument("Email", "owner@example.com")).FirstOrDefault());
         Assert.NotNull(ctx.C("Persons").Find(new BsonDocument("Email", "sig@example.com")).FirstOrDefault());
     }

@@ -55,7 +55,9 @@ public class MarketplaceTests
         await Collection("RalnovoMarketplaceActions").InsertOneAsync(new BsonDocument { { "_id", Guid.NewGuid().ToString() }, { "OrganizationId", _org }, { "Action", "SubscriptionCreated" }, { "PlanName", "Advanced (eIDAS)" } });
         await Collection("ArcCompanys").InsertOneAsync(new BsonDocument { { "_id", _org }, { "Name", "Org" } });
         await Collection("Users").InsertOneAsync(new BsonDocument { { "_id", userId }, { "UserName", "m@127.0.0.1" }, { "Roles", new BsonArray { "appuser" } } });
-        await Collection("Persons").InsertOneAsync(new BsonDocument { { "_id", Guid.NewGuid().ToString() }, { "Email", "m@127.0.0.1" }, { "CreatedBy", userId }, { "OrganizationList", new BsonArray() }, { "Roles", new BsonArray { "appuser" } } });
+        var personId = Guid.NewGuid().ToString();
+        await Collection("Connections").InsertOneAsync(new BsonDocument { { "_id", Guid.NewGuid().ToString() }, { "ParentEntityID", userId }, { "ParentEntityName", "User" }, { "ChildEntityID", personId } });
+        await Collection("Persons").InsertOneAsync(new BsonDocument { { "_id", personId }, { "Email", "m@127.0.0.1" }, { "CreatedBy", userId }, { "OrganizationList", new BsonArray() }, { "Roles", new BsonArray { "appuser" } } });
 
         var (status, body) = await _service.Send("commands", "GetIgb2bSpecificCommand", new { UserId = userId, UserName = "m@127.0.0.1" }, Context);
 

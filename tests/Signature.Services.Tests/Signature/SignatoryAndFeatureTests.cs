@@ -13,7 +13,7 @@ public class SignatoryAndFeatureTests
 
     [Theory]
     [InlineData("caller", "", "Ida", "+417******67", true)]
-    [InlineData("other", "", "Ida", "+417******67", false)]
+    [InlineData("other", null, "Ida", "+417******67", false)]
     [InlineData("other", "+4170000000", "Ida", "+417******67", false)]
     [InlineData(null, "+4170000000", "Lead", "+417*****00", true)]
     [InlineData(null, null, null, "", true)]

@@ -10,7 +10,7 @@ public class ScratchDebug : UamBase
     public async Task Scratch()
     {
         var id = await SeedUser("known@127.0.0.1", "appuser", "user_other");
-        SecurityContextProvider.Use(new SecurityContext { TenantId = Tenant, OrganizationId = Org, UserId = UserId });
+        typeof(SecurityContextProvider).GetMethod("Use", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).Invoke(null, new object[] { new SecurityContext { TenantId = Tenant, OrganizationId = Org, UserId = UserId } });
         var json = System.Environment.GetEnvironmentVariable("SCRATCH_JSON").Replace("$ID", id).Replace("$ORG", Org);
         var iface = typeof(Program).Assembly.GetTypes().SelectMany(t => t.GetInterfaces()).First(i => i.IsGenericType && i.Name.StartsWith("ICommandHandler") && i.GetGenericArguments()[0].Name == System.Environment.GetEnvironmentVariable("SCRATCH_TYPE"));
         var msg = Newtonsoft.Json.JsonConvert.DeserializeObject(json, iface.GetGenericArguments()[0]);

@@ -12,8 +12,11 @@ public class UserTests : UamBase
     [Fact]
     public async Task CreateUser_has_UAM_create_the_user_then_joins_it_to_the_organization()
     {
+        await Coll("ArcCompanys").InsertOneAsync(new BsonDocument { { "_id", Org }, { "Name", "Org" } });
         var id = Guid.NewGuid().ToString();
-        // The person as the user access management service would have stored it.
+        // The user and person as the user access management service stores them during the call (its stand-in
+        // writes nothing); the user's names are left out so that the existence check before the call misses it.
+        await Coll("Users").InsertOneAsync(new BsonDocument("_id", id));
         await Coll("Persons").InsertOneAsync(new BsonDocument { { "_id", Guid.NewGuid().ToString() }, { "CreatedBy", id }, { "Email", "new.user@127.0.0.1" } });
 
         var (status, body) = await Send("CreateUserCommand", new { ItemId = id, Email = "New.User@127.0.0.1", FirstName = "New", Roles = new[] { "companyadmin", "admin_" + Org }, PersonInfo = new { } });
@@ -39,6 +42,7 @@ public class UserTests : UamBase
     [Fact]
     public async Task CreateUser_of_an_existing_email_updates_its_roles_in_the_organization()
     {
+        await Coll("ArcCompanys").InsertOneAsync(new BsonDocument { { "_id", Org }, { "Name", "Org" } });
         var id = await SeedUser("known@127.0.0.1", "appuser", "user_other");
 
         var (status, body) = await Send("CreateUserCommand", new { ItemId = id, Email = "known@127.0.0.1", Roles = new[] { "user_" + Org, "companyuser" }, PersonInfo = new { } });

@@ -1,0 +1,68 @@
+using MongoDB.Bson;
+using Newtonsoft.Json;
+using Xunit;
+
+namespace Signature.Services.Tests.Uam;
+
+[Collection("service")]
+public class RequestTests : UamBase
+{
+    public RequestTests(ServiceFixture service) : base(service) { }
+
+    [Fact]
+    public async Task GetShareDetails_reports_the_shared_organizations_and_users_with_who_shared()
+    {
+        string entity = Guid.NewGuid().ToString(), org2 = Guid.NewGuid().ToString(), reader = Guid.NewGuid().ToString(), sharer = Guid.NewGuid().ToString();
+        await Coll("ArcCompanys").InsertOneAsync(new BsonDocument { { "_id", org2 }, { "Name", "Org Two" } });
+        await Coll("Persons").InsertManyAsync(new[] { new BsonDocument { { "CreatedBy", sharer }, { "FirstName", "Sam" }, { "LastName", "Sharer" } }, new BsonDocument { { "CreatedBy", reader }, { "FirstName", "Ada" }, { "LastName", "Reader" } } });
+        await Coll("ArcLeads").InsertOneAsync(new BsonDocument
+        {
+            { "_id", entity }, { "CreatedBy", UserId }, { "SharedOrganizationIds", new BsonArray { org2 } },
+            { "RolesAllowedToRead", new BsonArray { "admin_" + org2 } }, { "IdsAllowedToRead", new BsonArray { reader, UserId } }, { "IdsAllowedToUpdate", new BsonArray { reader } },
+        });
+        var shared = new Dictionary<string, object> { ["Shared Organizations"] = new[] { new { OrganizationId = org2, Roles = new[] { "admin" }, UserIds = new[] { reader } } } };
+        await Coll("ArcLeadTimeLines").InsertOneAsync(new BsonDocument { { "EntityId", entity }, { "CreatedBy", sharer }, { "EventDescription", JsonConvert.SerializeObject(shared) } });
+
+        var (_, body) = await Send("GetShareDetailsCommand", new { EntityId = entity, EntityName = "ArcLead", TimelineEntityName = "ArcLeadTimeLine" });
+
+        Assert.True(body.Type == Newtonsoft.Json.Linq.JTokenType.Object, body.ToString());
+        var org = Assert.Single(body["OrganizationsShareInfo"]);
+        Assert.Equal("Org Two", (string)org["OrganizationName"]);
+        Assert.Equal("admin", (string)org["ReadRoles"][0]["Name"]);
+        Assert.Equal("Sam Sharer", (string)org["ReadRoles"][0]["SharedUser"]["SharedUserName"]);
+        var user = Assert.Single(body["UsersShareInfo"]);
+        Assert.Equal("Ada Reader", (string)user["UserName"]);
+        Assert.Equal(org2, (string)user["OrganizationId"]);
+        Assert.Equal(new[] { "read", "write" }, user["Roles"].Select(r => (string)r["Name"]));
+    }
+
+    [Fact]
+    public async Task GetShareDetails_refuses_an_empty_entity_id_and_reports_a_missing_or_unshared_entity()
+    {
+        var (_, body) = await Send("GetShareDetailsCommand", new { EntityId = "", EntityName = "ArcLead" });
+        Assert.Equal("EntityId", (string)Assert.Single(body["Errors"]["Errors"])["PropertyName"]);
+
+        (_, body) = await Send("GetShareDetailsCommand", new { EntityId = "missing", EntityName = "ArcLead" });
+        Assert.StartsWith("No entity found of type ArcLead", (string)body["ExternalError"]);
+
+        var entity = Guid.NewGuid().ToString();
+        await Coll("ArcLeads").InsertOneAsync(new BsonDocument { { "_id", entity }, { "CreatedBy", UserId } });
+        (_, body) = await Send("GetShareDetailsCommand", new { EntityId = entity, EntityName = "ArcLead" });
+        Assert.EndsWith("has not been shared with anyone yet!", (string)body["ExternalError"]);
+    }
+
+    [Fact]
+    public async Task DeleteSecret_deletes_the_client_credential_and_asks_for_an_id()
+    {
+        var clientId = Guid.NewGuid().ToString();
+        await Coll("ClientCredentials").InsertOneAsync(new BsonDocument { { "_id", clientId }, { "OrganizationId", Org } });
+
+        var (status, body) = await Send("DeleteSecretCommand", new { Id = clientId });
+
+        Assert.Equal(200, status);
+        Assert.True((bool)body["Success"]);
+        Assert.Null(await One("ClientCredentials", "_id", clientId));
+        (_, body) = await Send("DeleteSecretCommand", new { Id = "" });
+        Assert.Equal("ClientId can't be empty", (string)body["Message"]);
+    }
+}
