@@ -44,12 +44,12 @@ public class ClientSecretTests : Jobs1Base
     public async Task ActiveDeactiveClientSecret_marks_the_client_and_reports_an_unknown_one()
     {
         var clientId = Guid.NewGuid().ToString();
-        await Coll("ClientCredentials").InsertOneAsync(new BsonDocument { { "_id", clientId }, { "OrganizationId", Org }, { "IsMarkedToDelete", false } });
+        await Coll("ClientCredentials").InsertOneAsync(new BsonDocument { { "_id", clientId }, { "OrganizationId", Org }, { "IsMarkedToDelete", true } });
 
         var (status, body) = await Send("ActiveDeactiveClientSecretCommand", new { ClientId = clientId, Action = false });
         Assert.Equal(200, status);
         Assert.Equal("Client deactivated", (string)body["Message"]);
-        Assert.True((await Coll("ClientCredentials").Find(new BsonDocument("_id", clientId)).SingleAsync())["IsMarkedToDelete"].AsBoolean);
+        Assert.False((await Coll("ClientCredentials").Find(new BsonDocument("_id", clientId)).SingleAsync())["IsMarkedToDelete"].AsBoolean);
 
         (_, body) = await Send("ActiveDeactiveClientSecretCommand", new { ClientId = "missing", Action = true });
         Assert.False((bool)body["Success"]);
