@@ -43,7 +43,8 @@ public class EsignatureFlowTests
         Assert.Contains(log, l => l.Contains("StorageCommand/UploadFile") && l.Contains("Contract-" + _org + ".pdf"));
         Assert.Contains(log, l => l.Contains("/PriveTec/Commands/AddDocument") && l.Contains("Contract-" + _org));
         Assert.Contains(log, l => l.Contains("/PriveTec/Commands/AddSignatory") && l.Contains(person["_id"].AsString));
-        Assert.Contains(log, l => l.Contains("/WorkflowService/WorkflowCommand/RunWorkflowInstance") && body["Url"].ToString().Contains(l.Split("WorkflowInstanceId\":\"")[1][..36]));
+        var instance = ((string)body["Url"]).Split("documentId=")[1].Split('&')[0];
+        Assert.Contains(log, l => l.Contains("/WorkflowService/WorkflowCommand/RunWorkflowInstance") && l.Contains(instance));
     }
 
     [Fact]

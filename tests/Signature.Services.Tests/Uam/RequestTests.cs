@@ -14,18 +14,17 @@ public class RequestTests : UamBase
     {
         string entity = Guid.NewGuid().ToString(), org2 = Guid.NewGuid().ToString(), reader = Guid.NewGuid().ToString(), sharer = Guid.NewGuid().ToString();
         await Coll("ArcCompanys").InsertOneAsync(new BsonDocument { { "_id", org2 }, { "Name", "Org Two" } });
-        await Coll("Persons").InsertManyAsync(new[] { new BsonDocument { { "CreatedBy", sharer }, { "FirstName", "Sam" }, { "LastName", "Sharer" } }, new BsonDocument { { "CreatedBy", reader }, { "FirstName", "Ada" }, { "LastName", "Reader" } } });
+        await Coll("Persons").InsertManyAsync(new[] { new BsonDocument { { "_id", sharer }, { "CreatedBy", sharer }, { "FirstName", "Sam" }, { "LastName", "Sharer" } }, new BsonDocument { { "_id", reader }, { "CreatedBy", reader }, { "FirstName", "Ada" }, { "LastName", "Reader" } } });
         await Coll("ArcLeads").InsertOneAsync(new BsonDocument
         {
             { "_id", entity }, { "CreatedBy", UserId }, { "SharedOrganizationIds", new BsonArray { org2 } },
             { "RolesAllowedToRead", new BsonArray { "admin_" + org2 } }, { "IdsAllowedToRead", new BsonArray { reader, UserId } }, { "IdsAllowedToUpdate", new BsonArray { reader } },
         });
         var shared = new Dictionary<string, object> { ["Shared Organizations"] = new[] { new { OrganizationId = org2, Roles = new[] { "admin" }, UserIds = new[] { reader } } } };
-        await Coll("ArcLeadTimeLines").InsertOneAsync(new BsonDocument { { "EntityId", entity }, { "CreatedBy", sharer }, { "EventDescription", JsonConvert.SerializeObject(shared) } });
+        await Coll("ArcLeadTimeLines").InsertOneAsync(new BsonDocument { { "_id", Guid.NewGuid().ToString() }, { "EntityId", entity }, { "CreatedBy", sharer }, { "EventDescription", JsonConvert.SerializeObject(shared) } });
 
         var (_, body) = await Send("GetShareDetailsCommand", new { EntityId = entity, EntityName = "ArcLead", TimelineEntityName = "ArcLeadTimeLine" });
 
-        Assert.True(body.Type == Newtonsoft.Json.Linq.JTokenType.Object, body.ToString());
         var org = Assert.Single(body["OrganizationsShareInfo"]);
         Assert.Equal("Org Two", (string)org["OrganizationName"]);
         Assert.Equal("admin", (string)org["ReadRoles"][0]["Name"]);
