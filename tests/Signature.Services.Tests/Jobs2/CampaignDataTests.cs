@@ -83,3 +83,22 @@ public class CampaignDataTests
         Assert.Equal("news@127.0.0.1", config["FromEmail"].AsString);
     }
 }
+
+[Collection("service")]
+public class ABTestCampaignTests
+{
+    private readonly ServiceFixture _service;
+
+    public ABTestCampaignTests(ServiceFixture service) => _service = service;
+
+    [Theory]
+    [InlineData("", "Item Id")]                                 // empty required field
+    [InlineData("no-such-test", "ABTestCampaign is not found.")]  // unknown A/B test
+    public async Task SendABTestCampaign_refuses_without_a_stored_test(string itemId, string error)
+    {
+        var context = new { TenantId = "t-" + Guid.NewGuid().ToString("N"), OrganizationId = "o", UserId = "u", Roles = new[] { "admin" } };
+        var (status, body) = await _service.Send("commands", "SendABTestCampaignCommand", new { ItemId = itemId }, context);
+        Assert.True(status == 200, body?.ToString());
+        Assert.Contains(error, (string)body["Error"]);
+    }
+}
