@@ -29,6 +29,7 @@ namespace Dalsalix.Blocks.Business.Signature.Services.CommandHandlers.UAM
         private readonly IServiceClient _serviceClient;
         private readonly IEmailService _emailService;
         private readonly AccessTokenProvider _accessTokenProvider;
+        private readonly IValidationHelper _validationHelper;
         public DeleteAccountCommandHandler(
             ILogger<DeleteAccountCommandHandler> logger,
             IArcBusinessRepository businessRepository,
@@ -36,8 +37,10 @@ namespace Dalsalix.Blocks.Business.Signature.Services.CommandHandlers.UAM
             ISecurityContextProvider securityContextProvider,
             IServiceClient serviceClient,
             IEmailService emailService,
-            AccessTokenProvider accessTokenProvider)
+            AccessTokenProvider accessTokenProvider,
+            IValidationHelper validationHelper)
         {
+            _validationHelper = validationHelper;
             _logger = logger;
             _businessRepository = businessRepository;
             _requestRepository = requestRepository;
@@ -55,6 +58,9 @@ namespace Dalsalix.Blocks.Business.Signature.Services.CommandHandlers.UAM
         public async Task<CommandResponse> HandleAsync(DeleteAccountCommand command)
         {
             _logger.LogInformation("DeleteAccountCommandHandler... HandleAsync... entered");
+            var validationResult = await _validationHelper.Validate(command);
+            if (!validationResult.IsValid)
+                return new CommandResponse(validationResult);
 
             // get deletion waiting time configured for this customer
             var microservicesConfig = await _requestRepository.GetMicroservicesConfig();

@@ -10,9 +10,21 @@ public class AccountDeletionTests : UamBase
     public AccountDeletionTests(ServiceFixture service) : base(service) { }
 
     [Fact]
+    public async Task DeleteAccount_is_refused_for_an_admin_and_while_deletion_is_not_enabled()
+    {
+        var admin = await SeedUser("admin-del@127.0.0.1", "admin_" + Org);
+        var (_, body) = await Send("DeleteAccountCommand", new { UserId = admin });
+        var errors = body["Errors"]["Errors"].Select(e => (string)e["ErrorMessage"]).ToList();
+        Assert.Contains("Deletion user should exist and not be an admin", errors);
+        Assert.Contains("User deletion is not enabled", errors);
+        Assert.Equal(0, await Coll("AccountDeletionRequests").CountDocumentsAsync(new BsonDocument("TargetUser", admin)));
+    }
+
+    [Fact]
     public async Task DeleteAccount_files_a_request_disables_the_user_and_CancelAccountDeletion_takes_it_back()
     {
         var id = await SeedUser("del@127.0.0.1", "user_" + Org);
+        await Coll("MicroservicesConfigs").InsertOneAsync(new BsonDocument { { "_id", Guid.NewGuid().ToString() }, { "IsAllowedToDeleteUserPermanently", true } });
         await Coll("Users").UpdateOneAsync(new BsonDocument("_id", id), new BsonDocument("$set", new BsonDocument("Tags", new BsonArray { "marked_scheduled_deletion", "x" })));
 
         var (status, body) = await Send("DeleteAccountCommand", new { UserId = id });

@@ -64,4 +64,27 @@ public class RequestTests : UamBase
         (_, body) = await Send("DeleteSecretCommand", new { Id = "" });
         Assert.Equal("ClientId can't be empty", (string)body["Message"]);
     }
+    [Fact]
+    public async Task GetLeads_lists_the_readable_leads_of_the_organization_and_marks_the_shareable_ones()
+    {
+        BsonDocument Lead(string name, string org, BsonArray readIds, BsonArray readRoles, BsonArray updateIds) => new()
+        {
+            { "_id", Guid.NewGuid().ToString() }, { "MirrorFirstName", name }, { "OrganizationId", org }, { "IdsAllowedToRead", readIds }, { "RolesAllowedToRead", readRoles },
+            { "IdsAllowedToUpdate", updateIds }, { "RolesAllowedToUpdate", new BsonArray() }, { "BlacklistedBy", new BsonArray { Org, "other" } },
+        };
+        await Coll("ArcLeads").InsertManyAsync(new[]
+        {
+            Lead("Bea", Org, new BsonArray(), new BsonArray { "admin" }, new BsonArray()),
+            Lead("Al", Org, new BsonArray { UserId }, new BsonArray(), new BsonArray { UserId }),
+            Lead("Cy", Org, new BsonArray(), new BsonArray { "nobody" }, new BsonArray()),
+            Lead("Di", "other", new BsonArray { UserId }, new BsonArray(), new BsonArray()),
+        });
+
+        var (_, body) = await Send("GetLeadsCommand", new { });
+
+        Assert.Equal(2, (long)body["TotalCount"]);
+        Assert.Equal(new[] { "Al", "Bea" }, body["Leads"].Select(l => (string)l["MirrorFirstName"]));
+        Assert.Equal(new[] { true, false }, body["Leads"].Select(l => (bool)l["IsShareAble"]));
+        Assert.Equal(Org, (string)Assert.Single(body["Leads"][0]["BlacklistedBy"]));
+    }
 }

@@ -21,7 +21,7 @@ public class UserTests : UamBase
 
         var (status, body) = await Send("CreateUserCommand", new { ItemId = id, Email = "New.User@127.0.0.1", FirstName = "New", Roles = new[] { "companyadmin", "admin_" + Org }, PersonInfo = new { } });
 
-        Assert.True(status == 200, body?.ToString());
+        Assert.Equal(200, status);
         Assert.True((bool)body["Errors"]["IsValid"]);
         Assert.Contains("/UserAccessManagement/SecurityCommand/CreateUser {", Service.PlatformServicesLog);
         var membership = (await One("Persons", "CreatedBy", id))["OrganizationList"][0];
@@ -47,7 +47,7 @@ public class UserTests : UamBase
 
         var (status, body) = await Send("CreateUserCommand", new { ItemId = id, Email = "known@127.0.0.1", Roles = new[] { "user_" + Org, "companyuser" }, PersonInfo = new { } });
 
-        Assert.True(status == 200, body?.ToString());
+        Assert.Equal(200, status);
         Assert.True((bool)body["Errors"]["IsValid"]);
         var expected = new BsonArray { "appuser", "user_other", "user_" + Org, "companyuser" };
         Assert.Equal(expected, (await One("Users", "_id", id))["Roles"]);

@@ -7,6 +7,7 @@ using System.Reflection;
 using System.Threading.Tasks;
 using Dalsalix.Blocks.Business.Signature.Services.HelperServices;
 using Dalsalix.Blocks.Business.Signature.Services.Commands;
+using Dalsalix.Blocks.Business.Signature.Services.Contacts;
 using Dalsalix.Blocks.Business.Signature.Services.Entities;
 using Dalsalix.Blocks.Business.Signature.Services.Repositories;
 using System.Text.Json;
@@ -38,11 +39,14 @@ namespace Dalsalix.Blocks.Business.Signature.CommandHandlers
         private readonly IServiceClient _serviceClient;
         private readonly LeadHelperService _leadHelperService;
         private readonly IConfiguration _configuration;
+        private readonly IValidationHelper _validationHelper;
 
         public CreateUserCommandHandler(IServiceClient serviceClient,CommandHandler commandHandler,IRequestRepository requestRepository,
             ILogger<CreateUserCommandHandler> logger, HttpHelperService httpHelperService, ISecurityContextProvider securityContextProvider,
-            AccessTokenProvider accessTokenProvider,IConfiguration configuration,LeadHelperService leadHelperService)
+            AccessTokenProvider accessTokenProvider,IConfiguration configuration,LeadHelperService leadHelperService,
+            IValidationHelper validationHelper)
         {
+            _validationHelper = validationHelper;
             _commandHandler = commandHandler;
             _requestRepository = requestRepository;
             _logger = logger;
@@ -61,6 +65,9 @@ namespace Dalsalix.Blocks.Business.Signature.CommandHandlers
 
         public async Task<CommandResponse> HandleAsync(CreateUserCommand command)
         {
+            var validationResult = await _validationHelper.Validate(command);
+            if (!validationResult.IsValid)
+                return new CommandResponse(validationResult);
             var organizationId = _securityContextProvider.GetSecurityContext().OrganizationId;
             if (string.IsNullOrWhiteSpace(organizationId))
             {

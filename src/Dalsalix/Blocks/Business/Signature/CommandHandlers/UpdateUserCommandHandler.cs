@@ -1,5 +1,6 @@
 using Dalsalix.Arc.Entities.ArcLead;
 using Dalsalix.Blocks.Business.Signature.Services.Commands;
+using Dalsalix.Blocks.Business.Signature.Services.Contacts;
 using Dalsalix.Blocks.Business.Signature.Services.DomainServices;
 using Dalsalix.Blocks.Business.Signature.Services.HelperServices;
 using Dalsalix.Blocks.Business.Signature.Services.Repositories;
@@ -38,12 +39,15 @@ namespace Dalsalix.Blocks.Business.Signature.CommandHandlers
         private readonly IServiceClient _serviceClient;
         private readonly LeadHelperService _leadHelperService;
         private readonly EmailHelperService _emailHelperService;
+        private readonly IValidationHelper _validationHelper;
 
         public UpdateUserCommandHandler(IServiceClient serviceClient
         , IRequestRepository requestRepository, ILogger<UpdateUserCommandHandler> logger,
             ISecurityContextProvider securityContextProvider,
-            AccessTokenProvider accessTokenProvider, LeadHelperService leadHelperService, EmailHelperService emailHelperService)
+            AccessTokenProvider accessTokenProvider, LeadHelperService leadHelperService, EmailHelperService emailHelperService,
+            IValidationHelper validationHelper)
         {
+            _validationHelper = validationHelper;
             _requestRepository = requestRepository;
             _logger = logger;
             _securityContextProvider = securityContextProvider;
@@ -59,6 +63,9 @@ namespace Dalsalix.Blocks.Business.Signature.CommandHandlers
         }
         public async Task<CommandResponse> HandleAsync(UpdateUserCommand command)
         {
+            var validationResult = await _validationHelper.Validate(command);
+            if (!validationResult.IsValid)
+                return new CommandResponse(validationResult);
 
             var organizationId = _securityContextProvider.GetSecurityContext().OrganizationId;
             if (string.IsNullOrWhiteSpace(organizationId))
