@@ -39,7 +39,7 @@ public static class CommandGatewayExtensions
             try
             {
                 var body = await new StreamReader(context.Request.Body).ReadToEndAsync();
-                var message = JsonConvert.DeserializeObject(body, handlerInterface.GetGenericArguments()[0]);
+                var message = HandlerRegistry.Receive(body, handlerInterface.GetGenericArguments()[0]);
                 // The bus consumer checks the message's validation attributes before its handler runs.
                 var invalid = new List<ValidationResult>();
                 if (message != null && !Validator.TryValidateObject(message, new ValidationContext(message), invalid, true))

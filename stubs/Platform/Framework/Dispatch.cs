@@ -21,6 +21,14 @@ namespace DalsalixBlocks.Genesis.Framework.Infrastructure
                 return _handlerInterfaces.FirstOrDefault(i => i.GetGenericTypeDefinition() == openGeneric && i.GetGenericArguments()[0] == messageType);
         }
 
+        private static readonly System.Text.Json.JsonSerializerOptions MessageOptions = new(System.Text.Json.JsonSerializerDefaults.Web)
+        {
+            Converters = { new System.Text.Json.Serialization.JsonStringEnumConverter() },
+        };
+
+        /// <summary>A message as the bus consumer reads it on receipt (System.Text.Json: untyped values arrive as JsonElement).</summary>
+        public static object Receive(string json, Type messageType) => System.Text.Json.JsonSerializer.Deserialize(json, messageType, MessageOptions);
+
         /// <summary>Resolves the handler behind the closed interface and awaits its HandleAsync; returns the handler's result.</summary>
         public static async Task<object> InvokeAsync(IServiceProvider serviceProvider, Type closedInterface, object message)
         {

@@ -59,7 +59,7 @@ public class ServiceClient : IServiceClient
             var result = Task.Run(() =>
             {
                 if (securityContext != null) SecurityContextProvider.Use(securityContext);
-                return HandlerRegistry.InvokeAsync(_serviceProvider, handlerInterface, message);
+                return HandlerRegistry.InvokeAsync(_serviceProvider, handlerInterface, HandlerRegistry.Receive(json, message.GetType()));
             }).GetAwaiter().GetResult();
             return result is T value ? value : Sent<T>();
         }

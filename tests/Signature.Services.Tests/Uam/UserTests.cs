@@ -19,11 +19,12 @@ public class UserTests : UamBase
         await Coll("Users").InsertOneAsync(new BsonDocument("_id", id));
         await Coll("Persons").InsertOneAsync(new BsonDocument { { "_id", Guid.NewGuid().ToString() }, { "CreatedBy", id }, { "Email", "new.user@127.0.0.1" } });
 
-        var (status, body) = await Send("CreateUserCommand", new { ItemId = id, Email = "New.User@127.0.0.1", FirstName = "New", Roles = new[] { "companyadmin", "admin_" + Org }, PersonInfo = new { } });
+        var (status, body) = await Send("CreateUserCommand", new { ItemId = id, Email = "New.User@127.0.0.1", FirstName = "New", Roles = new[] { "companyadmin", "admin_" + Org }, PersonInfo = new { Salutation = "Ms" } });
 
         Assert.Equal(200, status);
         Assert.True((bool)body["Errors"]["IsValid"]);
         Assert.Contains("/UserAccessManagement/SecurityCommand/CreateUser {", Service.PlatformServicesLog);
+        Assert.Contains("\"Salutation\":\"Ms\"", Service.PlatformServicesLog);
         var membership = (await One("Persons", "CreatedBy", id))["OrganizationList"][0];
         Assert.Equal(Org, membership["OrganizationId"].AsString);
         Assert.Equal("companyadmin", membership["Role"].AsString);
