@@ -1,3 +1,6 @@
+using System.ComponentModel.DataAnnotations;
+using Dalsalix.Blocks.Business.Signature.Services.Validations;
+
 namespace Dalsalix.Blocks.Business.Signature.Services.Commands;
 
 /// <summary>
@@ -5,7 +8,7 @@ namespace Dalsalix.Blocks.Business.Signature.Services.Commands;
 /// </summary>
 public class SetSignatoriesCommand
 {
-    public string Email { get; set; }
+    [Required, NotNullOrEmpty, Email] public string Email { get; set; }
     public string FirstName { get; set; }
     public string LastName { get; set; }
     public string Phone { get; set; }

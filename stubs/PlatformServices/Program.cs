@@ -4,7 +4,9 @@
 //        CcwFairParticipateCommandHandler, ExternalUILMCommandHandler) -> { access_token, refresh_token }: an unsigned JWT with user_id, user_name, organization_id;
 //        grant_type client_credentials names client_id (also as email, which CcwFairParticipateCommandHandler reads), exchange_token carries the claims of jwt_token, switch_organization those of refresh_token with organization_id.
 //   POST {Microservice_Base_Url}/{StorageServiceBaseUrl_Version}/StorageService/StorageCommand/CloneFiles  { FileIds } -> [ { OldFileId, NewFileId } ]
-//   POST {Microservice_Base_Url}/{StorageServiceBaseUrl_Version}/StorageService/StorageQuery/GetFiles  { ItemIds } -> [ { ItemId, Name, Url } ] (Url: a path here, any other path answers {})
+//   POST {Microservice_Base_Url}/{StorageServiceBaseUrl_Version}/StorageService/StorageCommand/UploadFile  { ItemId, Name, Content (base64) } -> 200 {}: kept in memory by ItemId
+//   POST {Microservice_Base_Url}/{StorageServiceBaseUrl_Version}/StorageService/StorageQuery/GetFiles  { ItemIds } -> [ { ItemId, Name, Url } ] of the uploaded ones among them
+//   GET  /StorageService/Files/{ItemId} (the Url above) -> the uploaded bytes
 //   POST {Microservice_Base_Url}/{CampaignService}/Campaign/Campaign/MakeCampaign -> CommandResponse (valid)
 //   POST {Microservice_Base_Url}/{CampaignService}/Campaign/Campaign/SendScheduledCampaign -> { ExecutionStatus: true }
 //   POST {UamUrl}UserAccessManagement/SecurityCommand/ResendActivationEmail,
@@ -21,6 +23,7 @@
 //   POST {ArcService}/Esig/SetEsignetureDocumentCommand -> { Success, Url }
 //   POST {ApiConfiguration:LeadServiceUrl} (set to .../api/lead-service/Contacts) -> 200 {}
 //   any other path: logged as unknown, 200 {}
+using System.Collections.Concurrent;
 using System.Text.Json;
 using System.Text.Json.Nodes;
 using Microsoft.AspNetCore.WebUtilities;
@@ -30,21 +33,28 @@ builder.Logging.AddFilter("Microsoft.AspNetCore", LogLevel.Warning);
 var app = builder.Build();
 var web = new JsonSerializerOptions(JsonSerializerDefaults.Web);
 var valid = new { StatusCode = 0, HttpStatusCode = 0, ErrorMessages = Array.Empty<string>(), Errors = new { Errors = Array.Empty<object>() } };
+var files = new ConcurrentDictionary<string, UploadBody>();
 
 app.Map("{**path}", async (HttpContext context) =>
 {
     var path = context.Request.Path.Value ?? "";
     var body = await new StreamReader(context.Request.Body).ReadToEndAsync();
     Console.WriteLine($"{context.Request.Method} {path} {body}");
+    if (path.StartsWith("/StorageService/Files/") && files.TryGetValue(path["/StorageService/Files/".Length..], out var file))
+    {
+        await context.Response.Body.WriteAsync(Convert.FromBase64String(file.Content));
+        return;
+    }
     (int Status, object Body) answer = path switch
     {
         _ when path.EndsWith("/identity/token") => Token(QueryHelpers.ParseQuery(body)),
         _ when path.EndsWith("/StorageService/StorageCommand/CloneFiles") => (200,
             (JsonSerializer.Deserialize<FileIdsBody>(body, web)?.FileIds ?? [])
                 .Select(id => new { OldFileId = id, NewFileId = Guid.NewGuid().ToString() })),
+        _ when path.EndsWith("/StorageService/StorageCommand/UploadFile") => Upload(files, JsonSerializer.Deserialize<UploadBody>(body, web)),
         _ when path.EndsWith("/StorageService/StorageQuery/GetFiles") => (200,
-            (JsonSerializer.Deserialize<ItemIdsBody>(body, web)?.ItemIds ?? [])
-                .Select(id => new { ItemId = id, Name = id + ".xlsx", Url = $"{context.Request.Scheme}://{context.Request.Host}/StorageService/Files/{id}" })),
+            (JsonSerializer.Deserialize<ItemIdsBody>(body, web)?.ItemIds ?? []).Where(files.ContainsKey)
+                .Select(id => new { ItemId = id, files[id].Name, Url = $"{context.Request.Scheme}://{context.Request.Host}/StorageService/Files/{id}" })),
         _ when path.EndsWith("/Campaign/Campaign/MakeCampaign") => (200, valid),
         _ when path.EndsWith("/Campaign/Campaign/SendScheduledCampaign") => (200, new { ExecutionStatus = true }),
         _ when path.Contains("/UserAccessManagement/SecurityCommand/") => (200, valid),
@@ -71,6 +81,12 @@ app.Run();
 static (int, object) Unknown(string path)
 {
     Console.WriteLine($"unknown path {path}: answered 200 {{}}");
+    return (200, new { });
+}
+
+static (int, object) Upload(ConcurrentDictionary<string, UploadBody> files, UploadBody file)
+{
+    files[file.ItemId] = file;
     return (200, new { });
 }
 
@@ -106,3 +122,4 @@ static JsonObject Claims(string jwt)
 
 record FileIdsBody(string[] FileIds);
 record ItemIdsBody(string[] ItemIds);
+record UploadBody(string ItemId, string Name, string Content);

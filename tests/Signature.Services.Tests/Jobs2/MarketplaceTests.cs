@@ -78,15 +78,16 @@ public class MarketplaceTests
     }
 
     [Fact]
-    public async Task ImportUsersValidation_looks_the_file_up_in_storage_and_refuses_a_missing_file_id()
+    public async Task ImportUsersValidation_looks_the_file_up_in_storage_queues_the_import_and_refuses_a_missing_file_id()
     {
-        var fileId = Guid.NewGuid().ToString();
+        var fileId = await Signature.ImportTests.UploadXlsx(_service, _tenant + ".xlsx", ["Email", "Role"]);
         var (status, body) = await _service.Send("commands", "ImportUsersValidationCommand", new { FileId = fileId }, Context);
         var (_, refused) = await _service.Send("commands", "ImportUsersValidationCommand", new { FileId = "" }, Context);
 
         Assert.True(status == 200, body?.ToString());
         Assert.True((bool)body);
         Assert.Contains(_service.PlatformServicesLog.Split('\n'), l => l.Contains("StorageQuery/GetFiles") && l.Contains(fileId));
+        Assert.Equal("Import Result", Signature.ImportTests.UploadedSheet(_service, _tenant + "_Import_Result.xlsx").GetRow(0).GetCell(2).StringCellValue);
         Assert.False((bool)refused);
     }
 }
