@@ -26,4 +26,13 @@ public class RestIntegrationTests
         Assert.Equal("", await Run("f-open"));
         Assert.Equal("Current user does not have roles allowed to execute the function", await Run("f-closed"));
     }
+
+    [Fact]
+    public async Task AddArcBackup_reports_a_wrong_password_as_a_failed_backup()
+    {
+        var (status, body) = await _fx.Send("commands", "AddArcBackupCommand", new { Password = "wrong" }, new AreaContext(_fx).Security);
+
+        Assert.Equal(200, status);
+        Assert.EndsWith("Environment was Fail", (string)body["ExternalError"]);
+    }
 }
