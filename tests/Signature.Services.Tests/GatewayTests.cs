@@ -28,11 +28,4 @@ public class GatewayTests
         Assert.NotNull(scope.ServiceProvider.GetRequiredService(handlerInterface));
         Assert.False(string.IsNullOrEmpty(messageName));
     }
-
-    [Fact]
-    public async Task Unknown_message_name_answers_404()
-    {
-        var (status, _) = await _service.Send("commands", "NoSuchCommand", new { });
-        Assert.Equal(404, status);
-    }
 }

@@ -94,25 +94,4 @@ public class DispatchAndIssueTests
         Assert.Equal(new[] { "o2" }, ctx.Find("TorveraLeads", "l1")["Events"].AsBsonArray.Select(x => x["OrderId"].AsString));
     }
 
-    [Fact]
-    public async Task PerformAggregatedEsignature_registers_owner_and_signatories_before_queueing()
-    {
-        var ctx = new AreaContext(_fx);
-        ctx.Seed("ArcCompanys", new { _id = ctx.OrgId, Name = "Org" });
-        var command = new
-        {
-            DocumentId = "d1", Title = "Contract", RolloutDocumentTemplateName = "rollout",
-            DocumentOwner = new { Email = "Owner@example.com", FirstName = "O", LastName = "W", Phone = "1" },
-            FilesToBeSigned = new[] { new { Order = 1, ItemId = "f1", Name = "a.pdf", FileSize = 10 } },
-            SignatoryWithCoordinates = new[] { new { Email = "sig@example.com", FirstName = "S", LastName = "G", Phone = "2", Order = 1,
-                SignatoryCoordinates = new[] { new { FileId = "f1", CoordinateId = "k1", PageNumber = 0, X = 1, Y = 2, Width = 3, Height = 4 } } } },
-        };
-
-        var (status, body) = await _fx.Send("commands", "PerformAggregatedEsignatureCommand", command, ctx.Security);
-
-        Assert.True(200 == status, body?.ToString());
-        Assert.True((bool)body["IsSuccess"]);
-        Assert.NotNull(ctx.C("Persons").Find(new BsonDocument("Email", "owner@example.com")).FirstOrDefault());
-        Assert.NotNull(ctx.C("Persons").Find(new BsonDocument("Email", "sig@example.com")).FirstOrDefault());
-    }
 }

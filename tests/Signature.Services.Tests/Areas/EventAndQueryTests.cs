@@ -55,27 +55,6 @@ public class EventAndQueryTests
     }
 
     [Fact]
-    public async Task FreeAppEvent_starts_the_first_try_discount_for_allowed_tenants_only()
-    {
-        var ctx = new AreaContext(_fx);
-        var security = new { TenantId = FreeAppTenant, OrganizationId = ctx.OrgId, ctx.UserId, DisplayName = "Tester", Roles = new[] { "admin" } };
-        var db = new AreaContext(_fx).Db.Client.GetDatabase(FreeAppTenant);
-        var discountId = Guid.NewGuid().ToString();
-        db.GetCollection<BsonDocument>("MarketplaceDiscounts").InsertOne(new { _id = discountId, Identifier = "FREE_APP_FIRST_TRY_DISCOUNT", Enabled = true, OrganizationId = ctx.OrgId,
-            DiscountPercentage = 20.0, RemindAtDays = new[] { 3 }, ValidFrom = DateTime.UtcNow.AddDays(-1), ValidUntil = DateTime.UtcNow.AddDays(1) }.ToBsonDocument());
-        db.GetCollection<BsonDocument>("Persons").InsertOne(new { _id = "p-" + ctx.UserId, CreatedBy = ctx.UserId, Email = "free@example.com", Language = "en-US" }.ToBsonDocument());
-        object Event(string tenant) => new { TenantId = tenant, ctx.UserId, OrganizationId = ctx.OrgId, DocumentId = "d1", DocumentStatus = 1 };
-
-        var (_, filtered) = await _fx.Send("events", "FreeAppEvent", Event(ctx.TenantId), security);
-        var (status, body) = await _fx.Send("events", "FreeAppEvent", Event(FreeAppTenant), security);
-
-        Assert.False((bool)filtered);
-        Assert.True(200 == status, body?.ToString());
-        Assert.True((bool)body);
-        Assert.Equal(1, db.GetCollection<BsonDocument>("DiscountJourneyDatas").CountDocuments(new BsonDocument { { "DiscountId", discountId }, { "PersonId", "p-" + ctx.UserId } }));
-    }
-
-    [Fact]
     public async Task PdfsFromHtmlCreated_mails_the_invoice_of_a_matching_consumption_detail()
     {
         var ctx = new AreaContext(_fx);

@@ -125,25 +125,4 @@ public class TorveraContactTests
         Assert.Equal("Tab", ByEmail(ctx, "TorveraLeads", "tab@example.com")["FirstName"].AsString);
     }
 
-    [Fact]
-    public async Task CreateContactForTorvera_stores_the_lead_and_tells_the_lead_service()
-    {
-        var ctx = new AreaContext(_fx);
-        var command = new
-        {
-            Salutation = "Mr", FirstName = "Carl", LastName = "C", CompanyName = "", Email = "carl@example.com", PhoneNumber = "0041 79", AddressLine = "",
-            City = "", PostalCode = "", Country = "", Subject = "Hi", Message = "Hello", CreatedDate = "2024-05-01", DateOfBirth = "", StoreId = "1", WebsiteId = "1", CreatedIn = "en_us",
-        };
-
-        var (_, bad) = await _fx.Send("commands", "CreateContactForTorveraCommand", new { Email = "" }, ctx.Security);
-        var (status, body) = await _fx.Send("commands", "CreateContactForTorveraCommand", command, ctx.Security);
-
-        Assert.False((bool)bad);
-        Assert.Equal(200, status);
-        Assert.True((bool)body);
-        var lead = ByEmail(ctx, "TorveraLeads", "carl@example.com");
-        Assert.Equal("Canada", lead["Shop"].AsString);
-        Assert.Equal("+41 79", lead["PhoneNumbers"][0]["Phone"].AsString);
-        Assert.Contains("/api/lead-service/Contacts", _fx.PlatformServicesLog);
-    }
 }

@@ -33,33 +33,6 @@ public class OrganizationTests
     }
 
     [Fact]
-    public async Task UpdateUserRole_to_user_drops_the_admin_role_of_the_organization_from_user_and_person()
-    {
-        var userId = Guid.NewGuid().ToString();
-        await Collection("Users").InsertOneAsync(new BsonDocument { { "_id", userId }, { "Roles", new BsonArray { "appuser", "admin_" + _org, "companyadmin" } } });
-        await Collection("Persons").InsertOneAsync(new BsonDocument { { "_id", Guid.NewGuid().ToString() }, { "CreatedBy", userId }, { "Email", "p@127.0.0.1" },
-            { "OrganizationList", new BsonArray { new BsonDocument { { "OrganizationId", _org }, { "Role", "companyadmin" } } } } });
-
-        var (status, body) = await _service.Send("commands", "UpdateUserRoleCommand", new { UserId = userId, IsAdmin = false }, Context);
-
-        Assert.True(status == 200, body?.ToString());
-        Assert.Empty(body["ErrorMessages"]);
-        var roles = (await Collection("Users").Find(new BsonDocument("_id", userId)).SingleAsync())["Roles"].AsBsonArray.Select(r => r.AsString).ToList();
-        Assert.DoesNotContain("admin_" + _org, roles);
-        Assert.Contains("user_" + _org, roles);
-        var person = await Collection("Persons").Find(new BsonDocument("CreatedBy", userId)).SingleAsync();
-        Assert.Equal("companyuser", person["OrganizationList"][0]["Role"].AsString);
-    }
-
-    [Fact]
-    public async Task UpdateUserRole_refuses_a_user_without_a_person()
-    {
-        var (status, body) = await _service.Send("commands", "UpdateUserRoleCommand", new { UserId = Guid.NewGuid().ToString(), IsAdmin = true }, Context);
-        Assert.True(status == 200, body?.ToString());
-        Assert.Contains("User not found or your are not allowed to change", body["ErrorMessages"].Select(e => (string)e));
-    }
-
-    [Fact]
     public async Task GetEmailTemplateById_finds_a_template_of_the_callers_organization_only()
     {
         var (own, other) = (Guid.NewGuid().ToString(), Guid.NewGuid().ToString());

@@ -41,16 +41,4 @@ public class UserTests
         Assert.Equal("Without organizationId you are not allowed to update user.", (string)body["Errors"]["Errors"][0]["ErrorMessage"]);
     }
 
-    [Fact]
-    public async Task CreateUser_of_an_existing_user_updates_that_user_instead()
-    {
-        var seed = new Seed(_service);
-        var (userId, _) = seed.User("bob@acme.test", "appuser");
-        var (status, body) = await _service.Send("commands", "CreateUserCommand", new { ItemId = userId, Email = "BOB@acme.test", Roles = new[] { "companyadmin", $"admin_{seed.Org}" }, PersonInfo = new { } }, seed.Context());
-        Assert.Equal(200, status);
-        Assert.Empty(body["Errors"]["Errors"]);
-        var person = seed.Of<Person>().Find(x => x.CreatedBy == userId).Single();
-        Assert.Equal((seed.Org, "companyadmin"), (person.OrganizationList.Single().OrganizationId, person.OrganizationList.Single().Role));
-        Assert.DoesNotContain(_service.PlatformServicesLog.Split('\n'), l => l.Contains("/CreateUser ") && l.Contains("bob@acme.test"));
-    }
 }

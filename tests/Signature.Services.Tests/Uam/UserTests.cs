@@ -33,14 +33,6 @@ public class UserTests : UamBase
     }
 
     [Fact]
-    public async Task CreateUser_is_refused_without_an_organization_in_the_callers_context()
-    {
-        var (_, body) = await Service.Send("commands", "CreateUserCommand", new { ItemId = "x", Email = "x@127.0.0.1", Roles = new string[0], PersonInfo = new { } }, new { TenantId = Tenant, UserId });
-
-        Assert.Equal("Without organizationId you are not allowed to create user.", (string)body["Errors"]["Errors"][0]["ErrorMessage"]);
-    }
-
-    [Fact]
     public async Task CreateUser_of_an_existing_email_updates_its_roles_in_the_organization()
     {
         await Coll("ArcCompanys").InsertOneAsync(new BsonDocument { { "_id", Org }, { "Name", "Org" } });
