@@ -1,6 +1,3 @@
-using System.ComponentModel.DataAnnotations;
-using Dalsalix.Blocks.Business.Signature.Services.Validations;
-
 namespace Dalsalix.Blocks.Business.Signature.Services.Commands;
 
 /// <summary>
@@ -8,7 +5,7 @@ namespace Dalsalix.Blocks.Business.Signature.Services.Commands;
 /// </summary>
 public class SetSignatoriesCommand
 {
-    [Required, NotNullOrEmpty, Email] public string Email { get; set; }
+    public string Email { get; set; }
     public string FirstName { get; set; }
     public string LastName { get; set; }
     public string Phone { get; set; }

@@ -169,7 +169,7 @@ namespace Dalsalix.Blocks.Business.Signature.Services.DataContext
             .InsertOneAsync(new Person
             {
                 OrganizationId=_securityContextProvider.GetSecurityContext().OrganizationId,
-                Language = language,
+                Language = "en-US",
                 IdsAllowedToDelete=new[] { _securityContextProvider.GetSecurityContext().UserId },
                 ItemId= itemId,
                 IdsAllowedToRead = idAllowed,

@@ -73,7 +73,7 @@ public partial class ArcBusinessRepository : IArcBusinessRepository
             .Find(x => x.ItemId == leadId).FirstOrDefaultAsync();
     }
 
-    public async Task<bool> UpdateTheLeadStatus(string leadId, DalsalixBlocks.Entities.Series.Two.PrimaryEntities.Arc.LeadEventSummary campaignLeadAnalytics)
+    public async Task<bool> UpdateTheLeadStatus(string leadId, LeadEventSummary campaignLeadAnalytics)
     {
         var filter =Builders<ArcLead>.Filter.Eq(x => x.ItemId, leadId);
         var update = Builders<ArcLead>.Update.Push(x => x.LeadEventSummaries,campaignLeadAnalytics);

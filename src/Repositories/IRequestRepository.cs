@@ -20,11 +20,8 @@ namespace Dalsalix.Blocks.Business.Signature.Services.Repositories
     /// </summary>
     public interface IRequestRepository
     {
-        Task<(IEnumerable<U>, long)> GetUsersForSuperByOrgIdCommand<T, U>(GetUsersForSuperByOrgIdCommand command);
         Task<(IEnumerable<U>, long)> GetArcUsersForSuperByOrgId<T, U>(GetUsersForSuperByOrgIdCommand command);
         Task<(List<GetLeadResponse>, long)> GetLeads(GetLeadsCommand command);
-        Task<List<Person>> GetUserByOrganizationId(string organizationId, string role, string searchKey, bool searchByName, int skip, int limit);
-        Task<bool> CheckUserCanAccessOrganization(string organizationId, List<string> userIds);
 
         // Users, persons and role maps
         Task<string> CheckIfTheUserExist(string email);

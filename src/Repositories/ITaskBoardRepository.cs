@@ -10,7 +10,6 @@ namespace Dalsalix.Blocks.Business.Signature.Services.Repositories
         Task<List<ArcTaskConfig>> GetTaskConfigsByIds(string[] itemIds);
         Task<List<DalsalixBlocks.Entities.Series.Two.PrimaryEntities.PlatformDataService.Person>> GetPersonsByCreatedBy(string[] itemIds);
         Task<ArcTask> GetTask(string itemId);
-        Task<List<DalsalixBlocks.Entities.Series.Two.PrimaryEntities.MailService.EmailTemplate>> GetTaskEmailTemplates(GetTaskEmailTemplateCommand command);
         Task<bool> UpdateTask(ArcTask task);
         Task<ArcTaskConfiguration> GetArcTaskConfigaration();
         Task<IEnumerable<ArcTask>> GetTasksWithinDateRange(Dalsalix.Blocks.Business.Signature.Services.Commands.Schedule.ScheduledPayload command);

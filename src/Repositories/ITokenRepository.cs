@@ -10,9 +10,6 @@ namespace Dalsalix.Blocks.Business.Signature.Services.Repositories
         Task<ArcCompany> GetOrganization(string organizationId, string tenantId);
         Task<SignupToDalsalixAppFromExteranlSource> GetSignupToDalsalixAppFromExteranlSource(string email);
         Task<bool> SaveSignupToDalsalixAppFromExteranlSource(SignupToDalsalixAppFromExteranlSource payload);
-        Task<SignupToDalsalixAppFromExteranlSource> GetSignupToDalsalixAppFromExteranlSourceById(string itemId);
-        Task<CountryInfo> GetCountryInfo(string code);
-        Task<bool> UpdateIsDeclainedByUser(string itemId);
         Task<bool> UpdateSignupToDalsalixAppFromExteranlSource(DateTime date);
         Task<bool> UpdateSignupToDalsalixAppFromExteranlSourcePayment(List<string> packageIds, bool value);
     }

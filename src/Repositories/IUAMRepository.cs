@@ -18,6 +18,5 @@ namespace Dalsalix.Blocks.Business.Signature.Services.Repositories
         Task<ReplaceOneResult> UpdateUserGroup(UserGroup group);
         Task<(List<UserResponse>, long)> GetUsersByGroupId(GetUserGroupDetailsCommand command);
         Task<List<Salutation>> GetSalutations();
-        Task<User> GetUser(string email);
     }
 }

@@ -19,10 +19,10 @@
 //   POST {WorkflowBaseUrl}/{WorkflowServiceBaseUrl_Version}/WorkflowService/WorkflowCommand/CreateWorkflowInstance | RunWorkflowInstance -> 200 {}
 //   POST {PriveTecBaseUrl}/{PriveTecBaseUrl_Version}/PriveTec/Commands/AddDocument | AddSignatory -> 200 {}
 //   POST http://{host of NotifierServerBaseUrl}/{NotifierServerBaseUrl_Version}/api/Notifier/Notify (port dropped by the callers) -> 200 {}
-//   POST {ArcService}/Token/GetIgb2bSpecific -> { OrganizationId } from the bearer token's organization_id
+//   POST {ArcService}/Token/GetIgb2bSpecific -> { OrganizationId: "" }: the subscription check finds no subscribed organization, always
 //   POST {ArcService}/Esig/SetEsignetureDocumentCommand -> { Success, Url }
 //   POST {ApiConfiguration:LeadServiceUrl} (set to .../api/lead-service/Contacts) -> 200 {}
-//   any other path: logged as unknown, 200 {}
+//   any other path: logged as unknown, 404
 using System.Collections.Concurrent;
 using System.Text.Json;
 using System.Text.Json.Nodes;
@@ -60,10 +60,7 @@ app.Map("{**path}", async (HttpContext context) =>
         _ when path.Contains("/UserAccessManagement/SecurityCommand/") => (200, valid),
         _ when path.EndsWith("/MailService/MailCommand/EnqueueMail") => (200, valid),
         _ when path.Contains("/PaymentService/PaymentCommand/") => (200, new { StatusCode = 1, ErrorMessage = "Payment not completed" }),
-        _ when path.EndsWith("/Token/GetIgb2bSpecific") => (200, new
-        {
-            OrganizationId = Claims(context.Request.Headers.Authorization.ToString().Split(' ').Last())?["organization_id"]?.ToString() ?? ""
-        }),
+        _ when path.EndsWith("/Token/GetIgb2bSpecific") => (200, new { OrganizationId = "" }),
         _ when path.EndsWith("/Esig/SetEsignetureDocumentCommand") => (200, SignatureDocument(Guid.NewGuid().ToString())),
         _ when path.Contains("/api/uilm/") || path.EndsWith("/PdfGeneratorHost/Commands/CreatePdfsFromHtmlUsingTemplateEngine")
             || path.Contains("/WorkflowService/WorkflowCommand/") || path.Contains("/PriveTec/Commands/")
@@ -80,8 +77,8 @@ app.Run();
 
 static (int, object) Unknown(string path)
 {
-    Console.WriteLine($"unknown path {path}: answered 200 {{}}");
-    return (200, new { });
+    Console.WriteLine($"unknown path {path}: answered 404");
+    return (404, new { });
 }
 
 static (int, object) Upload(ConcurrentDictionary<string, UploadBody> files, UploadBody file)

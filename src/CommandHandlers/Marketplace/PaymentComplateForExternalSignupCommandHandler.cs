@@ -33,11 +33,6 @@ namespace Dalsalix.Blocks.Business.Signature.Services.CommandHandlers.Marketplac
         public async Task<bool> HandleAsync(MarketplaceMakePaymentPackageIds command)
         {
             _logger.LogInformation($"{MethodBase.GetCurrentMethod()?.DeclaringType?.FullName} - {MethodBase.GetCurrentMethod()?.Name} - Time {DateTime.Now} -For Command - {JsonConvert.SerializeObject(command)}");
-            if (command.PackageIds == null || command.PackageIds.Count == 0)
-            {
-                return false;
-            }
-
             return await _tokenRepository.UpdateSignupToDalsalixAppFromExteranlSourcePayment(command.PackageIds, true);
         }
     }

@@ -9,7 +9,6 @@ public class GetUserProfileCommand
 
 public class GetNexusUserByEmailCommand
 {
-    public string Email { get; set; }
 }
 
 public class CreateUserCommand
@@ -18,5 +17,4 @@ public class CreateUserCommand
 
 public class User
 {
-    public string Email { get; set; }
 }

@@ -5,5 +5,4 @@ namespace Dalsalix.Blocks.Business.Signature.Services.Queries.TaskBoard;
 /// </summary>
 public class Task
 {
-    public string ItemId { get; set; }
 }

@@ -18,6 +18,7 @@ using System.Linq;
 using System.Text.Json;
 using System.Threading.Tasks;
 using static Dalsalix.Blocks.Business.Signature.Services.HelperServices.StorageHelper;
+using ICommandHandler = DalsalixBlocks.Genesis.Framework.Infrastructure.ICommandHandler;
 
 namespace Services.CommandHandlers
 {

@@ -48,7 +48,7 @@ public class EsignatureFlowTests
     }
 
     [Fact]
-    public async Task InitiateEsigneture_exchanges_the_token_for_the_users_organization_and_passes_the_document_on()
+    public async Task InitiateEsigneture_exchanges_the_token_for_the_organization_the_subscription_check_gives_and_passes_the_document_on()
     {
         var claims = JsonConvert.SerializeObject(new { user_id = "u-" + _org, user_name = "u@127.0.0.1", organization_id = "first" });
         var token = "Bearer " + WebEncoders.Base64UrlEncode(Encoding.UTF8.GetBytes("{\"alg\":\"none\"}")) + "." + WebEncoders.Base64UrlEncode(Encoding.UTF8.GetBytes(claims)) + ".";
@@ -59,7 +59,8 @@ public class EsignatureFlowTests
         Assert.True((bool)body["Success"]);
         var log = _service.PlatformServicesLog.Split('\n');
         Assert.Contains(log, l => l.Contains("/Token/GetIgb2bSpecific") && l.Contains("u-" + _org));
-        Assert.Contains(log, l => l.Contains("/identity/token") && l.Contains("grant_type=switch_organization"));
+        // The subscription check's stand-in finds no subscribed organization, so none is switched to.
+        Assert.Contains(log, l => l.Contains("/identity/token") && l.Contains("grant_type=switch_organization") && l.TrimEnd().EndsWith("organization_id="));
         Assert.Contains(log, l => l.Contains("/Esig/SetEsignetureDocumentCommand") && l.Contains("Initiated-" + _org));
     }
 

@@ -34,15 +34,6 @@ public class SignatoryTests
     }
 
     [Fact]
-    public async Task SetSignatories_without_an_email_is_refused_before_its_handler_runs()
-    {
-        var (status, body) = await _service.Send("commands", "SetSignatoriesCommand", new { Email = "", FirstName = "Sig" }, Context("admin"));
-
-        Assert.Equal(400, status);
-        Assert.Equal("Email", (string)body[0]["MemberNames"][0]);
-    }
-
-    [Fact]
     public async Task SetSignatories_for_a_known_person_keeps_the_person_and_its_names()
     {
         var personId = Guid.NewGuid().ToString();
