@@ -6,7 +6,6 @@ namespace MongoServer;
 public class MongoCommands
 {
     private readonly Dictionary<string, Dictionary<string, List<BsonDocument>>> _databases = new();
-    private readonly Dictionary<string, List<BsonDocument>> _indexes = new();
     private readonly Dictionary<long, (string Ns, Queue<BsonDocument> Docs)> _cursors = new();
     private readonly object _lock = new();
     private long _nextCursorId;
@@ -100,13 +99,6 @@ public class MongoCommands
                     var batch = c.GetValue("cursor", new BsonDocument()).AsBsonDocument.GetValue("batchSize", 101).ToInt32();
                     return CursorReply(db + "." + (collectionName ?? "$cmd.aggregate"), docs, batch, "firstBatch");
                 }
-            case "count":
-                {
-                    var docs = Collection(db, collectionName, false).Where(d => Query.Matches(d, c.GetValue("query", new BsonDocument()).AsBsonDocument));
-                    if (c.Contains("skip")) docs = docs.Skip(c["skip"].ToInt32());
-                    if (c.GetValue("limit", 0).ToInt32() > 0) docs = docs.Take(c["limit"].ToInt32());
-                    return new BsonDocument("n", docs.Count());
-                }
             case "distinct":
                 {
                     var values = new BsonArray();
@@ -191,39 +183,9 @@ public class MongoCommands
                     }
                     return new BsonDocument { { "lastErrorObject", lastError }, { "value", value } };
                 }
-            case "createIndexes":
-                {
-                    var before = Indexes(db, collectionName).Count;
-                    var created = !_databases.TryGetValue(db, out var existing) || !existing.ContainsKey(collectionName);
-                    Collection(db, collectionName, true);
-                    foreach (BsonDocument index in c["indexes"].AsBsonArray)
-                        if (!Indexes(db, collectionName).Any(x => x["name"] == index["name"])) Indexes(db, collectionName).Add(index);
-                    return new BsonDocument { { "createdCollectionAutomatically", created }, { "numIndexesBefore", before }, { "numIndexesAfter", Indexes(db, collectionName).Count } };
-                }
-            case "listCollections":
-                {
-                    var names = _databases.TryGetValue(db, out var collections) ? collections.Keys.ToList() : new List<string>();
-                    var filter = c.GetValue("filter", new BsonDocument()).AsBsonDocument;
-                    var infos = names.Select(x => new BsonDocument { { "name", x }, { "type", "collection" }, { "options", new BsonDocument() }, { "info", new BsonDocument("readOnly", false) } })
-                        .Where(x => Query.Matches(x, filter));
-                    if (c.GetValue("nameOnly", false).ToBoolean()) infos = infos.Select(x => new BsonDocument { { "name", x["name"] }, { "type", "collection" } });
-                    return CursorReply(db + ".$cmd.listCollections", infos, int.MaxValue, "firstBatch");
-                }
-            case "drop":
-                if (!_databases.TryGetValue(db, out var owner) || !owner.Remove(collectionName)) throw new MongoException(26, "ns not found");
-                _indexes.Remove(db + "." + collectionName);
-                return new BsonDocument("ns", db + "." + collectionName);
             default:
                 throw new MongoException(59, $"no such command: '{name}'");
         }
-    }
-
-    private List<BsonDocument> Indexes(string db, string collection)
-    {
-        var key = db + "." + collection;
-        if (!_indexes.TryGetValue(key, out var list))
-            _indexes[key] = list = new List<BsonDocument> { new() { { "v", 2 }, { "key", new BsonDocument("_id", 1) }, { "name", "_id_" } } };
-        return list;
     }
 
     private BsonDocument CursorReply(string ns, IEnumerable<BsonDocument> docs, int batchSize, string batchName)

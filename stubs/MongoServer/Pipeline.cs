@@ -1,4 +1,4 @@
-// Stand-in for a MongoDB server: the aggregation stages the code builds ($match, $group, $project, $sort, $skip, $limit, $lookup) and find projections.
+// Stand-in for a MongoDB server: the aggregation stages the code builds ($match, $group, $skip, $limit, $lookup), find sorting and projections.
 using MongoDB.Bson;
 
 namespace MongoServer;
@@ -13,10 +13,8 @@ public static class Pipeline
             docs = stage.GetElement(0).Name switch
             {
                 "$match" => docs.Where(d => Query.Matches(d, spec.AsBsonDocument)),
-                "$sort" => Sort(docs, spec.AsBsonDocument),
                 "$skip" => docs.Skip(spec.ToInt32()),
                 "$limit" => docs.Take(spec.ToInt32()),
-                "$project" => docs.Select(d => Project(d, spec.AsBsonDocument)),
                 "$group" => Group(docs, spec.AsBsonDocument),
                 "$lookup" => Lookup(docs, spec.AsBsonDocument, collection),
                 var name => throw new MongoException(40324, $"Unrecognized pipeline stage name: '{name}'")
@@ -52,39 +50,14 @@ public static class Pipeline
     public static BsonDocument Project(BsonDocument doc, BsonDocument spec)
     {
         if (spec == null || spec.ElementCount == 0) return doc;
-        static bool IsFlag(BsonValue v) => v.IsBoolean || v.IsNumeric;
-        var exclusion = spec.All(e => IsFlag(e.Value) && !BsonCompare.Truthy(e.Value));
-        if (exclusion)
-        {
-            var copy = doc.DeepClone().AsBsonDocument;
-            foreach (var e in spec) Remove(copy, e.Name.Split('.'), 0);
-            return copy;
-        }
         var result = new BsonDocument();
         if (!spec.Contains("_id") && doc.Contains("_id")) result["_id"] = doc["_id"];
-        foreach (var e in spec)
+        foreach (var e in spec.Where(e => BsonCompare.Truthy(e.Value)))
         {
-            if (IsFlag(e.Value))
-            {
-                if (!BsonCompare.Truthy(e.Value)) continue;
-                var value = BsonCompare.Get(doc, e.Name);
-                if (value != null) SetPath(result, e.Name, value);
-            }
-            else
-            {
-                var value = Expression.Eval(doc, e.Value);
-                if (value != null) SetPath(result, e.Name, value);
-            }
+            var value = BsonCompare.Get(doc, e.Name);
+            if (value != null) SetPath(result, e.Name, value);
         }
         return result;
-    }
-
-    private static void Remove(BsonValue value, string[] parts, int i)
-    {
-        if (value is BsonArray array) { foreach (var item in array) Remove(item, parts, i); return; }
-        if (value is not BsonDocument doc) return;
-        if (i == parts.Length - 1) doc.Remove(parts[i]);
-        else if (doc.TryGetValue(parts[i], out var child)) Remove(child, parts, i + 1);
     }
 
     private static void SetPath(BsonDocument doc, string path, BsonValue value)

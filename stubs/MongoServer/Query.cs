@@ -1,4 +1,4 @@
-// Stand-in for a MongoDB server: query filter matching ($eq, $in, $regex, $elemMatch, $and/$or, $expr, ...).
+// Stand-in for a MongoDB server: query filter matching ($eq, $in, $regex, $elemMatch, $and/$or/$nor/$not, ...); campaign filters come from callers as JSON.
 using System.Text.RegularExpressions;
 using MongoDB.Bson;
 
@@ -25,8 +25,6 @@ public class Query
                 "$and" => element.Value.AsBsonArray.All(f => Match(doc, f.AsBsonDocument)),
                 "$or" => element.Value.AsBsonArray.Any(f => Match(doc, f.AsBsonDocument)),
                 "$nor" => !element.Value.AsBsonArray.Any(f => Match(doc, f.AsBsonDocument)),
-                "$expr" => BsonCompare.Truthy(Expression.Eval(doc, element.Value)),
-                "$comment" => true,
                 _ => MatchPath(doc, element.Name, element.Value)
             };
             if (!ok) return false;
@@ -82,7 +80,7 @@ public class Query
 
     public bool ElemMatch(BsonValue element, BsonDocument condition)
     {
-        if (IsOperatorDocument(condition) && condition.GetElement(0).Name is not ("$and" or "$or" or "$nor" or "$expr"))
+        if (IsOperatorDocument(condition) && condition.GetElement(0).Name is not ("$and" or "$or" or "$nor"))
         {
             var single = new List<(BsonValue, int)> { (element, -1) };
             return condition.All(o => o.Name == "$options" || new Query().MatchOperator(single, o.Name, o.Value, condition));

@@ -1,4 +1,4 @@
-// Stand-in for a MongoDB server: update operators ($set, $unset, $inc, $push/$each, $pull, $pullAll, $addToSet, $setOnInsert; positional $ paths).
+// Stand-in for a MongoDB server: update operators ($set, $push/$each, $pull, $pullAll, $addToSet, $setOnInsert; positional $ paths).
 using MongoDB.Bson;
 
 namespace MongoServer;
@@ -13,7 +13,7 @@ public static class Update
         foreach (var op in update)
         {
             if (op.Name == "$setOnInsert" && !inserting) continue;
-            var removing = op.Name is "$unset" or "$pull" or "$pullAll";
+            var removing = op.Name is "$pull" or "$pullAll";
             foreach (var field in op.Value.AsBsonDocument)
             {
                 var targets = new List<(BsonValue, string)>();
@@ -30,11 +30,6 @@ public static class Update
         {
             case "$set":
             case "$setOnInsert": Set(container, key, arg.DeepClone()); break;
-            case "$unset":
-                if (container is BsonDocument d) d.Remove(key);
-                else if (current != null) Set(container, key, BsonNull.Value);
-                break;
-            case "$inc": Set(container, key, Add(current ?? 0, arg)); break;
             case "$push":
             case "$addToSet":
                 {
@@ -109,7 +104,7 @@ public static class Update
 
     public static BsonValue Add(BsonValue a, BsonValue b)
     {
-        if (!a.IsNumeric || !b.IsNumeric) throw new MongoException(14, "Cannot apply $inc to a value of non-numeric type");
+        if (!a.IsNumeric || !b.IsNumeric) throw new MongoException(14, "Cannot add a value of non-numeric type");
         if (a.IsDecimal128 || b.IsDecimal128) return new BsonDecimal128(a.ToDecimal() + b.ToDecimal());
         if (a.IsDouble || b.IsDouble) return new BsonDouble(a.ToDouble() + b.ToDouble());
         var sum = a.ToInt64() + b.ToInt64();
