@@ -8,7 +8,10 @@ dotnet build stubs/MongoServer >/dev/null
 dotnet build stubs/PlatformServices >/dev/null
 dotnet run --no-build --project stubs/MongoServer -- --port 27027 &
 MONGO=$!
-dotnet run --no-build --project stubs/PlatformServices --urls "http://127.0.0.1:5090;http://127.0.0.1:80" &
+dotnet run --no-build --project stubs/PlatformServices --urls http://127.0.0.1:5090 &
 SERVICES=$!
-trap 'kill $MONGO $SERVICES 2>/dev/null' EXIT
+# The notifier's callers keep only the host of its address, so they reach port 80 (needs root).
+dotnet run --no-build --project stubs/PlatformServices --urls http://127.0.0.1:80 &
+NOTIFIER=$!
+trap 'kill $MONGO $SERVICES $NOTIFIER 2>/dev/null' EXIT
 dotnet run --no-build --project src
