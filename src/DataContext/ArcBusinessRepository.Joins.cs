@@ -66,13 +66,16 @@ public partial class ArcBusinessRepository : IESingatureRepository
 
     /// <summary>
     /// Saves the template under its name, organization and language: an existing one is updated,
-    /// otherwise a new one is stored.
+    /// otherwise a new one is stored. As GetEsigEmailTemplet reads it, only a global admin may name
+    /// another organization.
     /// </summary>
     public async Task<SetEmailTempletResponse> SetEsigEmailTemplet(SetEmailTempletCommand command)
     {
+        var context = _securityContextProvider.GetSecurityContext();
+        var organizationId = context.Roles.Contains("globaladmin") ? command.OrganizationId : context.OrganizationId;
         var collection = TenantCollection<EmailTemplate>();
-        var template = await collection.Find(x => x.Name == command.Name && x.OrganizationId == command.OrganizationId && x.Language == command.Language).FirstOrDefaultAsync()
-                       ?? new EmailTemplate { ItemId = Guid.NewGuid().ToString(), Name = command.Name, OrganizationId = command.OrganizationId, Language = command.Language };
+        var template = await collection.Find(x => x.Name == command.Name && x.OrganizationId == organizationId && x.Language == command.Language).FirstOrDefaultAsync()
+                       ?? new EmailTemplate { ItemId = Guid.NewGuid().ToString(), Name = command.Name, OrganizationId = organizationId, Language = command.Language };
         template.ImageId = command.ImageId;
         template.ImageUrl = command.ImageUrl;
         template.TemplateSubject = command.TemplateSubject;
@@ -104,7 +107,7 @@ public partial class ArcBusinessRepository : IESingatureRepository
     public async Task<List<EsignatureOrgWiseStatisticsDocument>> GetEsignatureSatistics(string orgId)
     {
         var documents = await _blocksMongoDbDataContextProvider.GetTenantDataContext()
-            .GetCollection<Entities.DocumentS>(nameof(Entities.DocumentS) + "s").Find(x => x.OrganizationId == orgId).ToListAsync();
+            .GetCollection<Entities.DocumentS>("Documents").Find(x => x.OrganizationId == orgId).ToListAsync();
         return documents.GroupBy(x => x.DocumentOwner?.Email).Select(g => new EsignatureOrgWiseStatisticsDocument
         {
             DocumentOwner = g.Key,

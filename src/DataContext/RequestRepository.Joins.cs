@@ -238,7 +238,13 @@ namespace Dalsalix.Blocks.Business.Signature.Services.DataContext
             return (await Collection<User>().UpdateOneAsync(x => x.ItemId == userId, Builders<User>.Update.Set(x => x.TwoFactorEnabled, enable))).IsAcknowledged;
         }
 
-        public Task<bool> DisableUserForDeletion(string userId) => DeactivateUserAsync(userId);
+        /// <summary>
+        /// Deactivates the user and tags it as marked for scheduled deletion, the tag that
+        /// CancelAccountDeletion takes off again.
+        /// </summary>
+        public async Task<bool> DisableUserForDeletion(string userId) =>
+            (await Collection<User>().UpdateOneAsync(x => x.ItemId == userId, Builders<User>.Update.Set(x => x.Active, false)
+                .AddToSet(x => x.Tags, Contacts.Constants.Marked_For_Scheduled_Deletion))).IsAcknowledged;
 
         public async Task<bool> DeactivatePersonAsync(string userId) =>
             (await Collection<Person>().UpdateOneAsync(x => x.CreatedBy == userId, Builders<Person>.Update.Set(x => x.Active, false))).IsAcknowledged;

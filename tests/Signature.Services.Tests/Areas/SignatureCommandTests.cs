@@ -59,7 +59,7 @@ public class SignatureCommandTests
     {
         var ctx = new AreaContext(_fx);
         ctx.Seed("ArcCompanys", new { _id = ctx.OrgId, Emails = new[] { new { Email = "org@example.com" } } });
-        ctx.Seed("DocumentSs",
+        ctx.Seed("Documents",
             new { _id = "d1", OrganizationId = ctx.OrgId, DocumentOwner = new { Email = "a@example.com" }, CreateDate = DateTime.UtcNow },
             new { _id = "d2", OrganizationId = ctx.OrgId, DocumentOwner = new { Email = "a@example.com" }, CreateDate = DateTime.UtcNow },
             new { _id = "d3", OrganizationId = "other", DocumentOwner = new { Email = "a@example.com" }, CreateDate = DateTime.UtcNow });

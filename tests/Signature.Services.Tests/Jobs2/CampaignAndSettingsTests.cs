@@ -81,9 +81,9 @@ public class CampaignAndSettingsTests
     }
 
     [Fact]
-    public async Task GetEmailTemplet_pins_callers_other_than_globaladmin_to_their_own_organization()
+    public async Task EmailTemplets_of_another_organization_are_kept_and_read_by_a_globaladmin_only()
     {
-        var (_, saved) = await _service.Send("commands", "SetEmailTempletCommand", new { Name = "Other", OrganizationId = "org-b", Language = "en-US", TemplateSubject = "B" }, Context("admin"));
+        var (_, saved) = await _service.Send("commands", "SetEmailTempletCommand", new { Name = "Other", OrganizationId = "org-b", Language = "en-US", TemplateSubject = "B" }, Context("globaladmin"));
         var query = new { Name = "Other", OrganizationId = "org-b", Language = "en-US" };
 
         var (_, asAdmin) = await _service.Send("commands", "GetEmailTempletCommand", query, Context("admin"));

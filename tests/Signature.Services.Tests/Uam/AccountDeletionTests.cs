@@ -25,7 +25,7 @@ public class AccountDeletionTests : UamBase
     {
         var id = await SeedUser("del@127.0.0.1", "user_" + Org);
         await Coll("MicroservicesConfigs").InsertOneAsync(new BsonDocument { { "_id", Guid.NewGuid().ToString() }, { "IsAllowedToDeleteUserPermanently", true } });
-        await Coll("Users").UpdateOneAsync(new BsonDocument("_id", id), new BsonDocument("$set", new BsonDocument("Tags", new BsonArray { "marked_scheduled_deletion", "x" })));
+        await Coll("Users").UpdateOneAsync(new BsonDocument("_id", id), new BsonDocument("$set", new BsonDocument("Tags", new BsonArray { "x" })));
 
         var (status, body) = await Send("DeleteAccountCommand", new { UserId = id });
 
@@ -34,7 +34,9 @@ public class AccountDeletionTests : UamBase
         var request = await One("AccountDeletionRequests", "_id", requestId);
         Assert.Equal("Requested", request["Status"].AsString);
         Assert.Equal(id, request["TargetUser"].AsString);
-        Assert.False((await One("Users", "_id", id))["Active"].AsBoolean);
+        var disabled = await One("Users", "_id", id);
+        Assert.False(disabled["Active"].AsBoolean);
+        Assert.Equal(new BsonArray { "x", "marked_scheduled_deletion" }, disabled["Tags"]);
         (_, body) = await Send("DeleteAccountCommand", new { UserId = id });
         Assert.Contains(body["Errors"]["Errors"], e => (string)e["PropertyName"] == "Exists");
 
