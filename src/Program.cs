@@ -5,7 +5,7 @@ var builder = WebApplication.CreateBuilder(args);
 builder.Services.AddBlocksPlatform(builder.Configuration);
 builder.Services.RegisterAllServices();
 var app = builder.Build();
-app.MapCommandGateway(typeof(Program).Assembly);
+app.MapCommandGateway();
 app.Run();
 
 public partial class Program { }

@@ -1,6 +1,5 @@
 // Stand-in for the maker's framework library (DalsalixBlocks.Genesis.Framework): the host's command gateway in place of the message bus consumer.
 using System.ComponentModel.DataAnnotations;
-using System.Reflection;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Http;
 using Microsoft.Extensions.DependencyInjection;
@@ -11,25 +10,22 @@ namespace DalsalixBlocks.Genesis.Framework.Infrastructure;
 public static class CommandGatewayExtensions
 {
     /// <summary>
-    /// POST /commands/{TypeName}, /queries/{TypeName}, /events/{TypeName}: the JSON body becomes the type of that simple name
-    /// among the assemblies' types, goes to its registered handler's HandleAsync, and the result is written back as JSON.
+    /// POST /commands/{TypeName}, /queries/{TypeName}, /events/{TypeName}: the JSON body becomes the message type of that
+    /// simple name among the registered handlers' (the service's own or the maker's, e.g. EntityShareCommand), goes to
+    /// its handler's HandleAsync, and the result is written back as JSON.
     /// </summary>
-    public static void MapCommandGateway(this WebApplication app, params Assembly[] assemblies)
+    public static void MapCommandGateway(this WebApplication app)
     {
-        var types = assemblies.Distinct().SelectMany(a => a.GetTypes()).ToList();
-        // Messages of the maker's libraries handled here (e.g. EntityShareCommand) are found through the handlers' interfaces.
-        types.AddRange(types.SelectMany(t => t.GetInterfaces()).Where(i => i.IsGenericType).Select(i => i.GetGenericArguments()[0]).Distinct().Except(types).ToList());
-        Map(app, "commands", typeof(ICommandHandler<,>), types);
-        Map(app, "queries", typeof(IQueryHandler<,>), types);
-        Map(app, "events", typeof(IEventHandler<,>), types);
+        Map(app, "commands", typeof(ICommandHandler<,>));
+        Map(app, "queries", typeof(IQueryHandler<,>));
+        Map(app, "events", typeof(IEventHandler<,>));
     }
 
-    private static void Map(WebApplication app, string route, Type openGeneric, List<Type> types)
+    private static void Map(WebApplication app, string route, Type openGeneric)
     {
         app.MapPost("/" + route + "/{typeName}", async (HttpContext context, string typeName) =>
         {
-            var registry = context.RequestServices.GetService<HandlerRegistry>();
-            var handlerInterface = types.Where(t => t.Name == typeName).Select(t => registry?.Find(openGeneric, t)).FirstOrDefault(i => i != null);
+            var handlerInterface = context.RequestServices.GetService<HandlerRegistry>()?.Find(openGeneric, typeName);
             if (handlerInterface == null)
             {
                 context.Response.StatusCode = StatusCodes.Status404NotFound;

@@ -15,10 +15,15 @@ namespace DalsalixBlocks.Genesis.Framework.Infrastructure
             lock (_handlerInterfaces) _handlerInterfaces.Add(closedInterface);
         }
 
-        public Type Find(Type openGeneric, Type messageType)
+        public Type Find(Type openGeneric, Type messageType) => Find(openGeneric, t => t == messageType);
+
+        /// <summary>The handler interface of the message type with this simple name, as the gateway is addressed.</summary>
+        public Type Find(Type openGeneric, string messageTypeName) => Find(openGeneric, t => t.Name == messageTypeName);
+
+        private Type Find(Type openGeneric, Func<Type, bool> messageType)
         {
             lock (_handlerInterfaces)
-                return _handlerInterfaces.FirstOrDefault(i => i.GetGenericTypeDefinition() == openGeneric && i.GetGenericArguments()[0] == messageType);
+                return _handlerInterfaces.FirstOrDefault(i => i.GetGenericTypeDefinition() == openGeneric && messageType(i.GetGenericArguments()[0]));
         }
 
         private static readonly System.Text.Json.JsonSerializerOptions MessageOptions = new(System.Text.Json.JsonSerializerDefaults.Web)
