@@ -10,3 +10,8 @@ namespace Dalsalix.Blocks.Business.Signature.Services.Commands.AppFeature { }
 namespace Dalsalix.Blocks.Business.Signature.Services.DTO.AppConfig { }
 namespace Dalsalix.Blocks.Business.Signature.Services.DTO.Folder { }
 namespace Dalsalix.Blocks.Business.Signature.Services.Entities.Integration { }
+namespace Dalsalix.Blocks.Business.Signature.Services.Enums { }
+namespace Dalsalix.Blocks.Business.Signature.Services.Query { }
+namespace Blocks.Business.Signature.Services.Command.Signature { }
+namespace Blocks.Business.Signature.Services.DataContext { }
+namespace Blocks.Business.Signature.Services.Query.Signature { }
