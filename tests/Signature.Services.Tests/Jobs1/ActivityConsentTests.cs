@@ -5,7 +5,7 @@ using Xunit;
 namespace Signature.Services.Tests.Jobs1;
 
 [Collection("service")]
-public class ActivityConsentTests : Jobs1Base
+public class ActivityConsentTests : JobTestBase
 {
     public ActivityConsentTests(ServiceFixture service) : base(service) { }
 

@@ -5,7 +5,7 @@ using Xunit;
 namespace Signature.Services.Tests.Jobs1;
 
 [Collection("service")]
-public class AddContactTests : Jobs1Base
+public class AddContactTests : JobTestBase
 {
     public AddContactTests(ServiceFixture service) : base(service) { }
 

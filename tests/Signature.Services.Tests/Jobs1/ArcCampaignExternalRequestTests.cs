@@ -5,7 +5,7 @@ using Xunit;
 namespace Signature.Services.Tests.Jobs1;
 
 [Collection("service")]
-public class ArcCampaignExternalRequestTests : Jobs1Base
+public class ArcCampaignExternalRequestTests : JobTestBase
 {
     public ArcCampaignExternalRequestTests(ServiceFixture service) : base(service) { }
 

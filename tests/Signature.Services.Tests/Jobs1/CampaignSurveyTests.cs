@@ -6,7 +6,7 @@ using Xunit;
 namespace Signature.Services.Tests.Jobs1;
 
 [Collection("service")]
-public class CampaignSurveyTests : Jobs1Base
+public class CampaignSurveyTests : JobTestBase
 {
     public CampaignSurveyTests(ServiceFixture service) : base(service) { }
 

@@ -5,7 +5,7 @@ using Xunit;
 namespace Signature.Services.Tests.Jobs1;
 
 [Collection("service")]
-public class CampaignUpdateTests : Jobs1Base
+public class CampaignUpdateTests : JobTestBase
 {
     public CampaignUpdateTests(ServiceFixture service) : base(service) { }
 

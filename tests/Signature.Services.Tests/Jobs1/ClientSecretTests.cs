@@ -5,7 +5,7 @@ using Xunit;
 namespace Signature.Services.Tests.Jobs1;
 
 [Collection("service")]
-public class ClientSecretTests : Jobs1Base
+public class ClientSecretTests : JobTestBase
 {
     public ClientSecretTests(ServiceFixture service) : base(service) { }
 

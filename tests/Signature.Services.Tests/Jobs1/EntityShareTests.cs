@@ -5,7 +5,7 @@ using Xunit;
 namespace Signature.Services.Tests.Jobs1;
 
 [Collection("service")]
-public class EntityShareTests : Jobs1Base
+public class EntityShareTests : JobTestBase
 {
     public EntityShareTests(ServiceFixture service) : base(service) { }
 

@@ -5,7 +5,7 @@ using Xunit;
 namespace Signature.Services.Tests.Jobs1;
 
 [Collection("service")]
-public class ExternalSignupTests : Jobs1Base
+public class ExternalSignupTests : JobTestBase
 {
     public ExternalSignupTests(ServiceFixture service) : base(service) { }
 

@@ -5,7 +5,7 @@ using Xunit;
 namespace Signature.Services.Tests.Jobs1;
 
 [Collection("service")]
-public class LeadAndFeatureTests : Jobs1Base
+public class LeadAndFeatureTests : JobTestBase
 {
     public LeadAndFeatureTests(ServiceFixture service) : base(service) { }
 

@@ -3,7 +3,7 @@ using Xunit;
 namespace Signature.Services.Tests.Jobs1;
 
 [Collection("service")]
-public class PlatformCallTests : Jobs1Base
+public class PlatformCallTests : JobTestBase
 {
     public PlatformCallTests(ServiceFixture service) : base(service) { }
 

@@ -5,7 +5,7 @@ using Xunit;
 namespace Signature.Services.Tests.Jobs1;
 
 [Collection("service")]
-public class UILMConfigTests : Jobs1Base
+public class UILMConfigTests : JobTestBase
 {
     public UILMConfigTests(ServiceFixture service) : base(service) { }
 

@@ -1,26 +1,12 @@
 using MongoDB.Bson;
-using MongoDB.Driver;
 using Newtonsoft.Json.Linq;
 
 namespace Signature.Services.Tests.Marketplace;
 
 /// <summary>A fresh tenant, organization and user per test class; seeding helpers for marketplace data.</summary>
-public abstract class MarketplaceBase
+public abstract class MarketplaceBase : JobTestBase
 {
-    protected readonly ServiceFixture Service;
-    protected readonly string Tenant = "mp-" + Guid.NewGuid().ToString("N");
-    protected readonly string Org = Guid.NewGuid().ToString();
-    protected readonly string UserId = Guid.NewGuid().ToString();
-
-    protected MarketplaceBase(ServiceFixture service) => Service = service;
-
-    protected object Context => new { TenantId = Tenant, UserId, OrganizationId = Org, UserName = "u@127.0.0.1", Email = "u@127.0.0.1", DisplayName = "U Ser", Roles = new[] { "admin" } };
-
-    protected IMongoDatabase Db => new MongoClient($"mongodb://127.0.0.1:{Service.Mongo.Port}").GetDatabase(Tenant);
-
-    protected IMongoCollection<BsonDocument> Coll(string name) => Db.GetCollection<BsonDocument>(name);
-
-    protected Task<(int Status, JToken Body)> Send(string typeName, object body) => Service.Send("commands", typeName, body, Context);
+    protected MarketplaceBase(ServiceFixture service) : base(service) { }
 
     protected static string Id() => Guid.NewGuid().ToString();
 
