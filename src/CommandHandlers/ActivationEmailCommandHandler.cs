@@ -60,6 +60,11 @@ public class ActivationEmailCommandHandler : ICommandHandler<ActivationEmailComm
                 }
             });
         }
+        var validationResult = _activationEmailValidator.Validate(command);
+        if (!validationResult.IsValid)
+        {
+            return new CommandResponse(validationResult);
+        }
         if (!command.ForceSend)
         {
             var userIdFromKeyStore = await _keyStore.GetValueAsync(command.UserId);

@@ -178,6 +178,7 @@ namespace Dalsalix.Blocks.Business.Signature.Services.CommandHandlers
                 BaseAddress address = new BaseAddress()
                 {
                     ItemId = Guid.NewGuid().ToString(),
+                    AddressLine = command.AddressLine.Trim(),
                     Street = command.Street.Trim(),
                     State = command.State.Trim(),
                     City = command.City.Trim(),
@@ -317,6 +318,7 @@ namespace Dalsalix.Blocks.Business.Signature.Services.CommandHandlers
                 BaseAddress address = new()
                 {
                     ItemId = Guid.NewGuid().ToString(),
+                    AddressLine = command.AddressLine.Trim(),
                     Street = command.Street.Trim(),
                     State = command.State.Trim(),
                     City = command.City.Trim(),

@@ -169,7 +169,7 @@ namespace Dalsalix.Blocks.Business.Signature.Services.DataContext
             .InsertOneAsync(new Person
             {
                 OrganizationId=_securityContextProvider.GetSecurityContext().OrganizationId,
-                Language = "en-US",
+                Language = language,
                 IdsAllowedToDelete=new[] { _securityContextProvider.GetSecurityContext().UserId },
                 ItemId= itemId,
                 IdsAllowedToRead = idAllowed,

@@ -326,7 +326,7 @@ namespace Dalsalix.Blocks.Business.Signature.Services.DataContext
                 filter &= command.Filter;
             }
 
-            var pipeline = collection.Aggregate()
+            var matches = collection.Aggregate()
             .Match(filter)
             .Lookup<ArcLead, dynamic>(string.Concat(typeof(ArcLead).Name, "s"), "LeadId", "_id", "Leads")
             .Match(Builders<dynamic>.Filter.Nin<object>("Leads", new object[] { null, new object[] { } }) &
@@ -336,7 +336,8 @@ namespace Dalsalix.Blocks.Business.Signature.Services.DataContext
                             Builders<dynamic>.Filter.Regex("LastName", new BsonRegularExpression(Regex.Escape(command.SearchKey), "i"))
                        )
                    )
-               )
+               );
+            var pipeline = matches
             .Skip((long)(command.PageNumber * command.PageSize))
             .Limit((long)command.PageSize);
             var surveyResponse = (await pipeline.ToListAsync()).Select(doc => new CampaignSurveySubmissionResponseData
@@ -348,7 +349,7 @@ namespace Dalsalix.Blocks.Business.Signature.Services.DataContext
                 FirstName = (doc.Leads.Count > 0) ? doc.Leads[0].FirstName : string.Empty,
                 LastName = (doc.Leads.Count > 0) ? doc.Leads[0].LastName : string.Empty
             });
-            long totalCount = surveyResponse.Count();
+            long totalCount = (await matches.Count().FirstOrDefaultAsync())?.Count ?? 0;
             return (surveyResponse, totalCount);
         }
 
@@ -410,6 +411,7 @@ namespace Dalsalix.Blocks.Business.Signature.Services.DataContext
             var organizationId = _securityContextProvider.GetSecurityContext().OrganizationId;
 
             var filter = Builders<ArcCampaignLog>.Filter.Eq(x => x.OrganizationId, organizationId) &
+                         Builders<ArcCampaignLog>.Filter.Eq(x => x.CampaignId, campaignId) &
                          Builders<ArcCampaignLog>.Filter.Eq(x => x.EventType, eventType) &
                          Builders<ArcCampaignLog>.Filter.Lte(x => x.CreateDate, DateTime.Now);
 

@@ -75,8 +75,8 @@ public class LeadHelperService
 
             // A null DateOfBirth becomes the minimum timestamp string, so the field is never null.
             // NumberOfSkills is 0 when Skills is null, IsAvailable is always false on this path,
-            // and ContactSource falls back to ArcBusiness. An exception from the company lookup
-            // lands in the catch below, and then no command is sent.
+            // and ContactSource falls back to ArcBusiness. A lead without a company is sent with no
+            // company name.
             var addContactCommand = new AddContactCommand
             {
                 ConnectionsBought = lead.ConnectionsBought,
@@ -98,7 +98,7 @@ public class LeadHelperService
                 ContactSource = contactSource ?? EventSources.ArcBusiness,
                 AddressLine = PrepareAddressLine(lead.Addresses),
                 City = PrepareCity(lead.Addresses),
-                CompanyName = (await _repo.GetArcCompanyForLead(lead.CompanyId)).Name,
+                CompanyName = (await _repo.GetArcCompanyForLead(lead.CompanyId))?.Name,
                 Country = PrepareCountry(lead.Addresses),
                 LastName = lastName,
                 Phone = phone,

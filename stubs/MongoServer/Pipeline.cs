@@ -1,4 +1,4 @@
-// Stand-in for a MongoDB server: the aggregation stages the code builds ($match, $group, $skip, $limit, $lookup), find sorting and projections.
+// Stand-in for a MongoDB server: the aggregation stages the code builds ($match, $group, $skip, $limit, $count, $lookup), find sorting and projections.
 using MongoDB.Bson;
 
 namespace MongoServer;
@@ -15,6 +15,7 @@ public static class Pipeline
                 "$match" => docs.Where(d => Query.Matches(d, spec.AsBsonDocument)),
                 "$skip" => docs.Skip(spec.ToInt32()),
                 "$limit" => docs.Take(spec.ToInt32()),
+                "$count" => new[] { new BsonDocument(spec.AsString, docs.Count()) },
                 "$group" => Group(docs, spec.AsBsonDocument),
                 "$lookup" => Lookup(docs, spec.AsBsonDocument, collection),
                 var name => throw new MongoException(40324, $"Unrecognized pipeline stage name: '{name}'")

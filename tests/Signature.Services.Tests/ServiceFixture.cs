@@ -5,6 +5,7 @@ using System.Text;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Mvc.Testing;
 using Microsoft.Extensions.Configuration;
+using Microsoft.Extensions.Logging;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using MongoServer;
@@ -27,6 +28,11 @@ public sealed class ServiceFixture : WebApplicationFactory<Program>
     public string PlatformServicesLog { get { lock (_platformServicesLog) return _platformServicesLog.ToString(); } }
 
     public string PlatformServicesUrl { get; }
+
+    private readonly StringBuilder _serviceLog = new();
+
+    /// <summary>The service's own log so far, one line an entry: it shows the messages sent to other services' queues.</summary>
+    public string ServiceLog { get { lock (_serviceLog) return _serviceLog.ToString(); } }
 
     public ServiceFixture()
     {
@@ -58,7 +64,7 @@ public sealed class ServiceFixture : WebApplicationFactory<Program>
     }
 
     protected override void ConfigureWebHost(IWebHostBuilder builder) =>
-        builder.ConfigureAppConfiguration((_, config) => config.AddInMemoryCollection(new Dictionary<string, string>
+        builder.ConfigureLogging(logging => logging.AddProvider(new LogCapture(_serviceLog))).ConfigureAppConfiguration((_, config) => config.AddInMemoryCollection(new Dictionary<string, string>
         {
             ["MongoDb:ConnectionString"] = $"mongodb://127.0.0.1:{Mongo.Port}",
             ["Microservice_Base_Url"] = PlatformServicesUrl,
@@ -93,6 +99,19 @@ public sealed class ServiceFixture : WebApplicationFactory<Program>
         Mongo.Dispose();
         if (!_platformServices.HasExited) _platformServices.Kill(true);
     }
+}
+
+/// <summary>Keeps every log entry of the service in the fixture's log.</summary>
+sealed class LogCapture(StringBuilder log) : ILoggerProvider, ILogger
+{
+    public ILogger CreateLogger(string categoryName) => this;
+    public IDisposable BeginScope<TState>(TState state) => null;
+    public bool IsEnabled(LogLevel logLevel) => true;
+    public void Log<TState>(LogLevel logLevel, EventId eventId, TState state, Exception exception, Func<TState, Exception, string> formatter)
+    {
+        lock (log) log.AppendLine(formatter(state, exception));
+    }
+    public void Dispose() { }
 }
 
 [CollectionDefinition("service")]

@@ -365,6 +365,7 @@ namespace Dalsalix.Blocks.Business.Signature.Services.CommandHandlers.External
                     }
                 }
 
+                address.Country = addressCountry;
                 if (lead.Addresses == null)
                 {
                     lead.Addresses = new List<BaseAddress>();

@@ -43,13 +43,12 @@ namespace Dalsalix.Blocks.Business.Signature.Services.CommandHandlers.TorveraIss
 
                 if (lead != null)
                 {
-                    // The lead itself is changed only in memory here; no call in this method saves
-                    // the lead.
                     lead.Shop = data.ShopName;
 
                     lead.RolesAllowedToRead = new[] { "admin", "countrymanager_" + data.ShopId, "siteeditor_" + data.ShopId };
                     lead.RolesAllowedToUpdate = new[] { "admin", "countrymanager_" + data.ShopId, "siteeditor_" + data.ShopId };
                     lead.RolesAllowedToWrite = new[] { "admin", "countrymanager_" + data.ShopId, "siteeditor_" + data.ShopId };
+                    await _externalIssueRepository.UpdateTorveraLeads(new() { lead });
 
                     // Torvera Order
                     var leadOrders = _externalIssueRepository.GetTorveraOrdersByLeadId(lead.ItemId);

@@ -34,5 +34,6 @@ public class ArcCampaignLatestEventLog : EntityBase
 public class ArcCampaignLog : EntityBase
 {
     public string OrganizationId { get; set; }
+    public string CampaignId { get; set; }
     public string EventType { get; set; }
 }

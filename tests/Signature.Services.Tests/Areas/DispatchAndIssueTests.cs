@@ -47,15 +47,16 @@ public class DispatchAndIssueTests
     }
 
     [Fact]
-    public async Task CampaignAnalytics_adds_the_new_log_events_to_the_stored_counts()
+    public async Task CampaignAnalytics_adds_the_campaigns_new_log_events_to_the_stored_counts()
     {
         var ctx = new AreaContext(_fx);
         var since = DateTime.UtcNow.AddHours(-1);
         ctx.Seed("ArcCampaigns", new { _id = "c1", Priority = JsonConvert.SerializeObject(new { Open = 5, DateTime = since }) });
         ctx.Seed("ArcCampaignLogs",
-            new { _id = "l1", OrganizationId = ctx.OrgId, EventType = "Open", CreateDate = DateTime.UtcNow.AddMinutes(-5) },
-            new { _id = "l2", OrganizationId = ctx.OrgId, EventType = "Open", CreateDate = DateTime.UtcNow.AddHours(-2) },
-            new { _id = "l3", OrganizationId = ctx.OrgId, EventType = "Click", CreateDate = DateTime.UtcNow.AddMinutes(-5) });
+            new { _id = "l1", OrganizationId = ctx.OrgId, CampaignId = "c1", EventType = "Open", CreateDate = DateTime.UtcNow.AddMinutes(-5) },
+            new { _id = "l2", OrganizationId = ctx.OrgId, CampaignId = "c1", EventType = "Open", CreateDate = DateTime.UtcNow.AddHours(-2) },
+            new { _id = "l3", OrganizationId = ctx.OrgId, CampaignId = "c1", EventType = "Click", CreateDate = DateTime.UtcNow.AddMinutes(-5) },
+            new { _id = "l4", OrganizationId = ctx.OrgId, CampaignId = "c2", EventType = "Open", CreateDate = DateTime.UtcNow.AddMinutes(-5) });
 
         var (status, _) = await _fx.Send("commands", "CampaignAnalyticsCommand", new { CampaignId = "c1" }, ctx.Security);
 
@@ -67,7 +68,7 @@ public class DispatchAndIssueTests
     }
 
     [Fact]
-    public async Task FixSpecificLeadShop_gives_the_orders_and_items_of_the_lead_the_shop_roles()
+    public async Task FixSpecificLeadShop_gives_the_lead_its_orders_and_items_the_shop_roles()
     {
         var ctx = new AreaContext(_fx);
         ctx.Seed("TorveraLeads", new { _id = "l1", Shop = "Old", Emails = new[] { new { Email = "f@example.com" } } });
@@ -78,6 +79,8 @@ public class DispatchAndIssueTests
 
         Assert.True((bool)body);
         var roles = new[] { "admin", "countrymanager_7", "siteeditor_7" };
+        Assert.Equal("Zurich", ctx.Find("TorveraLeads", "l1")["Shop"].AsString);
+        Assert.Equal(roles, ctx.Find("TorveraLeads", "l1")["RolesAllowedToUpdate"].AsBsonArray.Select(x => x.AsString));
         Assert.Equal(roles, ctx.Find("TorveraOrders", "o1")["RolesAllowedToRead"].AsBsonArray.Select(x => x.AsString));
         Assert.Equal(roles, ctx.Find("TorveraItems", "i1")["RolesAllowedToRead"].AsBsonArray.Select(x => x.AsString));
     }

@@ -125,4 +125,20 @@ public class TorveraContactTests
         Assert.Equal("Tab", ByEmail(ctx, "TorveraLeads", "tab@example.com")["FirstName"].AsString);
     }
 
+    [Fact]
+    public async Task AddTorveraTabletConnection_update_stores_the_country_of_a_new_address()
+    {
+        var ctx = new AreaContext(_fx);
+        var command = new { Salutation = "Ms", FirstName = "Tab", LastName = "Let", Email = "tab@example.com", Phone = "", JoinedFrom = "tablet", StoreId = 3 };
+        var withAddress = new { command.Salutation, command.FirstName, command.LastName, command.Email, command.Phone, command.JoinedFrom, command.StoreId, City = "Basel", Country = "Switzerland" };
+
+        await _fx.Send("commands", "AddTorveraTabletConnectionCommand", command, ctx.Security);
+        await _fx.Send("commands", "AddTorveraTabletConnectionCommand", withAddress, ctx.Security);
+        var (status, _) = await _fx.Send("commands", "AddTorveraTabletConnectionCommand", withAddress, ctx.Security);
+
+        Assert.Equal(200, status);
+        var address = Assert.Single(ByEmail(ctx, "TorveraLeads", "tab@example.com")["Addresses"].AsBsonArray);
+        Assert.Equal("Switzerland", address["Country"]["Name"].AsString);
+    }
+
 }

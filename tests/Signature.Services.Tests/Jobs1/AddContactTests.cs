@@ -32,6 +32,21 @@ public class AddContactTests : JobTestBase
     }
 
     [Fact]
+    public async Task AddContact_update_with_the_same_address_keeps_one_address()
+    {
+        var email = Guid.NewGuid().ToString("N") + "@127.0.0.1";
+        var contact = new { Salutation = "", FirstName = "Ada", LastName = "Lovelace", JoinedFrom = "web", Email = email,
+            AddressLine = "Floor 2", Street = "Main St 1", City = "Bern", State = "BE", PostalCode = "3000", Country = "Switzerland" };
+
+        await Send("AddContactCommand", contact);
+        var (status, _) = await Send("AddContactCommand", contact);
+
+        Assert.Equal(200, status);
+        var address = Assert.Single((await Coll("ArcLeads").Find(new BsonDocument("Email", email)).SingleAsync())["Addresses"].AsBsonArray);
+        Assert.Equal("Floor 2", address["AddressLine"].AsString);
+    }
+
+    [Fact]
     public async Task AddContact_without_email_or_phone_is_refused()
     {
         var (_, body) = await Send("AddContactCommand", new { Salutation = "", FirstName = "A", LastName = "B", JoinedFrom = "web" });

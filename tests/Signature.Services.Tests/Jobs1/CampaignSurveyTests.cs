@@ -81,18 +81,21 @@ public class CampaignSurveyTests : JobTestBase
     }
 
     [Fact]
-    public async Task GetCampaignSurveySubmissions_joins_the_answering_lead_and_searches_its_name()
+    public async Task GetCampaignSurveySubmissions_joins_the_answering_lead_searches_its_name_and_counts_all_pages()
     {
         var formId = Guid.NewGuid().ToString();
-        var leadId = Guid.NewGuid().ToString();
-        await Coll("ArcLeads").InsertOneAsync(new BsonDocument { { "_id", leadId }, { "FirstName", "Ada" }, { "LastName", "Lovelace" } });
-        await Answer(formId, leadId, DateTime.UtcNow);
+        foreach (var lastName in new[] { "Lovelace", "Byron", "King" })
+        {
+            var leadId = Guid.NewGuid().ToString();
+            await Coll("ArcLeads").InsertOneAsync(new BsonDocument { { "_id", leadId }, { "FirstName", "Ada" }, { "LastName", lastName } });
+            await Answer(formId, leadId, DateTime.UtcNow);
+        }
         await Answer(formId, "no-such-lead", DateTime.UtcNow);
 
-        var (_, body) = await Send("GetCampaignSurveySubmissionsCommand", new { SearchKey = "ada", Filter = $"{{ CampaignSurveyFormId: '{formId}' }}" });
+        var (_, body) = await Send("GetCampaignSurveySubmissionsCommand", new { SearchKey = "ada", PageNumber = 1, PageSize = 2, Filter = $"{{ CampaignSurveyFormId: '{formId}' }}" });
 
-        Assert.Equal(1, (long)body["TotalCount"]);
-        Assert.Equal("Lovelace", (string)Assert.Single(body["Data"])["LastName"]);
+        Assert.Equal(3, (long)body["TotalCount"]);
+        Assert.Equal("Ada", (string)Assert.Single(body["Data"])["FirstName"]);
     }
 
     [Fact]

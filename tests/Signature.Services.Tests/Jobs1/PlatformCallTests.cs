@@ -12,6 +12,10 @@ public class PlatformCallTests : JobTestBase
     {
         var user = Guid.NewGuid().ToString();
 
+        var (_, refused) = await Send("ActivationEmailCommand", new { UserId = "" });
+        Assert.Equal("This action is not possible", (string)refused["Errors"]["Errors"][0]["ErrorMessage"]);
+        Assert.DoesNotContain("ResendActivationEmail {\"UserId\":\"\"}", Service.PlatformServicesLog);
+
         var (status, body) = await Send("ActivationEmailCommand", new { UserId = user });
         Assert.Equal(200, status);
         Assert.Empty(body["Errors"]["Errors"]);

@@ -23,7 +23,7 @@ public class SignatoryTests
     {
         await Collection("ArcCompanys").InsertOneAsync(new BsonDocument { { "_id", _org }, { "Name", "Org" } });
         var (status, body) = await _service.Send("commands", "SetSignatoriesCommand",
-            new { Email = "Signer@127.0.0.1", FirstName = "Sig", LastName = "Ner", Phone = "123" }, Context("admin"));
+            new { Email = "Signer@127.0.0.1", FirstName = "Sig", LastName = "Ner", Phone = "123", Language = "de-DE" }, Context("admin"));
 
         Assert.True(status == 200, body?.ToString());
         var person = await Collection("Persons").Find(new BsonDocument("_id", (string)body["PersonId"])).SingleAsync();
@@ -31,6 +31,22 @@ public class SignatoryTests
         Assert.Equal(_org, person["OrganizationId"].AsString);
         Assert.Contains("esigexternal", person["Roles"].AsBsonArray.Select(r => r.AsString));
         Assert.Equal("Org", person["OrganizationList"][0]["OrganizationName"].AsString);
+        Assert.Equal("de-DE", person["Language"].AsString);
+    }
+
+    [Fact]
+    public async Task SetSignatories_for_a_lead_without_a_company_sends_the_lead_edit()
+    {
+        var email = Guid.NewGuid().ToString("N") + "@127.0.0.1";
+        var context = Context("admin");
+        await Collection("ArcCompanys").InsertOneAsync(new BsonDocument { { "_id", _org }, { "Name", "Org" } });
+        await _service.Send("commands", "AddContactCommand", new { Salutation = "", FirstName = "Lead", LastName = "Only", JoinedFrom = "web", Email = email }, context);
+        var leadId = (await Collection("ArcLeads").Find(new BsonDocument("Email", email)).SingleAsync())["_id"].AsString;
+
+        var (status, body) = await _service.Send("commands", "SetSignatoriesCommand", new { Email = email, FirstName = "Sig", LastName = "Ner", Phone = "555" }, context);
+
+        Assert.True(status == 200, body?.ToString());
+        Assert.Contains(_service.ServiceLog.Split('\n'), line => line.Contains("Message to Arc.Lead.Listener") && line.Contains($"\"ItemId\":\"{leadId}\"") && line.Contains("\"Phone\":\"555\""));
     }
 
     [Fact]
