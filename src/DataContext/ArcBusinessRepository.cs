@@ -208,12 +208,26 @@ public partial class ArcBusinessRepository : IArcBusinessRepository
     public async Task<bool> UpdateTheCampaignStatusDomain(string campaignId,
         CampaignAnalyticsDomainWise campaignAnalyticsDomainWise)
     {
+        var filter = Builders<ArcCampaignAnalytics>.Filter.Eq(x => x.ItemId, campaignId);
+        var update = Builders<ArcCampaignAnalytics>.Update
+            .Set(x => x.AnalyticsDomainWise, campaignAnalyticsDomainWise);
+
+        await _blocksMongoDbDataContextProvider.GetTenantDataContext()
+            .GetCollection<ArcCampaignAnalytics>(nameof(ArcCampaignAnalytics) + "s")
+            .UpdateOneAsync(filter, update);
         return true;
     }
 
     public async Task<bool> UpdateTheCampaignStatusLocation(string campaignId,
         CampaignAnalyticsLocationWise campaignAnalyticsLocationWise)
     {
+        var filter = Builders<ArcCampaignAnalytics>.Filter.Eq(x => x.ItemId, campaignId);
+        var update = Builders<ArcCampaignAnalytics>.Update
+            .Set(x => x.AnalyticsLocationWise, campaignAnalyticsLocationWise);
+
+        await _blocksMongoDbDataContextProvider.GetTenantDataContext()
+            .GetCollection<ArcCampaignAnalytics>(nameof(ArcCampaignAnalytics) + "s")
+            .UpdateOneAsync(filter, update);
         return true;
     }
 

@@ -480,22 +480,28 @@ namespace Dalsalix.Blocks.Business.Signature.Services.DataContext
         }
 
         /// <summary>
-        /// Copies the email templates that the workflow instance's data context names under new ids
-        /// and returns the map from old to new id.
+        /// Copies the email templates that the copied workflow instance's data context names under new
+        /// ids, points the copy at them and returns the map from old to new id. The instance is read as
+        /// stored, with the workflow service's ActivityType as it is.
         /// </summary>
         public async Task<Dictionary<string, string>> CopyEmailTemplet(SkipWorkFlowCommand command, SkipWorkFlowResponse skipWorkFlowResponse)
         {
             var guidValues = new Dictionary<string, string>();
-            var instance = await Collection<WorkflowCopy.WorkflowInstence>(WorkflowInstances).Find(x => x.ItemId == command.WorkFlowInstanceId).FirstOrDefaultAsync();
-            var templateIds = instance?.DataContext?.Where(x => x.Value?.EntityName == "EmailTemplate").Select(x => x.Value.ItemId).Distinct().ToList() ?? new List<string>();
+            var instances = Collection<BsonDocument>(WorkflowInstances);
+            var copy = await instances.Find(Builders<BsonDocument>.Filter.Eq("_id", skipWorkFlowResponse.WorkFlowInstanceId)).FirstOrDefaultAsync();
+            var templateContexts = (copy?.GetValue("DataContext", BsonNull.Value) as BsonArray ?? new BsonArray())
+                .Select(x => x["v"]).OfType<BsonDocument>().Where(x => x.GetValue("EntityName", BsonNull.Value) == "EmailTemplate").ToList();
             var templates = Collection<BsonDocument>("EmailTemplates");
-            foreach (var template in await templates.Find(Builders<BsonDocument>.Filter.In("_id", templateIds)).ToListAsync())
+            foreach (var template in await templates.Find(Builders<BsonDocument>.Filter.In("_id", templateContexts.Select(x => x["ItemId"]).Distinct())).ToListAsync())
             {
                 var newId = Guid.NewGuid().ToString();
                 guidValues[template["_id"].AsString] = newId;
                 template["_id"] = newId;
                 await templates.InsertOneAsync(template);
             }
+            if (copy == null) return guidValues;
+            templateContexts.ForEach(x => x["ItemId"] = guidValues.GetValueOrDefault(x["ItemId"].AsString, x["ItemId"].AsString));
+            await instances.ReplaceOneAsync(Builders<BsonDocument>.Filter.Eq("_id", copy["_id"]), copy);
             return guidValues;
         }
 

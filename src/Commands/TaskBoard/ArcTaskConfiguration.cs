@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;
 using DalsalixBlocks.Entities.Series.Two.PrimaryEntities.Arc.ArcTask;
 using Dalsalix.Blocks.Business.Signature.Services.Validations;
+using MongoDB.Bson.Serialization.Attributes;
 
 namespace Dalsalix.Blocks.Business.Signature.Services.Commands.TaskBoard
 {
@@ -9,6 +10,7 @@ namespace Dalsalix.Blocks.Business.Signature.Services.Commands.TaskBoard
     /// Task settings grouped under one organization, stored in the ArcTaskConfigurations
     /// collection.
     /// </summary>
+    [BsonIgnoreExtraElements]
     public class ArcTaskConfiguration
     {
         [Required] public string OrganizationId { get; set; }

@@ -40,10 +40,10 @@ public class ArcLead : EntityBase
     public List<BaseAddress> Addresses { get; set; }
     public List<BaseNationality> Nationality { get; set; }
     public List<BaseUrl> Urls { get; set; }
-    public List<EmailDetail> Emails { get; set; }
+    public List<EmailDetail> Emails { get; set; } = new();
     public List<PhoneDetail> PhoneNumbers { get; set; }
     public List<Coversation> Coversations { get; set; }
-    public List<LeadEventSummary> LeadEventSummaries { get; set; }
+    public List<LeadEventSummary> LeadEventSummaries { get; set; } = new();
 }
 
 public class ArcLeadAndTimeLine : EntityBase

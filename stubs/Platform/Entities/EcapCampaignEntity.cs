@@ -1,5 +1,6 @@
 // Stand-in for the maker's entity library (Dalsalix.Ecap.Campaign.Service.Entity): written from the callers in src/.
 using MongoDB.Bson.Serialization.Attributes;
+using MongoDB.Bson.Serialization.Options;
 using DalsalixBlocks.Genesis.Framework.PDS.Entity;
 
 namespace Dalsalix.Ecap.Campaign.Service.Entity;
@@ -48,16 +49,24 @@ public class ArcCampaignAnalytics : EntityBase
     public string CampaignId { get; set; }
     public string OrganizationId { get; set; }
     public AnalyticsSummary AnalyticsSummary { get; set; }
+    public CampaignAnalyticsDomainWise AnalyticsDomainWise { get; set; }
+    public CampaignAnalyticsLocationWise AnalyticsLocationWise { get; set; }
 }
 
 [BsonIgnoreExtraElements]
 public class CampaignAnalyticsDomainWise
 {
+    /// <summary>The campaign's figures by recipient e-mail domain.</summary>
+    [BsonDictionaryOptions(DictionaryRepresentation.ArrayOfDocuments)]
+    public Dictionary<string, AnalyticsDetails> Domains { get; set; }
 }
 
 [BsonIgnoreExtraElements]
 public class CampaignAnalyticsLocationWise
 {
+    /// <summary>The campaign's figures by recipient location.</summary>
+    [BsonDictionaryOptions(DictionaryRepresentation.ArrayOfDocuments)]
+    public Dictionary<string, AnalyticsDetails> Locations { get; set; }
 }
 
 [BsonIgnoreExtraElements]

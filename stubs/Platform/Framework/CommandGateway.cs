@@ -12,7 +12,7 @@ public static class CommandGatewayExtensions
     /// <summary>
     /// POST /commands/{TypeName}, /queries/{TypeName}, /events/{TypeName}: the JSON body becomes the message type of that
     /// simple name among the registered handlers' (the service's own or the maker's, e.g. EntityShareCommand), goes to
-    /// its handler's HandleAsync, and the result is written back as JSON.
+    /// its handler's HandleAsync, and the result is written back as JSON. A message with an HttpRequest property gets the request.
     /// </summary>
     public static void MapCommandGateway(this WebApplication app)
     {
@@ -34,8 +34,13 @@ public static class CommandGatewayExtensions
             }
             try
             {
+                context.Request.EnableBuffering();
                 var body = await new StreamReader(context.Request.Body).ReadToEndAsync();
+                context.Request.Body.Position = 0;
                 var message = HandlerRegistry.Receive(body, handlerInterface.GetGenericArguments()[0]);
+                // A message that carries the caller's HTTP request (SsoLoginCommand) is handed it, as the host's controller does.
+                foreach (var property in message?.GetType().GetProperties().Where(p => p.PropertyType == typeof(HttpRequest)) ?? [])
+                    property.SetValue(message, context.Request);
                 // The bus consumer checks the message's validation attributes before its handler runs.
                 var invalid = new List<ValidationResult>();
                 if (message != null && !Validator.TryValidateObject(message, new ValidationContext(message), invalid, true))

@@ -51,7 +51,7 @@ public class SignatureCommandTests
         Assert.True(200 == status, body?.ToString());
         Assert.Empty(body["Errors"]["Errors"]);
         Assert.Contains("/v1/identity/token", _fx.PlatformServicesLog);
-        Assert.Contains("/StorageService/StorageCommand/CloneFiles", _fx.PlatformServicesLog);
+        Assert.Contains(_fx.PlatformServicesLog.Split('\n'), line => line.Contains("/StorageService/StorageCommand/CloneFiles") && line.Contains("ccw-contract-de-DE"));
     }
 
     [Fact]

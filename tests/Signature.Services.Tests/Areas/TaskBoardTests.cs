@@ -44,10 +44,11 @@ public class TaskBoardTests
     }
 
     [Fact]
-    public async Task SendEamilToMembers_marks_the_current_assignees_as_mailed()
+    public async Task SendEamilToMembers_invites_the_new_assignees_and_marks_the_current_ones_as_mailed()
     {
         var ctx = new AreaContext(_fx);
         ctx.Seed("ArcTaskConfigs", new { _id = "b1", Members = new[] { "a" }, BoardList = new[] { List("l1", 1) } });
+        ctx.Seed("ArcTaskConfigurations", new { _id = "tc", ClickOnceSignInUriTemplate = "http://127.0.0.1/task/{0}/{1}/{2}/{3}?x=1", UrlShortnerServiceUriWithVersion = "http://127.0.0.1/s" });
         ctx.Seed("ArcTasks", new { _id = "t1", ListId = "l1", Title = "Task", Assignees = new[] { "a", "b" }, EmailSentAssignees = new[] { "c" } });
         ctx.Seed("Persons", new { _id = "p1", CreatedBy = "a", Email = "a@example.com", FirstName = "A" }, new { _id = "p3", CreatedBy = "c", Email = "c@example.com", FirstName = "C" });
 
@@ -56,6 +57,7 @@ public class TaskBoardTests
         Assert.Equal(200, status);
         Assert.True((bool)body, body?.ToString());
         Assert.Equal(new[] { "a", "b" }, ctx.Find("ArcTasks", "t1")["EmailSentAssignees"].AsBsonArray.Select(x => x.AsString));
+        Assert.Contains(_fx.ServiceLog.Split('\n'), line => line.Contains("Mail EnqueueMail") && line.Contains("\"Purpose\":\"Task_Invitation\"") && line.Contains("a@example.com") && line.Contains("http://127.0.0.1/s/"));
     }
 
     [Fact]

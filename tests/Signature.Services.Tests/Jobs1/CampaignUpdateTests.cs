@@ -28,9 +28,10 @@ public class CampaignUpdateTests : JobTestBase
     public async Task CampaignLeadUpdate_records_one_open_event_on_the_leads_with_the_opener_email()
     {
         var campaignId = Guid.NewGuid().ToString();
-        var leadId = Guid.NewGuid().ToString();
         await Coll("ArcCampaignAnalyticss").InsertOneAsync(new BsonDocument { { "_id", Guid.NewGuid().ToString() }, { "CampaignId", campaignId }, { "OrganizationId", Org } });
-        await Coll("ArcLeads").InsertOneAsync(new BsonDocument { { "_id", leadId }, { "OrganizationId", Org }, { "Emails", new BsonArray { new BsonDocument("Email", "o@127.0.0.1") } }, { "LeadEventSummaries", new BsonArray() } });
+        await Send("AddContactCommand", new { Salutation = "", FirstName = "O", LastName = "Pener", JoinedFrom = "web", Email = "o@127.0.0.1" });
+        await Send("AddContactCommand", new { Salutation = "", FirstName = "P", LastName = "Hone", JoinedFrom = "web", Phone = "+41 1" });
+        var leadId = (await Coll("ArcLeads").Find(new BsonDocument("Email", "o@127.0.0.1")).SingleAsync())["_id"].AsString;
 
         var (status, body) = await Send("CampaignLeadUpdateCommand", new
         {
@@ -49,9 +50,18 @@ public class CampaignUpdateTests : JobTestBase
     }
 
     [Fact]
-    public async Task CampaignDomain_and_location_updates_are_accepted()
+    public async Task CampaignDomain_and_location_updates_store_the_figures_of_the_campaign()
     {
-        Assert.True((bool)(await Send("CampaignDomainUpdateCommand", new { CampaignId = "c", CampaignAnalyticsDomainWise = new { } })).Body);
-        Assert.True((bool)(await Send("CampaignLocationUpdateCommand", new { CampaignId = "c", CampaignAnalyticsLocationWise = new { } })).Body);
+        var campaignId = Guid.NewGuid().ToString();
+        await Coll("ArcCampaignAnalyticss").InsertOneAsync(new BsonDocument { { "_id", campaignId }, { "CampaignId", campaignId } });
+
+        await Send("CampaignDomainUpdateCommand", new { CampaignId = campaignId, CampaignAnalyticsDomainWise = new { Domains = new Dictionary<string, object> { ["example.com"] = new { EmailSent = 4, OpenUnique = 2 } } } });
+        await Send("CampaignLocationUpdateCommand", new { CampaignId = campaignId, CampaignAnalyticsLocationWise = new { Locations = new Dictionary<string, object> { ["Bern"] = new { ClickTotal = 5 } } } });
+
+        var analytics = await Coll("ArcCampaignAnalyticss").Find(new BsonDocument("_id", campaignId)).SingleAsync();
+        var domain = Assert.Single(analytics["AnalyticsDomainWise"]["Domains"].AsBsonArray);
+        Assert.Equal(("example.com", 4, 2), (domain["k"].AsString, domain["v"]["EmailSent"].AsInt32, domain["v"]["OpenUnique"].AsInt32));
+        var location = Assert.Single(analytics["AnalyticsLocationWise"]["Locations"].AsBsonArray);
+        Assert.Equal(("Bern", 5), (location["k"].AsString, location["v"]["ClickTotal"].AsInt32));
     }
 }

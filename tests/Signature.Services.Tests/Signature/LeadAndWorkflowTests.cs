@@ -1,4 +1,3 @@
-using Dalsalix.Blocks.Business.Signature.Services.WorkflowCopy;
 using MongoDB.Bson;
 using MongoDB.Driver;
 using Xunit;
@@ -31,7 +30,8 @@ public class LeadAndWorkflowTests
     public async Task SkipWorkFlow_copies_the_instance_its_templates_and_its_log()
     {
         var seed = new Seed(_service);
-        seed.Of<WorkflowInstence>().InsertOne(new WorkflowInstence { ItemId = "wi1", WorkflowId = "wf1", DataContext = new() { new("mail", new EntityDataContext { EntityName = "EmailTemplate", ItemId = "t1" }) } });
+        var mailContext = new BsonDocument { { "k", "mail" }, { "v", new BsonDocument { { "EntityName", "EmailTemplate" }, { "ItemId", "t1" } } } };
+        seed.Of<BsonDocument>("WorkflowInstences").InsertOne(new BsonDocument { { "_id", "wi1" }, { "WorkflowId", "wf1" }, { "ActivityType", "Approval" }, { "DataContext", new BsonArray { mailContext } } });
         seed.Of<BsonDocument>("EmailTemplates").InsertOne(new BsonDocument { { "_id", "t1" }, { "Subject", "Hello" } });
         seed.Of<BsonDocument>("WorkflowInstanceActivityLogs").InsertOne(new BsonDocument { { "_id", "log1" }, { "WorkflowInstanceId", "wi1" }, { "TemplateId", "t1" } });
 
@@ -39,8 +39,10 @@ public class LeadAndWorkflowTests
         Assert.Equal(200, status);
         Assert.Equal("wf1", (string)body["WorkFlowId"]);
         var newId = (string)body["WorkFlowInstanceId"];
-        Assert.Equal("wf1", seed.Of<WorkflowInstence>().Find(x => x.ItemId == newId).Single().WorkflowId);
+        var instance = seed.Of<BsonDocument>("WorkflowInstences").Find(Builders<BsonDocument>.Filter.Eq("_id", newId)).Single();
+        Assert.Equal("wf1", instance["WorkflowId"].AsString);
         var newTemplate = seed.Of<BsonDocument>("EmailTemplates").Find(Builders<BsonDocument>.Filter.Ne("_id", "t1")).Single();
+        Assert.Equal(newTemplate["_id"], instance["DataContext"][0]["v"]["ItemId"]);
         var log = seed.Of<BsonDocument>("WorkflowInstanceActivityLogs").Find(Builders<BsonDocument>.Filter.Eq("WorkflowInstanceId", newId)).Single();
         Assert.Equal(newTemplate["_id"].AsString, log["TemplateId"].AsString);
 

@@ -8,8 +8,7 @@ namespace Signature.Services.Tests.Uam;
 
 /// <summary>
 /// SsoLogin reads its configuration from the service's own tenant (ApiConfiguration:Tenant). The external
-/// token path reads the HTTP request that a controller puts on the command, which a message cannot carry:
-/// only the internal token path runs here.
+/// token path reads the posted HTTP request, which the gateway hands in.
 /// </summary>
 [Collection("service")]
 public class SsoLoginTests : UamBase
@@ -21,10 +20,10 @@ public class SsoLoginTests : UamBase
     private IMongoCollection<BsonDocument> ServiceTenant(string name) =>
         new MongoClient($"mongodb://127.0.0.1:{Service.Mongo.Port}").GetDatabase("signature-tenant").GetCollection<BsonDocument>(name);
 
-    private async Task<string> SeedConfiguration(string organizationId, string siteId)
+    private async Task<string> SeedConfiguration(string organizationId, string siteId, bool isExternal = false)
     {
         var id = Guid.NewGuid().ToString();
-        await ServiceTenant("SsoConfigurations").InsertOneAsync(new BsonDocument { { "_id", id }, { "TenantId", Tenant }, { "SiteId", siteId }, { "OrganizationId", organizationId }, { "IsExternal", false }, { "Param", "sso" }, { "DefaultRoute", "home" } });
+        await ServiceTenant("SsoConfigurations").InsertOneAsync(new BsonDocument { { "_id", id }, { "TenantId", Tenant }, { "SiteId", siteId }, { "OrganizationId", organizationId }, { "IsExternal", isExternal }, { "PropertyName", "id_token" }, { "Param", "sso" }, { "DefaultRoute", "home" } });
         return id;
     }
 
@@ -42,6 +41,19 @@ public class SsoLoginTests : UamBase
         var stored = await Service.Services.GetRequiredService<IKeyStore>().GetValueAsync(url.Split("tokenId=")[1]);
         Assert.Contains("\"Token\":\"bearer-" + Tenant + "\"", stored);
         Assert.Contains(configId, stored);
+    }
+
+    [Fact]
+    public async Task SsoLogin_external_keeps_the_token_posted_under_the_configured_property()
+    {
+        await ServiceTenant("ArcCompanys").InsertOneAsync(new BsonDocument("_id", Org));
+        var configId = await SeedConfiguration(Org, "any-site", isExternal: true);
+
+        var (status, body) = await Send("SsoLoginCommand", new Dictionary<string, string> { ["ConfigId"] = configId, ["id_token"] = "external-" + Tenant });
+
+        Assert.Equal(200, status);
+        var stored = await Service.Services.GetRequiredService<IKeyStore>().GetValueAsync(((string)body["RedirectUrl"]).Split("tokenId=")[1]);
+        Assert.Contains("\"Token\":\"external-" + Tenant + "\"", stored);
     }
 
     [Fact]
