@@ -8,7 +8,7 @@ dotnet build stubs/MongoServer >/dev/null
 dotnet build stubs/PlatformServices >/dev/null
 dotnet run --no-build --project stubs/MongoServer -- --port 27027 &
 MONGO=$!
-dotnet run --no-build --project stubs/PlatformServices --urls http://127.0.0.1:5090 &
+dotnet run --no-build --project stubs/PlatformServices --urls http://127.0.0.1:5090 --MongoDb:ConnectionString mongodb://127.0.0.1:27027 &
 SERVICES=$!
 # The notifier's callers keep only the host of its address, so they reach port 80 (needs root).
 dotnet run --no-build --project stubs/PlatformServices --urls http://127.0.0.1:80 &

@@ -10,8 +10,11 @@
 //   POST {Microservice_Base_Url}/{CampaignService}/Campaign/Campaign/MakeCampaign -> CommandResponse (valid)
 //   POST {Microservice_Base_Url}/{CampaignService}/Campaign/Campaign/SendScheduledCampaign -> { ExecutionStatus: true }
 //   POST {UamUrl}UserAccessManagement/SecurityCommand/ResendActivationEmail,
-//        {Microservice_Base_Url}/{UserAccessManagementServiceBaseUri_Version}/UserAccessManagement/SecurityCommand/CreateUser | CreateLogInLink,
+//        {Microservice_Base_Url}/{UserAccessManagementServiceBaseUri_Version}/UserAccessManagement/SecurityCommand/CreateLogInLink,
 //        {UserAccessManagementServiceBaseUri} + version + UserAccessManagement/SecurityCommand/CreateLogInLink -> CommandResponse (valid)
+//   POST {Microservice_Base_Url}/{UserAccessManagementServiceBaseUri_Version}/UserAccessManagement/SecurityCommand/CreateUser  { ItemId, Email, UserName, FirstName, LastName, DisplayName, Roles }
+//        -> CommandResponse (valid): writes into the database of the bearer token's TenantId (on MongoDb:ConnectionString) the User (_id ItemId),
+//        its Person (CreatedBy ItemId) and the Connection from the one to the other, which CreateUserCommandHandler and GenerateUserRoleMapCommandHandler read back.
 //   POST {MailServiceBaseUrl} + {MailServiceBaseUrl_Version} + MailService/MailCommand/EnqueueMail -> CommandResponse (valid)
 //   GET|POST {Microservice_Base_Url}/api/uilm/{UILM_Version}/{path} -> {} (the caller passes the body on as it is)
 //   POST {Microservice_Base_Url}/api/pdfgenerator2/{PDFGenerator_VERSION}/PdfGeneratorHost/Commands/CreatePdfsFromHtmlUsingTemplateEngine -> 200 {}
@@ -27,6 +30,8 @@ using System.Collections.Concurrent;
 using System.Text.Json;
 using System.Text.Json.Nodes;
 using Microsoft.AspNetCore.WebUtilities;
+using MongoDB.Bson;
+using MongoDB.Driver;
 
 var builder = WebApplication.CreateBuilder(args);
 builder.Logging.AddFilter("Microsoft.AspNetCore", LogLevel.Warning);
@@ -34,6 +39,7 @@ var app = builder.Build();
 var web = new JsonSerializerOptions(JsonSerializerDefaults.Web);
 var valid = new { StatusCode = 0, HttpStatusCode = 0, ErrorMessages = Array.Empty<string>(), Errors = new { Errors = Array.Empty<object>() } };
 var files = new ConcurrentDictionary<string, UploadBody>();
+var mongo = new MongoClient(builder.Configuration["MongoDb:ConnectionString"] ?? "mongodb://127.0.0.1:27027");
 
 app.Map("{**path}", async (HttpContext context) =>
 {
@@ -57,6 +63,9 @@ app.Map("{**path}", async (HttpContext context) =>
                 .Select(id => new { ItemId = id, files[id].Name, Url = $"{context.Request.Scheme}://{context.Request.Host}/StorageService/Files/{id}" })),
         _ when path.EndsWith("/Campaign/Campaign/MakeCampaign") => (200, valid),
         _ when path.EndsWith("/Campaign/Campaign/SendScheduledCampaign") => (200, new { ExecutionStatus = true }),
+        _ when path.EndsWith("/UserAccessManagement/SecurityCommand/CreateUser") => await CreateUser(
+            mongo.GetDatabase((string)Claims(context.Request.Headers.Authorization.ToString().Split(' ').Last())?["TenantId"]),
+            JsonSerializer.Deserialize<CreateUserBody>(body, web), valid),
         _ when path.Contains("/UserAccessManagement/SecurityCommand/") => (200, valid),
         _ when path.EndsWith("/MailService/MailCommand/EnqueueMail") => (200, valid),
         _ when path.Contains("/PaymentService/PaymentCommand/") => (200, new { StatusCode = 1, ErrorMessage = "Payment not completed" }),
@@ -85,6 +94,27 @@ static (int, object) Upload(ConcurrentDictionary<string, UploadBody> files, Uplo
 {
     files[file.ItemId] = file;
     return (200, new { });
+}
+
+// What the user access management service stores for a new user: the user, its person and the connection between them.
+static async Task<(int, object)> CreateUser(IMongoDatabase database, CreateUserBody user, object valid)
+{
+    var personId = Guid.NewGuid().ToString();
+    await database.GetCollection<BsonDocument>("Users").InsertOneAsync(new BsonDocument
+    {
+        { "_id", user.ItemId }, { "UserName", user.UserName }, { "Email", user.Email }, { "FirstName", BsonValue.Create(user.FirstName) },
+        { "LastName", BsonValue.Create(user.LastName) }, { "DisplayName", BsonValue.Create(user.DisplayName) }, { "Roles", new BsonArray(user.Roles) }
+    });
+    await database.GetCollection<BsonDocument>("Persons").InsertOneAsync(new BsonDocument
+    {
+        { "_id", personId }, { "CreatedBy", user.ItemId }, { "CreateDate", DateTime.UtcNow }, { "Email", user.Email }, { "FirstName", BsonValue.Create(user.FirstName) },
+        { "LastName", BsonValue.Create(user.LastName) }, { "DisplayName", BsonValue.Create(user.DisplayName) }, { "Roles", new BsonArray(user.Roles) }
+    });
+    await database.GetCollection<BsonDocument>("Connections").InsertOneAsync(new BsonDocument
+    {
+        { "_id", Guid.NewGuid().ToString() }, { "ParentEntityID", user.ItemId }, { "ParentEntityName", "User" }, { "ChildEntityID", personId }
+    });
+    return (200, valid);
 }
 
 static object SignatureDocument(string id) => new { Success = true, Url = $"/e-signature/{id}?documentId={id}" };
@@ -120,3 +150,4 @@ static JsonObject Claims(string jwt)
 record FileIdsBody(string[] FileIds);
 record ItemIdsBody(string[] ItemIds);
 record UploadBody(string ItemId, string Name, string Content);
+record CreateUserBody(string ItemId, string Email, string UserName, string FirstName, string LastName, string DisplayName, string[] Roles);

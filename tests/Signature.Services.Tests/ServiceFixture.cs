@@ -47,7 +47,7 @@ public sealed class ServiceFixture : WebApplicationFactory<Program>
             Path.Combine(AppContext.BaseDirectory, "../../../../../stubs/PlatformServices/bin/Debug/net10.0/PlatformServices.dll"),
             Path.Combine(AppContext.BaseDirectory, "../../PlatformServices/debug/PlatformServices.dll"),
         }.First(File.Exists);
-        _platformServices = Process.Start(new ProcessStartInfo("dotnet", $"\"{dll}\" --urls {PlatformServicesUrl}")
+        _platformServices = Process.Start(new ProcessStartInfo("dotnet", $"\"{dll}\" --urls {PlatformServicesUrl} --MongoDb:ConnectionString mongodb://127.0.0.1:{Mongo.Port}")
         {
             RedirectStandardOutput = true,
             UseShellExecute = false,

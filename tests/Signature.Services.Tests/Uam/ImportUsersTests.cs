@@ -14,7 +14,7 @@ public class ImportUsersTests : UamBase
     public ImportUsersTests(ServiceFixture service) : base(service) { }
 
     [Fact]
-    public async Task ImportUsers_adds_a_known_user_to_the_organization_asks_for_a_new_one_and_skips_an_invalid_row()
+    public async Task ImportUsers_adds_a_known_user_to_the_organization_creates_a_new_one_and_skips_an_invalid_row()
     {
         await Coll("ArcCompanys").InsertOneAsync(new BsonDocument { { "_id", Org }, { "Name", "Org" } });
         var (known, person) = (Guid.NewGuid().ToString(), Guid.NewGuid().ToString());
@@ -32,14 +32,15 @@ public class ImportUsersTests : UamBase
 
         Assert.True(status == 200, body?.ToString());
         Assert.True((bool)body);
-        // The user access management stand-in creates no user, so the new one's role maps can't be built: its row fails here.
         var results = UploadedSheet(Service, name + "_Import_Result.xlsx");
-        Assert.Equal(["Import Result", "Successfully Created User", "Import Users Failed", "Failed to Create User. Data provided not valid. - Tenant : " + Tenant + " - Organization : " + Org],
+        Assert.Equal(["Import Result", "Successfully Created User", "Successfully Created User", "Failed to Create User. Data provided not valid. - Tenant : " + Tenant + " - Organization : " + Org],
             Enumerable.Range(0, 4).Select(r => results.GetRow(r).GetCell(8).StringCellValue));
         var roles = (await One("Users", "_id", known))["Roles"].AsBsonArray.Select(r => r.AsString).ToList();
         Assert.Superset(new HashSet<string> { "appuser", "user_" + Org, "company_" + Org, "esig_" + Org, "campaign_" + Org, "campaignemail_" + Org }, roles.ToHashSet());
         Assert.Equal(Org, (await One("Persons", "_id", person))["OrganizationList"][0]["OrganizationId"].AsString);
         Assert.Contains(Org, (await Coll("UserRoleMaps").Find(new BsonDocument { { "UserId", known }, { "RoleName", "user_" + Org } }).SingleAsync())["Tags"].AsBsonArray);
-        Assert.Contains(Service.PlatformServicesLog.Split('\n'), l => l.Contains("/SecurityCommand/CreateUser ") && l.Contains("new@127.0.0.1") && l.Contains("admin_" + Org));
+        var created = (await One("Users", "UserName", "new@127.0.0.1"))["_id"].AsString;
+        Assert.Equal(Org, (await One("Persons", "CreatedBy", created))["OrganizationList"][0]["OrganizationId"].AsString);
+        Assert.Equal(new BsonArray { Org }, (await Coll("UserRoleMaps").Find(new BsonDocument { { "UserId", created }, { "RoleName", "admin_" + Org } }).SingleAsync())["Tags"]);
     }
 }

@@ -14,10 +14,6 @@ public class UserTests : UamBase
     {
         await Coll("ArcCompanys").InsertOneAsync(new BsonDocument { { "_id", Org }, { "Name", "Org" } });
         var id = Guid.NewGuid().ToString();
-        // The user and person as the user access management service stores them during the call (its stand-in
-        // writes nothing); the user's names are left out so that the existence check before the call misses it.
-        await Coll("Users").InsertOneAsync(new BsonDocument("_id", id));
-        await Coll("Persons").InsertOneAsync(new BsonDocument { { "_id", Guid.NewGuid().ToString() }, { "CreatedBy", id }, { "Email", "new.user@127.0.0.1" } });
 
         var (status, body) = await Send("CreateUserCommand", new { ItemId = id, Email = "New.User@127.0.0.1", FirstName = "New", Roles = new[] { "companyadmin", "admin_" + Org }, PersonInfo = new { Salutation = "Ms" } });
 
@@ -25,6 +21,9 @@ public class UserTests : UamBase
         Assert.True((bool)body["Errors"]["IsValid"]);
         Assert.Contains("/UserAccessManagement/SecurityCommand/CreateUser {", Service.PlatformServicesLog);
         Assert.Contains("\"Salutation\":\"Ms\"", Service.PlatformServicesLog);
+        var user = await One("Users", "_id", id);
+        Assert.Equal("new.user@127.0.0.1", user["UserName"].AsString);
+        Assert.Contains("esigexternal", user["Roles"].AsBsonArray.Select(r => r.AsString));
         var membership = (await One("Persons", "CreatedBy", id))["OrganizationList"][0];
         Assert.Equal(Org, membership["OrganizationId"].AsString);
         Assert.Equal("companyadmin", membership["Role"].AsString);
