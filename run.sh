@@ -1,6 +1,6 @@
 #!/usr/bin/env bash
-# Starts the MongoDB stand-in and the platform-services stand-in in the background, then the
-# service in the foreground; stops the two when the service ends.
+# Starts the MongoDB stand-in and the platform-services stand-in (twice: on 5090, and on 80 for the
+# notifier) in the background, then the service in the foreground; stops all three when it ends.
 set -euo pipefail
 cd "$(dirname "$0")"
 dotnet build src >/dev/null

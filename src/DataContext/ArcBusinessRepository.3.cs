@@ -3,7 +3,6 @@ using MongoDB.Driver;
 using Newtonsoft.Json;
 using Dalsalix.Blocks.Business.Signature.Services.Entities;
 using Dalsalix.Blocks.Business.Signature.Services.Repositories;
-using DalsalixBlocks.Entities.Series.Two.BaseEntity;
 using DalsalixBlocks.Entities.Series.Two.PrimaryEntities.Arc;
 using DalsalixBlocks.Entities.Series.Two.PrimaryEntities.Torvera;
 using DalsalixBlocks.Entities.Series.Two.PrimaryEntities.PlatformDataService;

@@ -16,8 +16,6 @@ namespace Dalsalix.Blocks.Business.Signature.Services.DataContext;
 /// </summary>
 public partial class ArcBusinessRepository : IESingatureRepository
 {
-    private IMongoCollection<T> TenantCollection<T>() =>
-        _blocksMongoDbDataContextProvider.GetTenantDataContext().GetCollection<T>(typeof(T).Name + "s");
 
     /// <summary>
     /// Checks the login link and the user behind it, as SizeUserRole does; a missing link or user
@@ -25,7 +23,9 @@ public partial class ArcBusinessRepository : IESingatureRepository
     /// </summary>
     public async Task<SizePasswordResponse> SizePassword(SizePasswordCommand sizePasswordCommand)
     {
-        var loginLink = await TenantCollection<LogInLink>().Find(x => x.ItemId == sizePasswordCommand.LinkId).FirstOrDefaultAsync();
+        var loginLink = await _blocksMongoDbDataContextProvider.GetTenantDataContext()
+            .GetCollection<LogInLink>(nameof(LogInLink) + "s")
+            .Find(x => x.ItemId == sizePasswordCommand.LinkId).FirstOrDefaultAsync();
         var user = loginLink == null ? null : await GetUser(loginLink.UserId);
         return user == null ? new SizePasswordResponse { Sized = false, Info = "Error" } : new SizePasswordResponse { Sized = true };
     }
@@ -36,7 +36,9 @@ public partial class ArcBusinessRepository : IESingatureRepository
     public async Task<bool> CheckOrganizationSpecificRoleExist(string userId, string organizationId)
     {
         var roleNames = new[] { $"admin_{organizationId}", $"company_{organizationId}", $"user_{organizationId}" };
-        return await TenantCollection<UserRoleMap>().Find(x => x.UserId == userId && roleNames.Contains(x.RoleName)).AnyAsync();
+        return await _blocksMongoDbDataContextProvider.GetTenantDataContext()
+            .GetCollection<UserRoleMap>(nameof(UserRoleMap) + "s")
+            .Find(x => x.UserId == userId && roleNames.Contains(x.RoleName)).AnyAsync();
     }
 
     /// <summary>
@@ -46,21 +48,33 @@ public partial class ArcBusinessRepository : IESingatureRepository
     public async Task<List<string>> GetUserRolesOfOtherOrganization(string userId)
     {
         var organizationId = _securityContextProvider.GetSecurityContext().OrganizationId;
-        return (await TenantCollection<UserRoleMap>().Find(x => x.UserId == userId && !x.Tags.Contains(organizationId)).ToListAsync()).Select(x => x.RoleName).ToList();
+        return (await _blocksMongoDbDataContextProvider.GetTenantDataContext()
+            .GetCollection<UserRoleMap>(nameof(UserRoleMap) + "s")
+            .Find(x => x.UserId == userId && !x.Tags.Contains(organizationId)).ToListAsync()).Select(x => x.RoleName).ToList();
     }
 
-    public Task<Person> GetPersonByEmail(string email) =>
-        TenantCollection<Person>().Find(x => x.Email == email).FirstOrDefaultAsync();
+    public Task<Person> GetPersonByEmail(string email)
+    {
+        return _blocksMongoDbDataContextProvider.GetTenantDataContext()
+            .GetCollection<Person>(nameof(Person) + "s")
+            .Find(x => x.Email == email).FirstOrDefaultAsync();
+    }
 
-    public Task<ArcLead> GetLeadByEmail(string email, string organizationId) =>
-        TenantCollection<ArcLead>().Find(x => x.OrganizationId == organizationId && x.Emails.Any(e => e.Email == email)).FirstOrDefaultAsync();
+    public Task<ArcLead> GetLeadByEmail(string email, string organizationId)
+    {
+        return _blocksMongoDbDataContextProvider.GetTenantDataContext()
+            .GetCollection<ArcLead>(nameof(ArcLead) + "s")
+            .Find(x => x.OrganizationId == organizationId && x.Emails.Any(e => e.Email == email)).FirstOrDefaultAsync();
+    }
 
     /// <summary>
     /// Adds the external signatory role to the person and returns its id.
     /// </summary>
     public async Task<string> UpdatePersonForEsignature(string itemId)
     {
-        await TenantCollection<Person>().UpdateOneAsync(x => x.ItemId == itemId, Builders<Person>.Update.AddToSet(x => x.Roles, "esigexternal"));
+        await _blocksMongoDbDataContextProvider.GetTenantDataContext()
+            .GetCollection<Person>(nameof(Person) + "s")
+            .UpdateOneAsync(x => x.ItemId == itemId, Builders<Person>.Update.AddToSet(x => x.Roles, "esigexternal"));
         return itemId;
     }
 
@@ -73,7 +87,8 @@ public partial class ArcBusinessRepository : IESingatureRepository
     {
         var context = _securityContextProvider.GetSecurityContext();
         var organizationId = context.Roles.Contains("globaladmin") ? command.OrganizationId : context.OrganizationId;
-        var collection = TenantCollection<EmailTemplate>();
+        var collection = _blocksMongoDbDataContextProvider.GetTenantDataContext()
+            .GetCollection<EmailTemplate>(nameof(EmailTemplate) + "s");
         var template = await collection.Find(x => x.Name == command.Name && x.OrganizationId == organizationId && x.Language == command.Language).FirstOrDefaultAsync()
                        ?? new EmailTemplate { ItemId = Guid.NewGuid().ToString(), Name = command.Name, OrganizationId = organizationId, Language = command.Language };
         template.ImageId = command.ImageId;
@@ -85,12 +100,17 @@ public partial class ArcBusinessRepository : IESingatureRepository
         return new SetEmailTempletResponse { ItemId = template.ItemId };
     }
 
-    public Task<List<ESignatureConfiguration>> GetESignatureConfigurations(string organizationId) =>
-        TenantCollection<ESignatureConfiguration>().Find(x => x.OrganizationId == organizationId).ToListAsync();
+    public Task<List<ESignatureConfiguration>> GetESignatureConfigurations(string organizationId)
+    {
+        return _blocksMongoDbDataContextProvider.GetTenantDataContext()
+            .GetCollection<ESignatureConfiguration>(nameof(ESignatureConfiguration) + "s")
+            .Find(x => x.OrganizationId == organizationId).ToListAsync();
+    }
 
     public async Task<bool> SetESignatureConfigurations(List<ESignatureConfiguration> eSignatureConfiguration)
     {
-        var collection = TenantCollection<ESignatureConfiguration>();
+        var collection = _blocksMongoDbDataContextProvider.GetTenantDataContext()
+            .GetCollection<ESignatureConfiguration>(nameof(ESignatureConfiguration) + "s");
         foreach (var configuration in eSignatureConfiguration)
         {
             await collection.ReplaceOneAsync(x => x.ItemId == configuration.ItemId, configuration, new ReplaceOptions { IsUpsert = true });
@@ -98,8 +118,10 @@ public partial class ArcBusinessRepository : IESingatureRepository
         return true;
     }
 
-    public Task<ArcCompany> GetOrganization(string itemId) =>
-        TenantCollection<ArcCompany>().Find(x => x.ItemId == itemId).FirstOrDefaultAsync();
+    public Task<ArcCompany> GetOrganization(string itemId)
+    {
+        return GetArcCompanyForLead(itemId);
+    }
 
     /// <summary>
     /// The organization's e-signature documents, grouped by the email of their owner.
@@ -137,7 +159,8 @@ public partial class ArcBusinessRepository : IESingatureRepository
         if (!string.IsNullOrWhiteSpace(command.Filter?.DisplayName))
             filter &= builder.Regex(x => x.DisplayName, new MongoDB.Bson.BsonRegularExpression(Regex.Escape(command.Filter.DisplayName), "i"));
         var sort = command.SortOrder == 1 ? Builders<Person>.Sort.Ascending(command.SortProperty) : Builders<Person>.Sort.Descending(command.SortProperty);
-        var collection = TenantCollection<Person>();
+        var collection = _blocksMongoDbDataContextProvider.GetTenantDataContext()
+            .GetCollection<Person>(nameof(Person) + "s");
         return new GetUsersForEsignatureResponse
         {
             TotalCount = await collection.CountDocumentsAsync(filter),

@@ -29,32 +29,58 @@ namespace Dalsalix.Blocks.Business.Signature.Services.DataContext
             _securityContextProvider = securityContextProvider;
         }
 
-        private IMongoCollection<T> Collection<T>(string name = null) =>
-            _blocksMongoDbDataContextProvider.GetTenantDataContext().GetCollection<T>(name ?? typeof(T).Name + "s");
-
         private string OrganizationId => _securityContextProvider.GetSecurityContext().OrganizationId;
 
         #region Configurations
 
-        public Task<MarketplaceConfiguration> GetMarketplaceConfiguration(string configId) =>
-            Collection<MarketplaceConfiguration>().Find(x => x.ItemId == configId).FirstOrDefaultAsync();
+        public Task<MarketplaceConfiguration> GetMarketplaceConfiguration(string configId)
+        {
+            return _blocksMongoDbDataContextProvider.GetTenantDataContext()
+                .GetCollection<MarketplaceConfiguration>(nameof(MarketplaceConfiguration) + "s")
+                .Find(x => x.ItemId == configId).FirstOrDefaultAsync();
+        }
 
-        public Task<bool> IsMarketplaceConfigurationExist(string configId) =>
-            Collection<MarketplaceConfiguration>().Find(x => x.ItemId == configId).AnyAsync();
+        public Task<bool> IsMarketplaceConfigurationExist(string configId)
+        {
+            return _blocksMongoDbDataContextProvider.GetTenantDataContext()
+                .GetCollection<MarketplaceConfiguration>(nameof(MarketplaceConfiguration) + "s")
+                .Find(x => x.ItemId == configId).AnyAsync();
+        }
 
-        public Task SaveMarketplaceConfiguration(MarketplaceConfiguration config, bool isUpdate) => isUpdate
-            ? Collection<MarketplaceConfiguration>().ReplaceOneAsync(x => x.ItemId == config.ItemId, config)
-            : Collection<MarketplaceConfiguration>().InsertOneAsync(config);
+        public Task SaveMarketplaceConfiguration(MarketplaceConfiguration config, bool isUpdate)
+        {
+            var collection = _blocksMongoDbDataContextProvider.GetTenantDataContext()
+                .GetCollection<MarketplaceConfiguration>(nameof(MarketplaceConfiguration) + "s");
+            if (isUpdate)
+            {
+                return collection.ReplaceOneAsync(x => x.ItemId == config.ItemId, config);
+            }
+            return collection.InsertOneAsync(config);
+        }
 
-        public async Task<bool> DeleteMarketplaceConfiguration(string configId) =>
-            (await Collection<MarketplaceConfiguration>().DeleteOneAsync(x => x.ItemId == configId)).DeletedCount > 0;
+        public async Task<bool> DeleteMarketplaceConfiguration(string configId)
+        {
+            return (await _blocksMongoDbDataContextProvider.GetTenantDataContext()
+                .GetCollection<MarketplaceConfiguration>(nameof(MarketplaceConfiguration) + "s")
+                .DeleteOneAsync(x => x.ItemId == configId)).DeletedCount > 0;
+        }
 
-        public async Task<string> GetAppName(string configId) => (await GetMarketplaceConfiguration(configId))?.AppName;
+        public async Task<string> GetAppName(string configId)
+        {
+            return (await GetMarketplaceConfiguration(configId))?.AppName;
+        }
 
-        public Task<string> GetMarketplaceAppNameById(string configId) => GetAppName(configId);
+        public Task<string> GetMarketplaceAppNameById(string configId)
+        {
+            return GetAppName(configId);
+        }
 
-        public async Task<string> GetMarketplaceAppIdByName(string appName) =>
-            (await Collection<MarketplaceConfiguration>().Find(x => x.AppName == appName).FirstOrDefaultAsync())?.ItemId;
+        public async Task<string> GetMarketplaceAppIdByName(string appName)
+        {
+            return (await _blocksMongoDbDataContextProvider.GetTenantDataContext()
+                .GetCollection<MarketplaceConfiguration>(nameof(MarketplaceConfiguration) + "s")
+                .Find(x => x.AppName == appName).FirstOrDefaultAsync())?.ItemId;
+        }
 
         /// <summary>
         /// For each main feature: true when it is itself the licensed feature of a marketplace app,
@@ -62,7 +88,9 @@ namespace Dalsalix.Blocks.Business.Signature.Services.DataContext
         /// </summary>
         public async Task<Dictionary<string, bool>> GetAppNameWithCheckSubfeature(List<string> mainFeatureIds)
         {
-            var appFeatureIds = (await Collection<MarketplaceConfiguration>().Find(x => mainFeatureIds.Contains(x.LicenseFeatureId)).ToListAsync()).Select(x => x.LicenseFeatureId).ToList();
+            var appFeatureIds = (await _blocksMongoDbDataContextProvider.GetTenantDataContext()
+                .GetCollection<MarketplaceConfiguration>(nameof(MarketplaceConfiguration) + "s")
+                .Find(x => mainFeatureIds.Contains(x.LicenseFeatureId)).ToListAsync()).Select(x => x.LicenseFeatureId).ToList();
             return mainFeatureIds.Distinct().ToDictionary(x => x, x => appFeatureIds.Contains(x));
         }
 
@@ -70,47 +98,88 @@ namespace Dalsalix.Blocks.Business.Signature.Services.DataContext
 
         #region Packages
 
-        public Task<MarketplacePackageDetail> GetMarketplacePackageDetail(string packageId) =>
-            Collection<MarketplacePackageDetail>().Find(x => x.ItemId == packageId).FirstOrDefaultAsync();
+        public Task<MarketplacePackageDetail> GetMarketplacePackageDetail(string packageId)
+        {
+            return _blocksMongoDbDataContextProvider.GetTenantDataContext()
+                .GetCollection<MarketplacePackageDetail>(nameof(MarketplacePackageDetail) + "s")
+                .Find(x => x.ItemId == packageId).FirstOrDefaultAsync();
+        }
 
         /// <summary>
         /// The package of the app with the plan's name that offers the billing period.
         /// </summary>
-        public Task<MarketplacePackageDetail> GetMarketplacePackageDetail(string configId, string planName, string billingPeriod) =>
-            Collection<MarketplacePackageDetail>().Find(x => x.MarketplaceConfigurationId == configId && x.Name == planName
+        public Task<MarketplacePackageDetail> GetMarketplacePackageDetail(string configId, string planName, string billingPeriod)
+        {
+            return _blocksMongoDbDataContextProvider.GetTenantDataContext()
+                .GetCollection<MarketplacePackageDetail>(nameof(MarketplacePackageDetail) + "s")
+                .Find(x => x.MarketplaceConfigurationId == configId && x.Name == planName
                 && x.ConsumptionDetails.Any(c => c.ConsumptionDetailsKey == billingPeriod)).FirstOrDefaultAsync();
+        }
 
-        public Task<List<MarketplacePackageDetail>> GetMarketplacePackageDetails(string mainFeatureId, string name) =>
-            Collection<MarketplacePackageDetail>().Find(x => x.MainFeatureId == mainFeatureId && x.Name == name).ToListAsync();
+        public Task<List<MarketplacePackageDetail>> GetMarketplacePackageDetails(string mainFeatureId, string name)
+        {
+            return _blocksMongoDbDataContextProvider.GetTenantDataContext()
+                .GetCollection<MarketplacePackageDetail>(nameof(MarketplacePackageDetail) + "s")
+                .Find(x => x.MainFeatureId == mainFeatureId && x.Name == name).ToListAsync();
+        }
 
-        public Task<List<MarketplacePackageDetail>> GetMarketplacePackageDetails(List<string> packageIds) =>
-            Collection<MarketplacePackageDetail>().Find(x => packageIds.Contains(x.ItemId)).ToListAsync();
+        public Task<List<MarketplacePackageDetail>> GetMarketplacePackageDetails(List<string> packageIds)
+        {
+            return _blocksMongoDbDataContextProvider.GetTenantDataContext()
+                .GetCollection<MarketplacePackageDetail>(nameof(MarketplacePackageDetail) + "s")
+                .Find(x => packageIds.Contains(x.ItemId)).ToListAsync();
+        }
 
         public async Task<IEnumerable<MarketplacePackageDetail>> GetPackageDetails(string configId, IEnumerable<string> packageIds)
         {
             var ids = packageIds.ToList();
-            return await Collection<MarketplacePackageDetail>().Find(x => x.MarketplaceConfigurationId == configId && ids.Contains(x.ItemId)).ToListAsync();
+            return await _blocksMongoDbDataContextProvider.GetTenantDataContext()
+                .GetCollection<MarketplacePackageDetail>(nameof(MarketplacePackageDetail) + "s")
+                .Find(x => x.MarketplaceConfigurationId == configId && ids.Contains(x.ItemId)).ToListAsync();
         }
 
         /// <summary>
         /// The packages named "Free Trial" (in any letter case).
         /// </summary>
-        public async Task<List<MarketplacePackageDetail>> GetFreePackageDetails() =>
-            (await Collection<MarketplacePackageDetail>().Find(_ => true).ToListAsync())
-            .Where(x => x.Name?.ToLower() == MarketplaceConstants.FreeTrialInLowerCase).ToList();
+        public async Task<List<MarketplacePackageDetail>> GetFreePackageDetails()
+        {
+            return (await _blocksMongoDbDataContextProvider.GetTenantDataContext()
+                .GetCollection<MarketplacePackageDetail>(nameof(MarketplacePackageDetail) + "s")
+                .Find(_ => true).ToListAsync())
+                .Where(x => x.Name?.ToLower() == MarketplaceConstants.FreeTrialInLowerCase).ToList();
+        }
 
-        public Task SaveMarketplacePackageDetail(MarketplacePackageDetail packageDetail, bool isUpdate) => isUpdate
-            ? Collection<MarketplacePackageDetail>().ReplaceOneAsync(x => x.ItemId == packageDetail.ItemId, packageDetail)
-            : Collection<MarketplacePackageDetail>().InsertOneAsync(packageDetail);
+        public Task SaveMarketplacePackageDetail(MarketplacePackageDetail packageDetail, bool isUpdate)
+        {
+            var collection = _blocksMongoDbDataContextProvider.GetTenantDataContext()
+                .GetCollection<MarketplacePackageDetail>(nameof(MarketplacePackageDetail) + "s");
+            if (isUpdate)
+            {
+                return collection.ReplaceOneAsync(x => x.ItemId == packageDetail.ItemId, packageDetail);
+            }
+            return collection.InsertOneAsync(packageDetail);
+        }
 
-        public Task InsertPackageDetails(List<MarketplacePackageDetail> packageDetails) =>
-            Collection<MarketplacePackageDetail>().InsertManyAsync(packageDetails);
+        public Task InsertPackageDetails(List<MarketplacePackageDetail> packageDetails)
+        {
+            return _blocksMongoDbDataContextProvider.GetTenantDataContext()
+                .GetCollection<MarketplacePackageDetail>(nameof(MarketplacePackageDetail) + "s")
+                .InsertManyAsync(packageDetails);
+        }
 
-        public async Task<bool> DeleteMarketplacePackageDetail(string packageId) =>
-            (await Collection<MarketplacePackageDetail>().DeleteOneAsync(x => x.ItemId == packageId)).DeletedCount > 0;
+        public async Task<bool> DeleteMarketplacePackageDetail(string packageId)
+        {
+            return (await _blocksMongoDbDataContextProvider.GetTenantDataContext()
+                .GetCollection<MarketplacePackageDetail>(nameof(MarketplacePackageDetail) + "s")
+                .DeleteOneAsync(x => x.ItemId == packageId)).DeletedCount > 0;
+        }
 
-        public async Task<bool> DeleteMarketplacePackageDetailsByConfig(string configId) =>
-            (await Collection<MarketplacePackageDetail>().DeleteManyAsync(x => x.MarketplaceConfigurationId == configId)).IsAcknowledged;
+        public async Task<bool> DeleteMarketplacePackageDetailsByConfig(string configId)
+        {
+            return (await _blocksMongoDbDataContextProvider.GetTenantDataContext()
+                .GetCollection<MarketplacePackageDetail>(nameof(MarketplacePackageDetail) + "s")
+                .DeleteManyAsync(x => x.MarketplaceConfigurationId == configId)).IsAcknowledged;
+        }
 
         /// <summary>
         /// Maps each consumption id to the app name of its package.
@@ -138,18 +207,30 @@ namespace Dalsalix.Blocks.Business.Signature.Services.DataContext
                 && x.MarketplaceConfigurationId == consumptionDetailParams.MarketplaceConfigId && x.MarketplacePackageId == consumptionDetailParams.PackageId);
             if (!string.IsNullOrWhiteSpace(consumptionDetailParams.PackageConsumptionId))
                 filter &= builder.Eq(x => x.MarketplacePackageConsumptionId, consumptionDetailParams.PackageConsumptionId);
-            return Collection<MarketplaceConsumptionDetail>().Find(filter).FirstOrDefaultAsync();
+            return _blocksMongoDbDataContextProvider.GetTenantDataContext()
+                .GetCollection<MarketplaceConsumptionDetail>(nameof(MarketplaceConsumptionDetail) + "s")
+                .Find(filter).FirstOrDefaultAsync();
         }
 
-        public Task<MarketplaceConsumptionDetail> GetMarketplaceConsumptionDetailById(string itemId) =>
-            Collection<MarketplaceConsumptionDetail>().Find(x => x.ItemId == itemId).FirstOrDefaultAsync();
+        public Task<MarketplaceConsumptionDetail> GetMarketplaceConsumptionDetailById(string itemId)
+        {
+            return _blocksMongoDbDataContextProvider.GetTenantDataContext()
+                .GetCollection<MarketplaceConsumptionDetail>(nameof(MarketplaceConsumptionDetail) + "s")
+                .Find(x => x.ItemId == itemId).FirstOrDefaultAsync();
+        }
 
-        public Task<List<MarketplaceConsumptionDetail>> GetMarketplaceConsumptionDetailsByIds(List<string> itemIds) =>
-            Collection<MarketplaceConsumptionDetail>().Find(x => itemIds.Contains(x.ItemId)).ToListAsync();
+        public Task<List<MarketplaceConsumptionDetail>> GetMarketplaceConsumptionDetailsByIds(List<string> itemIds)
+        {
+            return _blocksMongoDbDataContextProvider.GetTenantDataContext()
+                .GetCollection<MarketplaceConsumptionDetail>(nameof(MarketplaceConsumptionDetail) + "s")
+                .Find(x => itemIds.Contains(x.ItemId)).ToListAsync();
+        }
 
         public async Task<bool> InsertConsumptionDetails(List<MarketplaceConsumptionDetail> consumptionDetails)
         {
-            await Collection<MarketplaceConsumptionDetail>().InsertManyAsync(consumptionDetails);
+            await _blocksMongoDbDataContextProvider.GetTenantDataContext()
+                .GetCollection<MarketplaceConsumptionDetail>(nameof(MarketplaceConsumptionDetail) + "s")
+                .InsertManyAsync(consumptionDetails);
             return true;
         }
 
@@ -160,7 +241,9 @@ namespace Dalsalix.Blocks.Business.Signature.Services.DataContext
         public async Task<bool> UpdateOtherConsumptionDetails(List<string> planIds, string configId, List<string> arcIdentifiers, string organizationId)
         {
             organizationId ??= OrganizationId;
-            var result = await Collection<MarketplaceConsumptionDetail>().UpdateManyAsync(
+            var result = await _blocksMongoDbDataContextProvider.GetTenantDataContext()
+                .GetCollection<MarketplaceConsumptionDetail>(nameof(MarketplaceConsumptionDetail) + "s")
+                .UpdateManyAsync(
                 x => x.OrganizationId == organizationId && x.MarketplaceConfigurationId == configId && arcIdentifiers.Contains(x.ArcIdentifier) && !planIds.Contains(x.ItemId) && x.IsActive,
                 Builders<MarketplaceConsumptionDetail>.Update.Set(x => x.IsActive, false));
             return result.IsAcknowledged;
@@ -179,22 +262,36 @@ namespace Dalsalix.Blocks.Business.Signature.Services.DataContext
             detail.ExpiredOn = detail.PackageTenor == "Yearly" ? from.AddYears(1) : from.AddMonths(1);
             detail.PaymentDetailId = paymentDetailId;
             detail.IsActive = true;
-            var result = await Collection<MarketplaceConsumptionDetail>().ReplaceOneAsync(x => x.ItemId == itemId, detail);
+            var result = await _blocksMongoDbDataContextProvider.GetTenantDataContext()
+                .GetCollection<MarketplaceConsumptionDetail>(nameof(MarketplaceConsumptionDetail) + "s")
+                .ReplaceOneAsync(x => x.ItemId == itemId, detail);
             return new RenewConsumptionDetailResponse { IsExecuted = result.ModifiedCount > 0, MarketplaceConsumptionDetail = detail };
         }
 
-        public async Task<bool> UpdateAutoRenewal(string itemId, bool isAutoRenewalActive) =>
-            (await Collection<MarketplaceConsumptionDetail>().UpdateOneAsync(x => x.ItemId == itemId,
+        public async Task<bool> UpdateAutoRenewal(string itemId, bool isAutoRenewalActive)
+        {
+            return (await _blocksMongoDbDataContextProvider.GetTenantDataContext()
+                .GetCollection<MarketplaceConsumptionDetail>(nameof(MarketplaceConsumptionDetail) + "s")
+                .UpdateOneAsync(x => x.ItemId == itemId,
                 Builders<MarketplaceConsumptionDetail>.Update.Set(x => x.IsRecurringAllowed, isAutoRenewalActive))).MatchedCount > 0;
+        }
 
-        public async Task<bool> DisableRecurringPayment(string configId, string packageId, string packageConsumptionId) =>
-            (await Collection<MarketplaceConsumptionDetail>().UpdateManyAsync(
+        public async Task<bool> DisableRecurringPayment(string configId, string packageId, string packageConsumptionId)
+        {
+            return (await _blocksMongoDbDataContextProvider.GetTenantDataContext()
+                .GetCollection<MarketplaceConsumptionDetail>(nameof(MarketplaceConsumptionDetail) + "s")
+                .UpdateManyAsync(
                 x => x.MarketplaceConfigurationId == configId && x.MarketplacePackageId == packageId && x.MarketplacePackageConsumptionId == packageConsumptionId,
                 Builders<MarketplaceConsumptionDetail>.Update.Set(x => x.IsRecurringAllowed, false))).IsAcknowledged;
+        }
 
-        public async Task<bool> DisableExpiredMarketplacePlan(string itemId) =>
-            (await Collection<MarketplaceConsumptionDetail>().UpdateOneAsync(x => x.ItemId == itemId,
+        public async Task<bool> DisableExpiredMarketplacePlan(string itemId)
+        {
+            return (await _blocksMongoDbDataContextProvider.GetTenantDataContext()
+                .GetCollection<MarketplaceConsumptionDetail>(nameof(MarketplaceConsumptionDetail) + "s")
+                .UpdateOneAsync(x => x.ItemId == itemId,
                 Builders<MarketplaceConsumptionDetail>.Update.Set(x => x.IsActive, false))).MatchedCount > 0;
+        }
 
         /// <summary>
         /// Active plans without auto renewal whose expiry has passed.
@@ -226,9 +323,13 @@ namespace Dalsalix.Blocks.Business.Signature.Services.DataContext
 
         private async Task<List<ExpiredMarketplacePlansReponse>> ExpiredPlans(System.Linq.Expressions.Expression<Func<MarketplaceConsumptionDetail, bool>> filter)
         {
-            var plans = await Collection<MarketplaceConsumptionDetail>().Find(filter).ToListAsync();
+            var plans = await _blocksMongoDbDataContextProvider.GetTenantDataContext()
+                .GetCollection<MarketplaceConsumptionDetail>(nameof(MarketplaceConsumptionDetail) + "s")
+                .Find(filter).ToListAsync();
             var configIds = plans.Select(x => x.MarketplaceConfigurationId).Distinct().ToList();
-            var configs = await Collection<MarketplaceConfiguration>().Find(x => configIds.Contains(x.ItemId)).ToListAsync();
+            var configs = await _blocksMongoDbDataContextProvider.GetTenantDataContext()
+                .GetCollection<MarketplaceConfiguration>(nameof(MarketplaceConfiguration) + "s")
+                .Find(x => configIds.Contains(x.ItemId)).ToListAsync();
             return plans.Select(plan =>
             {
                 var config = configs.FirstOrDefault(x => x.ItemId == plan.MarketplaceConfigurationId);
@@ -249,13 +350,20 @@ namespace Dalsalix.Blocks.Business.Signature.Services.DataContext
             }).ToList();
         }
 
-        public async Task<string> GetSummaryIdByOrgId(string organizationId) =>
-            (await Collection<BsonDocument>(MarketplaceConsumptionSummaries).Find(Builders<BsonDocument>.Filter.Eq("OrganizationId", organizationId)).FirstOrDefaultAsync())?["_id"].ToString();
+        public async Task<string> GetSummaryIdByOrgId(string organizationId)
+        {
+            return (await _blocksMongoDbDataContextProvider.GetTenantDataContext()
+                .GetCollection<BsonDocument>(MarketplaceConsumptionSummaries)
+                .Find(Builders<BsonDocument>.Filter.Eq("OrganizationId", organizationId)).FirstOrDefaultAsync())?["_id"].ToString();
+        }
 
-        public async Task<string> GetOrgIdBySummaryId(string summaryId) =>
-            (await Collection<BsonDocument>(MarketplaceConsumptionSummaries).Find(Builders<BsonDocument>.Filter.Eq("_id", summaryId)).FirstOrDefaultAsync())?.GetValue("OrganizationId", BsonNull.Value) is BsonString organizationId
-                ? organizationId.AsString
-                : null;
+        public async Task<string> GetOrgIdBySummaryId(string summaryId)
+        {
+            var summary = await _blocksMongoDbDataContextProvider.GetTenantDataContext()
+                .GetCollection<BsonDocument>(MarketplaceConsumptionSummaries)
+                .Find(Builders<BsonDocument>.Filter.Eq("_id", summaryId)).FirstOrDefaultAsync();
+            return summary?.GetValue("OrganizationId", BsonNull.Value) is BsonString organizationId ? organizationId.AsString : null;
+        }
 
         #endregion
 
@@ -268,7 +376,9 @@ namespace Dalsalix.Blocks.Business.Signature.Services.DataContext
         {
             var context = _securityContextProvider.GetSecurityContext();
             var itemId = Guid.NewGuid().ToString();
-            await Collection<BsonDocument>(MarketplaceRequests).InsertOneAsync(new BsonDocument
+            await _blocksMongoDbDataContextProvider.GetTenantDataContext()
+                .GetCollection<BsonDocument>(MarketplaceRequests)
+                .InsertOneAsync(new BsonDocument
             {
                 { "_id", itemId },
                 { "MarketplaceConfigurationId", configId },
@@ -288,7 +398,9 @@ namespace Dalsalix.Blocks.Business.Signature.Services.DataContext
         public Task<bool> IsMarketplaceRequestExist(string configId, string packageId, string packageConsumptionId)
         {
             var builder = Builders<BsonDocument>.Filter;
-            return Collection<BsonDocument>(MarketplaceRequests).Find(builder.Eq("OrganizationId", OrganizationId ?? string.Empty)
+            return _blocksMongoDbDataContextProvider.GetTenantDataContext()
+                .GetCollection<BsonDocument>(MarketplaceRequests)
+                .Find(builder.Eq("OrganizationId", OrganizationId ?? string.Empty)
                 & builder.Eq("MarketplaceConfigurationId", configId) & builder.Eq("MarketplacePackageId", packageId)
                 & builder.Eq("MarketplacePackageConsumptionId", packageConsumptionId ?? string.Empty)).AnyAsync();
         }
@@ -299,7 +411,9 @@ namespace Dalsalix.Blocks.Business.Signature.Services.DataContext
         /// </summary>
         public async Task<CustomPaymentDetail> GetPaymaentDetail(string paymentInitializeId)
         {
-            var payment = await Collection<PaymentDetail>().Find(x => x.ItemId == paymentInitializeId).FirstOrDefaultAsync();
+            var payment = await _blocksMongoDbDataContextProvider.GetTenantDataContext()
+                .GetCollection<PaymentDetail>(nameof(PaymentDetail) + "s")
+                .Find(x => x.ItemId == paymentInitializeId).FirstOrDefaultAsync();
             return new CustomPaymentDetail
             {
                 ItemId = payment?.ItemId ?? paymentInitializeId,
@@ -313,7 +427,9 @@ namespace Dalsalix.Blocks.Business.Signature.Services.DataContext
         public async Task<string> InsertMarketPlaceTransactionLog(MarketPlaceTransactionLog transactionLog)
         {
             transactionLog.ItemId ??= Guid.NewGuid().ToString();
-            await Collection<MarketPlaceTransactionLog>().InsertOneAsync(transactionLog);
+            await _blocksMongoDbDataContextProvider.GetTenantDataContext()
+                .GetCollection<MarketPlaceTransactionLog>(nameof(MarketPlaceTransactionLog) + "s")
+                .InsertOneAsync(transactionLog);
             return transactionLog.ItemId;
         }
 
@@ -323,17 +439,24 @@ namespace Dalsalix.Blocks.Business.Signature.Services.DataContext
 
         public async Task<CompanyInfo> GetCompanyInfoByOrgId(string organizationId)
         {
-            var company = await Collection<ArcCompany>().Find(x => x.ItemId == organizationId).FirstOrDefaultAsync();
+            var company = await _blocksMongoDbDataContextProvider.GetTenantDataContext()
+                .GetCollection<ArcCompany>(nameof(ArcCompany) + "s")
+                .Find(x => x.ItemId == organizationId).FirstOrDefaultAsync();
             return company == null ? null : new CompanyInfo { Name = company.Name, Email = company.Emails?.FirstOrDefault()?.Email };
         }
 
         public async Task<UserBasicInfo> GetUserInfo(string userId)
         {
-            var person = await Collection<Person>().Find(x => x.CreatedBy == userId).FirstOrDefaultAsync();
+            var person = await _blocksMongoDbDataContextProvider.GetTenantDataContext()
+                .GetCollection<Person>(nameof(Person) + "s")
+                .Find(x => x.CreatedBy == userId).FirstOrDefaultAsync();
             return person == null ? null : new UserBasicInfo { Mail = person.Email, FirstName = person.FirstName, LastName = person.LastName };
         }
 
-        public async Task<string> GetUserEmail(string userId) => (await GetUserInfo(userId))?.Mail;
+        public async Task<string> GetUserEmail(string userId)
+        {
+            return (await GetUserInfo(userId))?.Mail;
+        }
 
         /// <summary>
         /// The admins of the caller's organization.
@@ -341,7 +464,9 @@ namespace Dalsalix.Blocks.Business.Signature.Services.DataContext
         public async Task<List<AdminInfoResponse>> GetAdminList()
         {
             var adminRole = $"admin_{OrganizationId}";
-            return (await Collection<Person>().Find(x => x.Roles.Contains(adminRole)).ToListAsync())
+            return (await _blocksMongoDbDataContextProvider.GetTenantDataContext()
+                .GetCollection<Person>(nameof(Person) + "s")
+                .Find(x => x.Roles.Contains(adminRole)).ToListAsync())
                 .Select(x => new AdminInfoResponse { Email = x.Email, FirstName = x.FirstName, LastName = x.LastName }).ToList();
         }
 
@@ -349,10 +474,14 @@ namespace Dalsalix.Blocks.Business.Signature.Services.DataContext
         /// The invoice texts per language, from the marketplace's UILM files (Content is a JSON object
         /// of key and text).
         /// </summary>
-        public async Task<Dictionary<string, Dictionary<string, string>>> GetInvoiceLanguages() =>
-            (await Collection<UilmFile>().Find(x => x.ModuleName == MarketplaceConstants.MarketplaceUilmModuleName).ToListAsync())
+        public async Task<Dictionary<string, Dictionary<string, string>>> GetInvoiceLanguages()
+        {
+            return (await _blocksMongoDbDataContextProvider.GetTenantDataContext()
+                .GetCollection<UilmFile>(nameof(UilmFile) + "s")
+                .Find(x => x.ModuleName == MarketplaceConstants.MarketplaceUilmModuleName).ToListAsync())
             .GroupBy(x => x.Language)
             .ToDictionary(x => x.Key, x => JsonConvert.DeserializeObject<Dictionary<string, string>>(x.First().Content));
+        }
 
         #endregion
     }

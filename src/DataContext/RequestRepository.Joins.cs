@@ -28,18 +28,21 @@ namespace Dalsalix.Blocks.Business.Signature.Services.DataContext
         private readonly IBlocksMongoDbDataContextProvider _blocksMongoDbDataContextProvider;
         private readonly ISecurityContextProvider _securityContextProvider;
         private readonly IArcBusinessRepository _arcBusinessRepository;
+        private readonly IExternalRepository _externalRepository;
 
-        public RequestRepository(IBlocksMongoDbDataContextProvider blocksMongoDbDataContextProvider, ISecurityContextProvider securityContextProvider, IArcBusinessRepository arcBusinessRepository)
+        public RequestRepository(IBlocksMongoDbDataContextProvider blocksMongoDbDataContextProvider, ISecurityContextProvider securityContextProvider, IArcBusinessRepository arcBusinessRepository,
+            IExternalRepository externalRepository)
         {
             _blocksMongoDbDataContextProvider = blocksMongoDbDataContextProvider;
             _securityContextProvider = securityContextProvider;
             _arcBusinessRepository = arcBusinessRepository;
+            _externalRepository = externalRepository;
         }
 
-        private IMongoCollection<T> Collection<T>(string name = null) =>
-            _blocksMongoDbDataContextProvider.GetTenantDataContext().GetCollection<T>(name ?? typeof(T).Name + "s");
-
-        private static BsonRegularExpression ContainsText(string text) => new BsonRegularExpression(Regex.Escape(text), "i");
+        private static BsonRegularExpression ContainsText(string text)
+        {
+            return new BsonRegularExpression(Regex.Escape(text), "i");
+        }
 
         /// <summary>
         /// Narrows the lead filter by the search key (first name, last name or email, case-insensitive)
@@ -55,8 +58,10 @@ namespace Dalsalix.Blocks.Business.Signature.Services.DataContext
             return filter;
         }
 
-        public Task<(IEnumerable<U>, long)> GetArcUsersForSuperByOrgId<T, U>(GetUsersForSuperByOrgIdCommand command) =>
-            GetUsersForSuperByOrgIdCommand<T, U>(command);
+        public Task<(IEnumerable<U>, long)> GetArcUsersForSuperByOrgId<T, U>(GetUsersForSuperByOrgIdCommand command)
+        {
+            return GetUsersForSuperByOrgIdCommand<T, U>(command);
+        }
 
         #region Users, persons and role maps
 
@@ -65,44 +70,81 @@ namespace Dalsalix.Blocks.Business.Signature.Services.DataContext
         /// </summary>
         public async Task<string> CheckIfTheUserExist(string email)
         {
-            var user = await Collection<User>().Find(x => x.UserName == email || x.Email == email).FirstOrDefaultAsync();
+            var user = await _blocksMongoDbDataContextProvider.GetTenantDataContext()
+                .GetCollection<User>(nameof(User) + "s")
+                .Find(x => x.UserName == email || x.Email == email).FirstOrDefaultAsync();
             return user == null ? string.Empty : user.ItemId;
         }
 
-        public Task<bool> CheckIfThePersonExistByUserId(string userId) =>
-            Collection<Person>().Find(x => x.CreatedBy == userId).AnyAsync();
+        public Task<bool> CheckIfThePersonExistByUserId(string userId)
+        {
+            return _blocksMongoDbDataContextProvider.GetTenantDataContext()
+                .GetCollection<Person>(nameof(Person) + "s")
+                .Find(x => x.CreatedBy == userId).AnyAsync();
+        }
 
-        public Task<bool> CheckOrganizationSpecificRoleExist(string userId, string organizationId) =>
-            _arcBusinessRepository.CheckOrganizationSpecificRoleExist(userId, organizationId);
+        public Task<bool> CheckOrganizationSpecificRoleExist(string userId, string organizationId)
+        {
+            return _arcBusinessRepository.CheckOrganizationSpecificRoleExist(userId, organizationId);
+        }
 
         /// <summary>
         /// True when the person is active and belongs to the organization.
         /// </summary>
-        public Task<bool> CheckIsUserActive(string personId, string organizationId) =>
-            Collection<Person>().Find(x => x.ItemId == personId && x.Active && x.OrganizationList.Any(o => o.OrganizationId == organizationId)).AnyAsync();
+        public Task<bool> CheckIsUserActive(string personId, string organizationId)
+        {
+            return _blocksMongoDbDataContextProvider.GetTenantDataContext()
+                .GetCollection<Person>(nameof(Person) + "s")
+                .Find(x => x.ItemId == personId && x.Active && x.OrganizationList.Any(o => o.OrganizationId == organizationId)).AnyAsync();
+        }
 
-        public async Task<string> GetPersonIdFromLogInLinks(string linkId) =>
-            (await Collection<LogInLink>().Find(x => x.ItemId == linkId).FirstOrDefaultAsync())?.PersonId ?? string.Empty;
+        public async Task<string> GetPersonIdFromLogInLinks(string linkId)
+        {
+            return (await _blocksMongoDbDataContextProvider.GetTenantDataContext()
+                .GetCollection<LogInLink>(nameof(LogInLink) + "s")
+                .Find(x => x.ItemId == linkId).FirstOrDefaultAsync())?.PersonId ?? string.Empty;
+        }
 
         /// <summary>
         /// The person of a user is the one the user created.
         /// </summary>
-        public Task<Person> GetPersonByUserId(string userId) =>
-            Collection<Person>().Find(x => x.CreatedBy == userId).FirstOrDefaultAsync();
+        public Task<Person> GetPersonByUserId(string userId)
+        {
+            return _blocksMongoDbDataContextProvider.GetTenantDataContext()
+                .GetCollection<Person>(nameof(Person) + "s")
+                .Find(x => x.CreatedBy == userId).FirstOrDefaultAsync();
+        }
 
-        public Task<Person> GetPersonByEmailOrganizationId(string organizationId, string email) =>
-            Collection<Person>().Find(x => x.Email == email && x.OrganizationList.Any(o => o.OrganizationId == organizationId)).FirstOrDefaultAsync();
+        public Task<Person> GetPersonByEmailOrganizationId(string organizationId, string email)
+        {
+            return _blocksMongoDbDataContextProvider.GetTenantDataContext()
+                .GetCollection<Person>(nameof(Person) + "s")
+                .Find(x => x.Email == email && x.OrganizationList.Any(o => o.OrganizationId == organizationId)).FirstOrDefaultAsync();
+        }
 
-        public Task<List<Person>> GetPersonsByEmail(string email) =>
-            Collection<Person>().Find(x => x.Email == email).ToListAsync();
+        public Task<List<Person>> GetPersonsByEmail(string email)
+        {
+            return _blocksMongoDbDataContextProvider.GetTenantDataContext()
+                .GetCollection<Person>(nameof(Person) + "s")
+                .Find(x => x.Email == email).ToListAsync();
+        }
 
-        public Task<List<Person>> GetPersonsBySearchKey(string searchKey, bool searchByName, string organizationId, int skip, int limit, string role) =>
-            GetUserByOrganizationId(organizationId, role, searchKey, searchByName, skip, limit);
+        public Task<List<Person>> GetPersonsBySearchKey(string searchKey, bool searchByName, string organizationId, int skip, int limit, string role)
+        {
+            return GetUserByOrganizationId(organizationId, role, searchKey, searchByName, skip, limit);
+        }
 
-        public Task<User> GetUser(string userId) => _arcBusinessRepository.GetUser(userId);
+        public Task<User> GetUser(string userId)
+        {
+            return _arcBusinessRepository.GetUser(userId);
+        }
 
-        public Task<User> GetUserByPersonCreatedByAndEmail(string createdBy, string email) =>
-            Collection<User>().Find(x => x.ItemId == createdBy && (x.Email == email || x.UserName == email)).FirstOrDefaultAsync();
+        public Task<User> GetUserByPersonCreatedByAndEmail(string createdBy, string email)
+        {
+            return _blocksMongoDbDataContextProvider.GetTenantDataContext()
+                .GetCollection<User>(nameof(User) + "s")
+                .Find(x => x.ItemId == createdBy && (x.Email == email || x.UserName == email)).FirstOrDefaultAsync();
+        }
 
         /// <summary>
         /// The user's role in the caller's organization ("admin_&lt;org&gt;" or "user_&lt;org&gt;"), or an
@@ -115,17 +157,30 @@ namespace Dalsalix.Blocks.Business.Signature.Services.DataContext
             return new[] { $"admin_{organizationId}", $"user_{organizationId}" }.FirstOrDefault(roles.Contains) ?? string.Empty;
         }
 
-        public Task<List<string>> GetUserRoles(string userId) => _arcBusinessRepository.GetUserRoles(userId);
+        public Task<List<string>> GetUserRoles(string userId)
+        {
+            return _arcBusinessRepository.GetUserRoles(userId);
+        }
 
         /// <summary>
         /// Replaces the user's roles with the given list.
         /// </summary>
-        public async Task<bool> UpdateUserRoles(string userId, List<string> roles) =>
-            (await Collection<User>().UpdateOneAsync(x => x.ItemId == userId, Builders<User>.Update.Set(x => x.Roles, roles.ToArray()))).IsAcknowledged;
+        public async Task<bool> UpdateUserRoles(string userId, List<string> roles)
+        {
+            return (await _blocksMongoDbDataContextProvider.GetTenantDataContext()
+                .GetCollection<User>(nameof(User) + "s")
+                .UpdateOneAsync(x => x.ItemId == userId, Builders<User>.Update.Set(x => x.Roles, roles.ToArray()))).IsAcknowledged;
+        }
 
-        public Task<bool> UpdateUserRoles(User user) => UpdateUserRoles(user.ItemId, user.Roles.ToList());
+        public Task<bool> UpdateUserRoles(User user)
+        {
+            return UpdateUserRoles(user.ItemId, user.Roles.ToList());
+        }
 
-        public Task<bool> UpdateUser(User user) => _arcBusinessRepository.UpdateUser(user);
+        public Task<bool> UpdateUser(User user)
+        {
+            return _arcBusinessRepository.UpdateUser(user);
+        }
 
         /// <summary>
         /// Writes the caller's own names onto the person the user created and onto the user.
@@ -133,101 +188,170 @@ namespace Dalsalix.Blocks.Business.Signature.Services.DataContext
         public async Task UpdateUserSelf(DalsalixBlocks.Uam.Commands.UpdateUserCommand command)
         {
             var displayName = $"{command.FirstName} {command.LastName}";
-            await Collection<Person>().UpdateOneAsync(x => x.CreatedBy == command.UserId, Builders<Person>.Update
+            await _blocksMongoDbDataContextProvider.GetTenantDataContext()
+                .GetCollection<Person>(nameof(Person) + "s")
+                .UpdateOneAsync(x => x.CreatedBy == command.UserId, Builders<Person>.Update
                 .Set(x => x.Salutation, command.Salutation).Set(x => x.FirstName, command.FirstName)
                 .Set(x => x.LastName, command.LastName).Set(x => x.DisplayName, displayName));
-            await Collection<User>().UpdateOneAsync(x => x.ItemId == command.UserId, Builders<User>.Update.Set(x => x.DisplayName, displayName));
+            await _blocksMongoDbDataContextProvider.GetTenantDataContext()
+                .GetCollection<User>(nameof(User) + "s")
+                .UpdateOneAsync(x => x.ItemId == command.UserId, Builders<User>.Update.Set(x => x.DisplayName, displayName));
         }
 
-        public async Task<bool> UpdatePerson(Person person) =>
-            (await Collection<Person>().ReplaceOneAsync(x => x.ItemId == person.ItemId, person)).IsAcknowledged;
+        public Task<bool> UpdatePerson(Person person)
+        {
+            return _arcBusinessRepository.SetPerson(person);
+        }
 
-        public async Task<bool> UpdatePersonRoles(string userId, List<string> roles) =>
-            (await Collection<Person>().UpdateOneAsync(x => x.CreatedBy == userId, Builders<Person>.Update.Set(x => x.Roles, roles.ToArray()))).IsAcknowledged;
+        public async Task<bool> UpdatePersonRoles(string userId, List<string> roles)
+        {
+            return (await _blocksMongoDbDataContextProvider.GetTenantDataContext()
+                .GetCollection<Person>(nameof(Person) + "s")
+                .UpdateOneAsync(x => x.CreatedBy == userId, Builders<Person>.Update.Set(x => x.Roles, roles.ToArray()))).IsAcknowledged;
+        }
 
-        public async Task<bool> UpdatePersonOrganizationList(Person person) =>
-            (await Collection<Person>().UpdateOneAsync(x => x.ItemId == person.ItemId, Builders<Person>.Update.Set(x => x.OrganizationList, person.OrganizationList))).IsAcknowledged;
+        public async Task<bool> UpdatePersonOrganizationList(Person person)
+        {
+            return (await _blocksMongoDbDataContextProvider.GetTenantDataContext()
+                .GetCollection<Person>(nameof(Person) + "s")
+                .UpdateOneAsync(x => x.ItemId == person.ItemId, Builders<Person>.Update.Set(x => x.OrganizationList, person.OrganizationList))).IsAcknowledged;
+        }
 
-        public async Task<bool> UpdatePersonOrganizationListWithRoles(Person person) =>
-            (await Collection<Person>().UpdateOneAsync(x => x.ItemId == person.ItemId, Builders<Person>.Update
+        public async Task<bool> UpdatePersonOrganizationListWithRoles(Person person)
+        {
+            return (await _blocksMongoDbDataContextProvider.GetTenantDataContext()
+                .GetCollection<Person>(nameof(Person) + "s")
+                .UpdateOneAsync(x => x.ItemId == person.ItemId, Builders<Person>.Update
                 .Set(x => x.OrganizationList, person.OrganizationList).Set(x => x.Roles, person.Roles))).IsAcknowledged;
+        }
 
-        public Task<bool> PutOrganizationInPerson(string email, string organizationId, string role) =>
-            _arcBusinessRepository.PutOrganizationInPerson(email, organizationId, role);
+        public Task<bool> PutOrganizationInPerson(string email, string organizationId, string role)
+        {
+            return _arcBusinessRepository.PutOrganizationInPerson(email, organizationId, role);
+        }
 
-        public Task<bool> PutOrganizationTagsInUserRoleMap(string userId, string organizationId, string[] roles) =>
-            _arcBusinessRepository.PutOrganizationTagsInUserRoleMap(userId, organizationId, roles);
+        public Task<bool> PutOrganizationTagsInUserRoleMap(string userId, string organizationId, string[] roles)
+        {
+            return _arcBusinessRepository.PutOrganizationTagsInUserRoleMap(userId, organizationId, roles);
+        }
 
-        public Task<bool> GenerateUserRoleMapForUserForFirstTimeNewOrganizarion(string userId, string organizationId) =>
-            _arcBusinessRepository.GenerateUserRoleMapForUserForFirstTimeNewOrganizarion(userId, organizationId);
+        public Task<bool> GenerateUserRoleMapForUserForFirstTimeNewOrganizarion(string userId, string organizationId)
+        {
+            return _arcBusinessRepository.GenerateUserRoleMapForUserForFirstTimeNewOrganizarion(userId, organizationId);
+        }
 
-        public Task<bool> GenerateUserRoleMapForUserForANewOrganizarion(string userId, string organizationId) =>
-            _arcBusinessRepository.GenerateUserRoleMapForUserForANewOrganizarion(userId, organizationId);
+        public Task<bool> GenerateUserRoleMapForUserForANewOrganizarion(string userId, string organizationId)
+        {
+            return _arcBusinessRepository.GenerateUserRoleMapForUserForANewOrganizarion(userId, organizationId);
+        }
 
         /// <summary>
         /// Adds the organization to the Tags of the user's role maps named by the roles.
         /// </summary>
-        public async Task<bool> InsertTagsUserRoleMap(string userId, string organizationId, List<string> roles) =>
-            (await Collection<UserRoleMap>().UpdateManyAsync(x => x.UserId == userId && roles.Contains(x.RoleName), Builders<UserRoleMap>.Update.AddToSet(x => x.Tags, organizationId))).IsAcknowledged;
+        public async Task<bool> InsertTagsUserRoleMap(string userId, string organizationId, List<string> roles)
+        {
+            return (await _blocksMongoDbDataContextProvider.GetTenantDataContext()
+                .GetCollection<UserRoleMap>(nameof(UserRoleMap) + "s")
+                .UpdateManyAsync(x => x.UserId == userId && roles.Contains(x.RoleName), Builders<UserRoleMap>.Update.AddToSet(x => x.Tags, organizationId))).IsAcknowledged;
+        }
 
         /// <summary>
         /// Removes the organization from the Tags of all the user's role maps.
         /// </summary>
-        public async Task<bool> DeleteTagsUserRoleMap(string userId, string organizationId) =>
-            (await Collection<UserRoleMap>().UpdateManyAsync(x => x.UserId == userId, Builders<UserRoleMap>.Update.Pull(x => x.Tags, organizationId))).IsAcknowledged;
+        public async Task<bool> DeleteTagsUserRoleMap(string userId, string organizationId)
+        {
+            return (await _blocksMongoDbDataContextProvider.GetTenantDataContext()
+                .GetCollection<UserRoleMap>(nameof(UserRoleMap) + "s")
+                .UpdateManyAsync(x => x.UserId == userId, Builders<UserRoleMap>.Update.Pull(x => x.Tags, organizationId))).IsAcknowledged;
+        }
 
-        public Task<List<UserRoleMap>> GetUserRoleMapDetails(string userId) =>
-            Collection<UserRoleMap>().Find(x => x.UserId == userId).ToListAsync();
+        public Task<List<UserRoleMap>> GetUserRoleMapDetails(string userId)
+        {
+            return _blocksMongoDbDataContextProvider.GetTenantDataContext()
+                .GetCollection<UserRoleMap>(nameof(UserRoleMap) + "s")
+                .Find(x => x.UserId == userId).ToListAsync();
+        }
 
         public async Task<bool> InsertRoleMapDetails(List<UserRoleMap> userRoleMaps)
         {
-            if (userRoleMaps.Any()) await Collection<UserRoleMap>().InsertManyAsync(userRoleMaps);
+            if (userRoleMaps.Any())
+            {
+                await _blocksMongoDbDataContextProvider.GetTenantDataContext()
+                    .GetCollection<UserRoleMap>(nameof(UserRoleMap) + "s")
+                    .InsertManyAsync(userRoleMaps);
+            }
             return true;
         }
 
         public async Task<bool> UpdateRoleMapDetails(List<UserRoleMap> userRoleMaps)
         {
             foreach (var userRoleMap in userRoleMaps)
-                await Collection<UserRoleMap>().ReplaceOneAsync(x => x.ItemId == userRoleMap.ItemId, userRoleMap);
+            {
+                await _blocksMongoDbDataContextProvider.GetTenantDataContext()
+                    .GetCollection<UserRoleMap>(nameof(UserRoleMap) + "s")
+                    .ReplaceOneAsync(x => x.ItemId == userRoleMap.ItemId, userRoleMap);
+            }
             return true;
         }
 
         public async Task<bool> DeleteRoleMapDetails(List<UserRoleMap> userRoleMaps)
         {
             var itemIds = userRoleMaps.Select(x => x.ItemId).ToList();
-            return (await Collection<UserRoleMap>().DeleteManyAsync(x => itemIds.Contains(x.ItemId))).IsAcknowledged;
+            return (await _blocksMongoDbDataContextProvider.GetTenantDataContext()
+                .GetCollection<UserRoleMap>(nameof(UserRoleMap) + "s")
+                .DeleteManyAsync(x => itemIds.Contains(x.ItemId))).IsAcknowledged;
         }
 
         /// <summary>
         /// The connection from the user to its person.
         /// </summary>
-        public Task<Connection> GetConnectionByUserId(string userId) =>
-            Collection<Connection>().Find(x => x.ParentEntityID == userId && x.ParentEntityName == nameof(User)).FirstOrDefaultAsync();
+        public Task<Connection> GetConnectionByUserId(string userId)
+        {
+            return _blocksMongoDbDataContextProvider.GetTenantDataContext()
+                .GetCollection<Connection>(nameof(Connection) + "s")
+                .Find(x => x.ParentEntityID == userId && x.ParentEntityName == nameof(User)).FirstOrDefaultAsync();
+        }
 
-        public async Task<bool> UpdatePersonConnection(string userId, Connection connection) =>
-            (await Collection<Connection>().UpdateOneAsync(x => x.ParentEntityID == userId && x.ParentEntityName == nameof(User),
+        public async Task<bool> UpdatePersonConnection(string userId, Connection connection)
+        {
+            return (await _blocksMongoDbDataContextProvider.GetTenantDataContext()
+                .GetCollection<Connection>(nameof(Connection) + "s")
+                .UpdateOneAsync(x => x.ParentEntityID == userId && x.ParentEntityName == nameof(User),
                 Builders<Connection>.Update.Set(x => x.ChildEntityID, connection.ChildEntityID))).IsAcknowledged;
+        }
 
         public async Task<bool> InsertPerson(List<Person> persons)
         {
-            await Collection<Person>().InsertManyAsync(persons);
+            await _blocksMongoDbDataContextProvider.GetTenantDataContext()
+                .GetCollection<Person>(nameof(Person) + "s")
+                .InsertManyAsync(persons);
             return true;
         }
 
         public async Task<bool> InsertInPersonBackup(List<Person> persons)
         {
-            await Collection<Person>("PersonBackups").InsertManyAsync(persons);
+            await _blocksMongoDbDataContextProvider.GetTenantDataContext()
+                .GetCollection<Person>("PersonBackups")
+                .InsertManyAsync(persons);
             return true;
         }
 
-        public async Task<bool> DeletePersons(List<string> personIds) =>
-            (await Collection<Person>().DeleteManyAsync(x => personIds.Contains(x.ItemId))).IsAcknowledged;
+        public async Task<bool> DeletePersons(List<string> personIds)
+        {
+            return (await _blocksMongoDbDataContextProvider.GetTenantDataContext()
+                .GetCollection<Person>(nameof(Person) + "s")
+                .DeleteManyAsync(x => personIds.Contains(x.ItemId))).IsAcknowledged;
+        }
 
         /// <summary>
         /// Keeps the run record of the role map repair.
         /// </summary>
-        public Task InserDratatia(GenerateUserRoleMapCommand command) =>
-            Collection<UserDratatiaInsurance>().InsertOneAsync(command);
+        public Task InserDratatia(GenerateUserRoleMapCommand command)
+        {
+            return _blocksMongoDbDataContextProvider.GetTenantDataContext()
+                .GetCollection<UserDratatiaInsurance>(nameof(UserDratatiaInsurance) + "s")
+                .InsertOneAsync(command);
+        }
 
         /// <summary>
         /// Sets two-factor sign-in of the calling user.
@@ -235,37 +359,65 @@ namespace Dalsalix.Blocks.Business.Signature.Services.DataContext
         public async Task<bool> EnableDisableUser2Fa(bool enable)
         {
             var userId = _securityContextProvider.GetSecurityContext().UserId;
-            return (await Collection<User>().UpdateOneAsync(x => x.ItemId == userId, Builders<User>.Update.Set(x => x.TwoFactorEnabled, enable))).IsAcknowledged;
+            return (await _blocksMongoDbDataContextProvider.GetTenantDataContext()
+                .GetCollection<User>(nameof(User) + "s")
+                .UpdateOneAsync(x => x.ItemId == userId, Builders<User>.Update.Set(x => x.TwoFactorEnabled, enable))).IsAcknowledged;
         }
 
         /// <summary>
         /// Deactivates the user and tags it as marked for scheduled deletion, the tag that
         /// CancelAccountDeletion takes off again.
         /// </summary>
-        public async Task<bool> DisableUserForDeletion(string userId) =>
-            (await Collection<User>().UpdateOneAsync(x => x.ItemId == userId, Builders<User>.Update.Set(x => x.Active, false)
+        public async Task<bool> DisableUserForDeletion(string userId)
+        {
+            return (await _blocksMongoDbDataContextProvider.GetTenantDataContext()
+                .GetCollection<User>(nameof(User) + "s")
+                .UpdateOneAsync(x => x.ItemId == userId, Builders<User>.Update.Set(x => x.Active, false)
                 .AddToSet(x => x.Tags, Contacts.Constants.Marked_For_Scheduled_Deletion))).IsAcknowledged;
+        }
 
-        public async Task<bool> DeactivatePersonAsync(string userId) =>
-            (await Collection<Person>().UpdateOneAsync(x => x.CreatedBy == userId, Builders<Person>.Update.Set(x => x.Active, false))).IsAcknowledged;
+        public async Task<bool> DeactivatePersonAsync(string userId)
+        {
+            return (await _blocksMongoDbDataContextProvider.GetTenantDataContext()
+                .GetCollection<Person>(nameof(Person) + "s")
+                .UpdateOneAsync(x => x.CreatedBy == userId, Builders<Person>.Update.Set(x => x.Active, false))).IsAcknowledged;
+        }
 
-        public async Task<bool> DeactivateUserAsync(string userId) =>
-            (await Collection<User>().UpdateOneAsync(x => x.ItemId == userId, Builders<User>.Update.Set(x => x.Active, false))).IsAcknowledged;
+        public async Task<bool> DeactivateUserAsync(string userId)
+        {
+            return (await _blocksMongoDbDataContextProvider.GetTenantDataContext()
+                .GetCollection<User>(nameof(User) + "s")
+                .UpdateOneAsync(x => x.ItemId == userId, Builders<User>.Update.Set(x => x.Active, false))).IsAcknowledged;
+        }
 
-        public async Task<bool> ReactivatePersonAsync(string userId) =>
-            (await Collection<Person>().UpdateOneAsync(x => x.CreatedBy == userId, Builders<Person>.Update.Set(x => x.Active, true))).IsAcknowledged;
+        public async Task<bool> ReactivatePersonAsync(string userId)
+        {
+            return (await _blocksMongoDbDataContextProvider.GetTenantDataContext()
+                .GetCollection<Person>(nameof(Person) + "s")
+                .UpdateOneAsync(x => x.CreatedBy == userId, Builders<Person>.Update.Set(x => x.Active, true))).IsAcknowledged;
+        }
 
-        public async Task<bool> ReactivateUserAsync(string userId) =>
-            (await Collection<User>().UpdateOneAsync(x => x.ItemId == userId, Builders<User>.Update.Set(x => x.Active, true))).IsAcknowledged;
+        public async Task<bool> ReactivateUserAsync(string userId)
+        {
+            return (await _blocksMongoDbDataContextProvider.GetTenantDataContext()
+                .GetCollection<User>(nameof(User) + "s")
+                .UpdateOneAsync(x => x.ItemId == userId, Builders<User>.Update.Set(x => x.Active, true))).IsAcknowledged;
+        }
 
         public async Task<bool> InsertArcDeactivatedUser(ArcDeactivatedUser deactivatedUser)
         {
-            await Collection<ArcDeactivatedUser>().InsertOneAsync(deactivatedUser);
+            await _blocksMongoDbDataContextProvider.GetTenantDataContext()
+                .GetCollection<ArcDeactivatedUser>(nameof(ArcDeactivatedUser) + "s")
+                .InsertOneAsync(deactivatedUser);
             return true;
         }
 
-        public Task<ArcDeactivatedUser> GetArcDeactivatedUser(string itemId) =>
-            Collection<ArcDeactivatedUser>().Find(x => x.ItemId == itemId).FirstOrDefaultAsync();
+        public Task<ArcDeactivatedUser> GetArcDeactivatedUser(string itemId)
+        {
+            return _blocksMongoDbDataContextProvider.GetTenantDataContext()
+                .GetCollection<ArcDeactivatedUser>(nameof(ArcDeactivatedUser) + "s")
+                .Find(x => x.ItemId == itemId).FirstOrDefaultAsync();
+        }
 
         /// <summary>
         /// The deactivated users of the caller's organization that match the search filters.
@@ -285,30 +437,51 @@ namespace Dalsalix.Blocks.Business.Signature.Services.DataContext
         {
             var orderBy = string.IsNullOrWhiteSpace(command.OrderBy) ? nameof(ArcDeactivatedUser.CreateDate) : command.OrderBy;
             var sort = command.SortOrder?.ToUpper() == "DESC" ? Builders<ArcDeactivatedUser>.Sort.Descending(orderBy) : Builders<ArcDeactivatedUser>.Sort.Ascending(orderBy);
-            return Collection<ArcDeactivatedUser>().Find(DeactivatedUsersFilter(command)).Sort(sort)
+            return _blocksMongoDbDataContextProvider.GetTenantDataContext()
+                .GetCollection<ArcDeactivatedUser>(nameof(ArcDeactivatedUser) + "s")
+                .Find(DeactivatedUsersFilter(command)).Sort(sort)
                 .Skip(command.PageLimit * command.PageNumber).Limit(command.PageLimit).ToListAsync();
         }
 
-        public Task<long> GetArcDeactivatedUsersCount(GetDeactivateUsersCommand command) =>
-            Collection<ArcDeactivatedUser>().CountDocumentsAsync(DeactivatedUsersFilter(command));
+        public Task<long> GetArcDeactivatedUsersCount(GetDeactivateUsersCommand command)
+        {
+            return _blocksMongoDbDataContextProvider.GetTenantDataContext()
+                .GetCollection<ArcDeactivatedUser>(nameof(ArcDeactivatedUser) + "s")
+                .CountDocumentsAsync(DeactivatedUsersFilter(command));
+        }
 
-        public async Task<bool> RemoveArcDeactivatedUser(string itemId) =>
-            (await Collection<ArcDeactivatedUser>().DeleteOneAsync(x => x.ItemId == itemId)).DeletedCount > 0;
+        public async Task<bool> RemoveArcDeactivatedUser(string itemId)
+        {
+            return (await _blocksMongoDbDataContextProvider.GetTenantDataContext()
+                .GetCollection<ArcDeactivatedUser>(nameof(ArcDeactivatedUser) + "s")
+                .DeleteOneAsync(x => x.ItemId == itemId)).DeletedCount > 0;
+        }
 
-        public Task<bool> UsersExistWithOrganizationId(List<string> userIds, string organizationId) =>
-            CheckUserCanAccessOrganization(organizationId, userIds);
+        public Task<bool> UsersExistWithOrganizationId(List<string> userIds, string organizationId)
+        {
+            return CheckUserCanAccessOrganization(organizationId, userIds);
+        }
 
         #endregion
 
         #region Organizations, features and configuration
 
-        public Task<ArcCompany> GetOrganization(string organizationId) =>
-            Collection<ArcCompany>().Find(x => x.ItemId == organizationId).FirstOrDefaultAsync();
+        public Task<ArcCompany> GetOrganization(string organizationId)
+        {
+            return _arcBusinessRepository.GetArcCompanyForLead(organizationId);
+        }
 
-        public Task<string> GetNameOfOrganizationById(string id) => _arcBusinessRepository.GetNameOfOrganizationById(id);
+        public Task<string> GetNameOfOrganizationById(string id)
+        {
+            return _arcBusinessRepository.GetNameOfOrganizationById(id);
+        }
 
-        public async Task<bool> UpdateArcCompanyLanguage(string organizationId, string language) =>
-            (await Collection<ArcCompany>().UpdateOneAsync(x => x.ItemId == organizationId, Builders<ArcCompany>.Update.Set(x => x.Language, language))).IsAcknowledged;
+        public async Task<bool> UpdateArcCompanyLanguage(string organizationId, string language)
+        {
+            return (await _blocksMongoDbDataContextProvider.GetTenantDataContext()
+                .GetCollection<ArcCompany>(nameof(ArcCompany) + "s")
+                .UpdateOneAsync(x => x.ItemId == organizationId, Builders<ArcCompany>.Update.Set(x => x.Language, language))).IsAcknowledged;
+        }
 
         public Task<List<ArcFeature>> GetArcFeatures(ArcFeatureCommand command = null) => _arcBusinessRepository.GetArcFeatures(command);
 
@@ -319,22 +492,37 @@ namespace Dalsalix.Blocks.Business.Signature.Services.DataContext
         {
             var organizationId = _securityContextProvider.GetSecurityContext().OrganizationId;
             var now = DateTime.UtcNow;
-            return await Collection<ArcFeatureLicensing>().Find(x => x.OrganizationId == organizationId && x.IsLicensed && (!x.HasExpiryDate || x.ExpiryDate > now)).ToListAsync();
+            return await _blocksMongoDbDataContextProvider.GetTenantDataContext()
+                .GetCollection<ArcFeatureLicensing>(nameof(ArcFeatureLicensing) + "s")
+                .Find(x => x.OrganizationId == organizationId && x.IsLicensed && (!x.HasExpiryDate || x.ExpiryDate > now)).ToListAsync();
         }
 
-        public Task<MicroservicesConfig> GetMicroservicesConfig() =>
-            Collection<MicroservicesConfig>().Find(_ => true).FirstOrDefaultAsync();
+        public Task<MicroservicesConfig> GetMicroservicesConfig()
+        {
+            return _blocksMongoDbDataContextProvider.GetTenantDataContext()
+                .GetCollection<MicroservicesConfig>(nameof(MicroservicesConfig) + "s")
+                .Find(_ => true).FirstOrDefaultAsync();
+        }
 
         /// <summary>
         /// Account deletion is enabled when the tenant's microservices configuration allows it.
         /// </summary>
-        public async Task<bool> IsAccountDeletionEnabled() =>
-            (await GetMicroservicesConfig())?.IsAllowedToDeleteUserPermanently ?? false;
+        public async Task<bool> IsAccountDeletionEnabled()
+        {
+            return (await GetMicroservicesConfig())?.IsAllowedToDeleteUserPermanently ?? false;
+        }
 
-        public Task<ArcEtlConfiguration> GetEtlConfiguration() =>
-            Collection<ArcEtlConfiguration>().Find(_ => true).FirstOrDefaultAsync();
+        public Task<ArcEtlConfiguration> GetEtlConfiguration()
+        {
+            return _blocksMongoDbDataContextProvider.GetTenantDataContext()
+                .GetCollection<ArcEtlConfiguration>(nameof(ArcEtlConfiguration) + "s")
+                .Find(_ => true).FirstOrDefaultAsync();
+        }
 
-        public Task<List<CountryInfo>> GetAllCountryInfo() => _arcBusinessRepository.GetAllCountryInfo();
+        public Task<List<CountryInfo>> GetAllCountryInfo()
+        {
+            return _arcBusinessRepository.GetAllCountryInfo();
+        }
 
         #endregion
 
@@ -346,7 +534,9 @@ namespace Dalsalix.Blocks.Business.Signature.Services.DataContext
         public async Task<ClientSecretResponse> GenerateClientSecret(string clientId, string clientSecret, string role, string[] tags)
         {
             var context = _securityContextProvider.GetSecurityContext();
-            await Collection<ClientCredential>().InsertOneAsync(new ClientCredential
+            await _blocksMongoDbDataContextProvider.GetTenantDataContext()
+                .GetCollection<ClientCredential>(nameof(ClientCredential) + "s")
+                .InsertOneAsync(new ClientCredential
             {
                 ItemId = clientId,
                 ClientSecret = clientSecret,
@@ -367,7 +557,9 @@ namespace Dalsalix.Blocks.Business.Signature.Services.DataContext
         /// </summary>
         public async Task<ActiveDeactiveClientSecretResponse> ActiveDeactiveClientSecret(ActiveDeactiveClientSecretCommand command)
         {
-            var result = await Collection<ClientCredential>().UpdateOneAsync(x => x.ItemId == command.ClientId, Builders<ClientCredential>.Update.Set(x => x.IsMarkedToDelete, command.Action));
+            var result = await _blocksMongoDbDataContextProvider.GetTenantDataContext()
+                .GetCollection<ClientCredential>(nameof(ClientCredential) + "s")
+                .UpdateOneAsync(x => x.ItemId == command.ClientId, Builders<ClientCredential>.Update.Set(x => x.IsMarkedToDelete, command.Action));
             return result.MatchedCount > 0
                 ? new ActiveDeactiveClientSecretResponse { Success = true, Message = command.Action ? "Client activated" : "Client deactivated" }
                 : new ActiveDeactiveClientSecretResponse { Success = false, Message = "Client not found" };
@@ -375,7 +567,9 @@ namespace Dalsalix.Blocks.Business.Signature.Services.DataContext
 
         public async Task<ClientSecretResponse> DeleteClientSecret(string clientId)
         {
-            var result = await Collection<ClientCredential>().DeleteOneAsync(x => x.ItemId == clientId);
+            var result = await _blocksMongoDbDataContextProvider.GetTenantDataContext()
+                .GetCollection<ClientCredential>(nameof(ClientCredential) + "s")
+                .DeleteOneAsync(x => x.ItemId == clientId);
             return result.DeletedCount > 0 ? new ClientSecretResponse(true, "Client secret deleted") { ClientId = clientId } : new ClientSecretResponse(false, "Client not found");
         }
 
@@ -390,41 +584,80 @@ namespace Dalsalix.Blocks.Business.Signature.Services.DataContext
         public async Task<string> CheckIfTheLeadExistsWithEmail(string email, bool searchAllOrganizations)
         {
             var organizationId = _securityContextProvider.GetSecurityContext().OrganizationId;
-            var lead = await Collection<ArcLead>().Find(x => (searchAllOrganizations || x.OrganizationId == organizationId) && x.Emails.Any(e => e.Email == email)).FirstOrDefaultAsync();
+            var lead = await _blocksMongoDbDataContextProvider.GetTenantDataContext()
+                .GetCollection<ArcLead>(nameof(ArcLead) + "s")
+                .Find(x => (searchAllOrganizations || x.OrganizationId == organizationId) && x.Emails.Any(e => e.Email == email)).FirstOrDefaultAsync();
             return lead?.ItemId ?? string.Empty;
         }
 
-        public async Task<string> CheckIfTorveraLeadExistsWithEmail(string email) =>
-            (await Collection<TorveraLead>().Find(x => x.Emails.Any(e => e.Email == email)).FirstOrDefaultAsync())?.ItemId ?? string.Empty;
+        public async Task<string> CheckIfTorveraLeadExistsWithEmail(string email)
+        {
+            return (await _blocksMongoDbDataContextProvider.GetTenantDataContext()
+                .GetCollection<TorveraLead>(nameof(TorveraLead) + "s")
+                .Find(x => x.Emails.Any(e => e.Email == email)).FirstOrDefaultAsync())?.ItemId ?? string.Empty;
+        }
 
-        public async Task<string> CheckIfTorveraLeadExistsWithPhone(string phone) =>
-            (await Collection<TorveraLead>().Find(x => x.PhoneNumbers.Any(p => p.Phone == phone)).FirstOrDefaultAsync())?.ItemId ?? string.Empty;
+        public async Task<string> CheckIfTorveraLeadExistsWithPhone(string phone)
+        {
+            return (await _blocksMongoDbDataContextProvider.GetTenantDataContext()
+                .GetCollection<TorveraLead>(nameof(TorveraLead) + "s")
+                .Find(x => x.PhoneNumbers.Any(p => p.Phone == phone)).FirstOrDefaultAsync())?.ItemId ?? string.Empty;
+        }
 
-        public async Task<string> CheckIfUnsubscribedDeletedTorveraLeadExistsWithEmail(string email) =>
-            (await Collection<TorveraUnsubscribedDeletedLead>().Find(x => x.Emails.Any(e => e.Email == email)).FirstOrDefaultAsync())?.ItemId ?? string.Empty;
+        public async Task<string> CheckIfUnsubscribedDeletedTorveraLeadExistsWithEmail(string email)
+        {
+            return (await _blocksMongoDbDataContextProvider.GetTenantDataContext()
+                .GetCollection<TorveraUnsubscribedDeletedLead>(nameof(TorveraUnsubscribedDeletedLead) + "s")
+                .Find(x => x.Emails.Any(e => e.Email == email)).FirstOrDefaultAsync())?.ItemId ?? string.Empty;
+        }
 
-        public async Task<string> CheckIfUnsubscribedDeletedTorveraLeadExistsWithPhone(string phone) =>
-            (await Collection<TorveraUnsubscribedDeletedLead>().Find(x => x.PhoneNumbers.Any(p => p.Phone == phone)).FirstOrDefaultAsync())?.ItemId ?? string.Empty;
+        public async Task<string> CheckIfUnsubscribedDeletedTorveraLeadExistsWithPhone(string phone)
+        {
+            return (await _blocksMongoDbDataContextProvider.GetTenantDataContext()
+                .GetCollection<TorveraUnsubscribedDeletedLead>(nameof(TorveraUnsubscribedDeletedLead) + "s")
+                .Find(x => x.PhoneNumbers.Any(p => p.Phone == phone)).FirstOrDefaultAsync())?.ItemId ?? string.Empty;
+        }
 
         /// <summary>
         /// Null when no customer has this id.
         /// </summary>
-        public Task<TorveraLead> GetTorveraCustomer(string itemId) =>
-            Collection<TorveraLead>().Find(x => x.ItemId == itemId).FirstOrDefaultAsync();
+        public Task<TorveraLead> GetTorveraCustomer(string itemId)
+        {
+            return _blocksMongoDbDataContextProvider.GetTenantDataContext()
+                .GetCollection<TorveraLead>(nameof(TorveraLead) + "s")
+                .Find(x => x.ItemId == itemId).FirstOrDefaultAsync();
+        }
 
-        public async Task<bool> UpsertTorveraCustomers(TorveraLead torveraLead) =>
-            (await Collection<TorveraLead>().ReplaceOneAsync(x => x.ItemId == torveraLead.ItemId, torveraLead, new ReplaceOptions { IsUpsert = true })).IsAcknowledged;
+        public async Task<bool> UpsertTorveraCustomers(TorveraLead torveraLead)
+        {
+            await _externalRepository.UpsertTorveraLead(torveraLead);
+            return true;
+        }
 
-        public async Task<bool> AddLabelToLeads(IList<string> leadIds, IList<string> tags) =>
-            (await Collection<ArcLead>().UpdateManyAsync(x => leadIds.Contains(x.ItemId), Builders<ArcLead>.Update.AddToSetEach(x => x.MetaTags, tags))).IsAcknowledged;
+        public async Task<bool> AddLabelToLeads(IList<string> leadIds, IList<string> tags)
+        {
+            return (await _blocksMongoDbDataContextProvider.GetTenantDataContext()
+                .GetCollection<ArcLead>(nameof(ArcLead) + "s")
+                .UpdateManyAsync(x => leadIds.Contains(x.ItemId), Builders<ArcLead>.Update.AddToSetEach(x => x.MetaTags, tags))).IsAcknowledged;
+        }
 
         /// <summary>
         /// Moves the leads into the deleted-leads collection, from where UndoDeletedLeads brings them
         /// back.
         /// </summary>
-        public Task<bool> DeleteTheLeads(IList<string> leadIds) => MoveLeads(leadIds, Collection<ArcLead>(), Collection<ArcLead>(nameof(ArcLead) + "sDeleted"));
+        public Task<bool> DeleteTheLeads(IList<string> leadIds)
+        {
+            var leads = _blocksMongoDbDataContextProvider.GetTenantDataContext().GetCollection<ArcLead>(nameof(ArcLead) + "s");
+            var deletedLeads = _blocksMongoDbDataContextProvider.GetTenantDataContext().GetCollection<ArcLead>(nameof(ArcLead) + "sDeleted");
+            return MoveLeads(leadIds, leads, deletedLeads);
+        }
 
-        public Task<bool> UndoDeletedLeads(IList<string> leadIds) => MoveLeads(leadIds, Collection<ArcLead>(nameof(ArcLead) + "sDeleted"), Collection<ArcLead>());
+        public Task<bool> UndoDeletedLeads(IList<string> leadIds)
+        {
+            var leads = _blocksMongoDbDataContextProvider.GetTenantDataContext().GetCollection<ArcLead>(nameof(ArcLead) + "s");
+            var deletedLeads = _blocksMongoDbDataContextProvider.GetTenantDataContext().GetCollection<ArcLead>(nameof(ArcLead) + "sDeleted");
+            return MoveLeads(leadIds, deletedLeads, leads);
+        }
 
         private static async Task<bool> MoveLeads(IList<string> leadIds, IMongoCollection<ArcLead> from, IMongoCollection<ArcLead> to)
         {
@@ -441,7 +674,8 @@ namespace Dalsalix.Blocks.Business.Signature.Services.DataContext
         /// </summary>
         public async Task<(IEnumerable<ArcLeadAndTimeLineProjected>, long)> RunCampaignFilterOnArcLeadAndTimeLine(RunCampaignFilterCommand command)
         {
-            var collection = Collection<BsonDocument>("ArcLeadAndTimeLines");
+            var collection = _blocksMongoDbDataContextProvider.GetTenantDataContext()
+                .GetCollection<BsonDocument>("ArcLeadAndTimeLines");
             var filter = (FilterDefinition<BsonDocument>)command.Filter;
             var data = await collection.Find(filter).Skip(command.PageNumber * command.PageSize).Limit(command.PageSize)
                 .Project(Builders<BsonDocument>.Projection.As<ArcLeadAndTimeLineProjected>()).ToListAsync();
@@ -454,7 +688,9 @@ namespace Dalsalix.Blocks.Business.Signature.Services.DataContext
         /// </summary>
         public async Task<IEnumerable<object>> FindDisctinctPropertyValues(string filter, string entity, string propertyName)
         {
-            var values = await (await Collection<BsonDocument>(entity).DistinctAsync<BsonValue>(propertyName, filter)).ToListAsync();
+            var values = await (await _blocksMongoDbDataContextProvider.GetTenantDataContext()
+                .GetCollection<BsonDocument>(entity)
+                .DistinctAsync<BsonValue>(propertyName, filter)).ToListAsync();
             return values.Select(BsonTypeMapper.MapToDotNetValue);
         }
 
@@ -471,7 +707,8 @@ namespace Dalsalix.Blocks.Business.Signature.Services.DataContext
         /// </summary>
         public async Task<bool> CopyWorkFlowEntity(SkipWorkFlowCommand command, SkipWorkFlowResponse skipWorkFlowResponse)
         {
-            var collection = Collection<BsonDocument>(WorkflowInstances);
+            var collection = _blocksMongoDbDataContextProvider.GetTenantDataContext()
+                .GetCollection<BsonDocument>(WorkflowInstances);
             var instance = await collection.Find(Builders<BsonDocument>.Filter.Eq("_id", command.WorkFlowInstanceId)).FirstOrDefaultAsync();
             if (instance == null) return false;
             instance["_id"] = skipWorkFlowResponse.WorkFlowInstanceId;
@@ -487,11 +724,13 @@ namespace Dalsalix.Blocks.Business.Signature.Services.DataContext
         public async Task<Dictionary<string, string>> CopyEmailTemplet(SkipWorkFlowCommand command, SkipWorkFlowResponse skipWorkFlowResponse)
         {
             var guidValues = new Dictionary<string, string>();
-            var instances = Collection<BsonDocument>(WorkflowInstances);
+            var instances = _blocksMongoDbDataContextProvider.GetTenantDataContext()
+                .GetCollection<BsonDocument>(WorkflowInstances);
             var copy = await instances.Find(Builders<BsonDocument>.Filter.Eq("_id", skipWorkFlowResponse.WorkFlowInstanceId)).FirstOrDefaultAsync();
             var templateContexts = (copy?.GetValue("DataContext", BsonNull.Value) as BsonArray ?? new BsonArray())
                 .Select(x => x["v"]).OfType<BsonDocument>().Where(x => x.GetValue("EntityName", BsonNull.Value) == "EmailTemplate").ToList();
-            var templates = Collection<BsonDocument>("EmailTemplates");
+            var templates = _blocksMongoDbDataContextProvider.GetTenantDataContext()
+                .GetCollection<BsonDocument>("EmailTemplates");
             foreach (var template in await templates.Find(Builders<BsonDocument>.Filter.In("_id", templateContexts.Select(x => x["ItemId"]).Distinct())).ToListAsync())
             {
                 var newId = Guid.NewGuid().ToString();
@@ -511,7 +750,8 @@ namespace Dalsalix.Blocks.Business.Signature.Services.DataContext
         /// </summary>
         public async Task<SkipWorkFlowResponse> CopyWorkFlowLog(SkipWorkFlowCommand command, SkipWorkFlowResponse skipWorkFlowResponse, Dictionary<string, string> guidValues)
         {
-            var collection = Collection<BsonDocument>(WorkflowInstanceActivityLogs);
+            var collection = _blocksMongoDbDataContextProvider.GetTenantDataContext()
+                .GetCollection<BsonDocument>(WorkflowInstanceActivityLogs);
             foreach (var log in await collection.Find(Builders<BsonDocument>.Filter.Eq("WorkflowInstanceId", command.WorkFlowInstanceId)).ToListAsync())
             {
                 var json = guidValues.Aggregate(log.ToJson(), (text, pair) => text.Replace(pair.Key, pair.Value));
@@ -527,22 +767,38 @@ namespace Dalsalix.Blocks.Business.Signature.Services.DataContext
 
         #region Shared entities
 
-        public Task<BsonDocument> GetEntityById(string entityName, string entityId) =>
-            Collection<BsonDocument>(entityName + "s").Find(Builders<BsonDocument>.Filter.Eq("_id", entityId)).FirstOrDefaultAsync();
+        public Task<BsonDocument> GetEntityById(string entityName, string entityId)
+        {
+            return _blocksMongoDbDataContextProvider.GetTenantDataContext()
+                .GetCollection<BsonDocument>(entityName + "s")
+                .Find(Builders<BsonDocument>.Filter.Eq("_id", entityId)).FirstOrDefaultAsync();
+        }
 
-        public Task<List<BsonDocument>> GetDocuments(string entityName, FilterDefinition<BsonDocument> filter) =>
-            Collection<BsonDocument>(entityName + "s").Find(filter).ToListAsync();
+        public Task<List<BsonDocument>> GetDocuments(string entityName, FilterDefinition<BsonDocument> filter)
+        {
+            return _blocksMongoDbDataContextProvider.GetTenantDataContext()
+                .GetCollection<BsonDocument>(entityName + "s")
+                .Find(filter).ToListAsync();
+        }
 
-        public Task<BulkWriteResult<BsonDocument>> BulkWriteDocuments(string entityName, List<WriteModel<BsonDocument>> writeModels) =>
-            Collection<BsonDocument>(entityName + "s").BulkWriteAsync(writeModels);
+        public Task<BulkWriteResult<BsonDocument>> BulkWriteDocuments(string entityName, List<WriteModel<BsonDocument>> writeModels)
+        {
+            return _blocksMongoDbDataContextProvider.GetTenantDataContext()
+                .GetCollection<BsonDocument>(entityName + "s")
+                .BulkWriteAsync(writeModels);
+        }
 
         /// <summary>
         /// The timeline entries of the entity that record a share ("Shared Organizations" in their
         /// description).
         /// </summary>
-        public Task<List<ArcTimeline>> GetSharedTimelines(string entityName, string timelineEntityName, string entityId) =>
-            Collection<ArcTimeline>(timelineEntityName + "s").Find(Builders<ArcTimeline>.Filter.Eq(x => x.EntityId, entityId)
+        public Task<List<ArcTimeline>> GetSharedTimelines(string entityName, string timelineEntityName, string entityId)
+        {
+            return _blocksMongoDbDataContextProvider.GetTenantDataContext()
+                .GetCollection<ArcTimeline>(timelineEntityName + "s")
+                .Find(Builders<ArcTimeline>.Filter.Eq(x => x.EntityId, entityId)
                 & Builders<ArcTimeline>.Filter.Regex(x => x.EventDescription, new BsonRegularExpression("Shared Organizations"))).ToListAsync();
+        }
 
         #endregion
     }

@@ -18,7 +18,7 @@
 //   POST {MailServiceBaseUrl} + {MailServiceBaseUrl_Version} + MailService/MailCommand/EnqueueMail -> CommandResponse (valid)
 //   GET|POST {Microservice_Base_Url}/api/uilm/{UILM_Version}/{path} -> {} (the caller passes the body on as it is)
 //   POST {Microservice_Base_Url}/api/pdfgenerator2/{PDFGenerator_VERSION}/PdfGeneratorHost/Commands/CreatePdfsFromHtmlUsingTemplateEngine -> 200 {}
-//   POST {Microservice_Base_Url}/api/payment-service/PaymentService/PaymentCommand/ValidatePayment | AuthorizeRecurringPayment -> { StatusCode: 1, ErrorMessage }: unpaid, always
+//   POST {Microservice_Base_Url}/api/payment-service/PaymentService/PaymentCommand/ValidatePayment | MakePayment | AuthorizeRecurringPayment -> { StatusCode: 1, ErrorMessage }: unpaid, always
 //   POST {WorkflowBaseUrl}/{WorkflowServiceBaseUrl_Version}/WorkflowService/WorkflowCommand/CreateWorkflowInstance | RunWorkflowInstance -> 200 {}
 //   POST {PriveTecBaseUrl}/{PriveTecBaseUrl_Version}/PriveTec/Commands/AddDocument | AddSignatory -> 200 {}
 //   POST http://{host of NotifierServerBaseUrl}/{NotifierServerBaseUrl_Version}/api/Notifier/Notify (port dropped by the callers) -> 200 {}

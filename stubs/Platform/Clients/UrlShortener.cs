@@ -1,5 +1,4 @@
 // Stand-in for the maker's URL shortener client library (DalsalixBlocks.URLShortener): written from the callers in src/.
-using System.Collections.Concurrent;
 using System.Net;
 using DalsalixBlocks.Genesis.Framework.Infrastructure;
 using DalsalixBlocks.URLShortener.Commands;
@@ -26,12 +25,11 @@ namespace DalsalixBlocks.URLShortener.Driver
     }
 
     /// <summary>
-    /// Plain stand-in for the URL shortener: keeps each short id with its long URL in memory.
+    /// Plain stand-in for the URL shortener: logs each short id with its long URL.
     /// </summary>
     public class UrlShortenerClient : IUrlShortenerClient
     {
         private readonly ILogger<UrlShortenerClient> _logger;
-        private readonly ConcurrentDictionary<string, string> _urls = new();
 
         public UrlShortenerClient(ILogger<UrlShortenerClient> logger)
         {
@@ -43,15 +41,9 @@ namespace DalsalixBlocks.URLShortener.Driver
             foreach (var command in commands)
             {
                 command.ItemId ??= Guid.NewGuid().ToString();
-                _urls[command.ItemId] = command.Uri;
                 _logger.LogInformation("UrlShortener: {ShortId} -> {Uri}", command.ItemId, command.Uri);
             }
             return Task.FromResult(new CommandResponse { HttpStatusCode = HttpStatusCode.OK });
         }
-
-        /// <summary>
-        /// The long URL kept for a short id, or null.
-        /// </summary>
-        public string GetLongUrl(string shortId) => _urls.TryGetValue(shortId, out var uri) ? uri : null;
     }
 }

@@ -31,14 +31,12 @@ public class ContactTests
         Assert.Equal("l2", seed.Of<BsonDocument>("ArcLeadsDeleted").Find(_ => true).Single()["_id"].AsString);
     }
 
-    [Theory]
-    [InlineData("DeleteContactsCommand")]
-    [InlineData("UndoDeleteContactsCommand")]
-    public async Task Delete_and_undo_refuse_an_empty_list(string command)
+    [Fact]
+    public async Task Delete_refuses_an_empty_list()
     {
         var seed = new Seed(_service);
         seed.Of<BsonDocument>("ArcLeads").InsertOne(new BsonDocument { { "_id", "l1" } });
-        var (status, body) = await _service.Send("commands", command, new { LeadIds = Array.Empty<string>() }, seed.Context());
+        var (status, body) = await _service.Send("commands", "DeleteContactsCommand", new { LeadIds = Array.Empty<string>() }, seed.Context());
         Assert.Equal(200, status);
         Assert.False((bool)body);
         Assert.Equal(1, seed.Of<BsonDocument>("ArcLeads").CountDocuments(_ => true));

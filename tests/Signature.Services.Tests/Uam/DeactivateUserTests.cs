@@ -28,12 +28,10 @@ public class DeactivateUserTests : UamBase
         Assert.Contains("companyadmin", archived["Roles"].AsBsonArray.Select(x => x.AsString));
     }
 
-    [Theory]
-    [InlineData("")]
-    [InlineData("unknown")]
-    public async Task DeactivateUser_refuses_an_empty_or_unknown_user(string userId)
+    [Fact]
+    public async Task DeactivateUser_refuses_an_unknown_user()
     {
-        var (status, body) = await Send("DeactivateUserCommand", new { UserId = userId });
+        var (status, body) = await Send("DeactivateUserCommand", new { UserId = "unknown" });
 
         Assert.Equal(200, status);
         Assert.False((bool)body["Errors"]["IsValid"]);

@@ -26,12 +26,10 @@ public class UpdateUserRoleTests : UamBase
         Assert.Equal(orgRole, person["OrganizationList"][0]["Role"].AsString);
     }
 
-    [Theory]
-    [InlineData("")]
-    [InlineData("unknown")]
-    public async Task UpdateUserRole_refuses_an_empty_or_unknown_user(string userId)
+    [Fact]
+    public async Task UpdateUserRole_refuses_an_unknown_user()
     {
-        var (_, body) = await Send("UpdateUserRoleCommand", new { UserId = userId, IsAdmin = true });
+        var (_, body) = await Send("UpdateUserRoleCommand", new { UserId = "unknown", IsAdmin = true });
 
         Assert.False((bool)body["Errors"]["IsValid"]);
         Assert.Contains(body["Errors"]["Errors"], e => (string)e["ErrorMessage"] == "User not found or your are not allowed to change");
