@@ -53,15 +53,16 @@ namespace Arc.Lead.Service.CommandHandlers.UAM
             // failure does not roll it back.
             var result = await _repo.UpdateUserGroup(userGroup);
 
-            // The result is ignored, so a failed membership update still returns OK when the group
-            // update was acknowledged.
-            await UpdateUserGroupIdsOfPersons(command);
+            // A failed membership update returns an error status even when the group update was
+            // acknowledged.
+            var membersUpdated = await UpdateUserGroupIdsOfPersons(command);
 
             _logger.LogInformation("Update Status - {IsAcknowledged}", result.IsAcknowledged);
 
             return new CommandResponse()
             {
-                HttpStatusCode = result.IsAcknowledged ? HttpStatusCode.OK : HttpStatusCode.NotModified
+                HttpStatusCode = !membersUpdated ? HttpStatusCode.InternalServerError
+                    : result.IsAcknowledged ? HttpStatusCode.OK : HttpStatusCode.NotModified
             };
         }
 
