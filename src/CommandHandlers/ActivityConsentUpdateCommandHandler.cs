@@ -59,6 +59,7 @@ namespace Dalsalix.Blocks.Business.Signature.Services.CommandHandlers
             catch (Exception ex)
             {
                 _log.LogError(ex,$"Error occurred in Activity Consent Update for meetingId:{command.MeetingDetailId}. UserId: {securityContext.UserId} TenantId: {securityContext.TenantId}");
+                throw;
             }
             return new CommandResponse();
         }

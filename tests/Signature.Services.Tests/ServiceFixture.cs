@@ -22,6 +22,7 @@ public sealed class ServiceFixture : WebApplicationFactory<Program>
     public MongoWireServer Mongo { get; } = new MongoWireServer();
 
     private readonly Process _platformServices;
+    private readonly Process _notifier;
     private readonly StringBuilder _platformServicesLog = new();
 
     /// <summary>The platform-services stand-in's log so far: one line a request, "METHOD path body".</summary>
@@ -47,20 +48,28 @@ public sealed class ServiceFixture : WebApplicationFactory<Program>
             Path.Combine(AppContext.BaseDirectory, "../../../../../stubs/PlatformServices/bin/Debug/net10.0/PlatformServices.dll"),
             Path.Combine(AppContext.BaseDirectory, "../../PlatformServices/debug/PlatformServices.dll"),
         }.First(File.Exists);
-        _platformServices = Process.Start(new ProcessStartInfo("dotnet", $"\"{dll}\" --urls {PlatformServicesUrl} --MongoDb:ConnectionString mongodb://127.0.0.1:{Mongo.Port}")
+        _platformServices = StartPlatformServices(dll, $"--urls {PlatformServicesUrl} --MongoDb:ConnectionString mongodb://127.0.0.1:{Mongo.Port}");
+        // The notifier's callers keep only the host of its address, so it answers on port 80 too, as in run.sh.
+        _notifier = StartPlatformServices(dll, "--urls http://127.0.0.1:80");
+    }
+
+    private Process StartPlatformServices(string dll, string arguments)
+    {
+        var process = Process.Start(new ProcessStartInfo("dotnet", $"\"{dll}\" {arguments}")
         {
             RedirectStandardOutput = true,
             UseShellExecute = false,
         })!;
         var started = new TaskCompletionSource();
-        _platformServices.OutputDataReceived += (_, e) =>
+        process.OutputDataReceived += (_, e) =>
         {
             if (e.Data == null) return;
             lock (_platformServicesLog) _platformServicesLog.AppendLine(e.Data);
             if (e.Data.Contains("Application started")) started.TrySetResult();
         };
-        _platformServices.BeginOutputReadLine();
+        process.BeginOutputReadLine();
         started.Task.Wait(TimeSpan.FromSeconds(30));
+        return process;
     }
 
     protected override void ConfigureWebHost(IWebHostBuilder builder) =>
@@ -98,6 +107,7 @@ public sealed class ServiceFixture : WebApplicationFactory<Program>
         base.Dispose(disposing);
         Mongo.Dispose();
         if (!_platformServices.HasExited) _platformServices.Kill(true);
+        if (!_notifier.HasExited) _notifier.Kill(true);
     }
 }
 
