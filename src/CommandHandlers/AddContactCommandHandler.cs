@@ -11,6 +11,7 @@ using Dalsalix.Blocks.Business.Signature.Services.Repositories;
 using Dalsalix.Blocks.Business.Signature.Services.Validator;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Reflection;
 using System.Threading.Tasks;
@@ -83,8 +84,7 @@ namespace Dalsalix.Blocks.Business.Signature.Services.CommandHandlers
                 LeadId = leadId,
                 EntityName = entityName
             };
-            // The mail is queued rather than sent here, so the lead may be stored before or after
-            // the listener picks up the command.
+            // The mail is queued rather than sent here; the listener picks up the command later.
             _serviceClient.SendToQueue<bool>("Arc.Campaign.Transactional.Listener", command);
         }
 
@@ -112,7 +112,14 @@ namespace Dalsalix.Blocks.Business.Signature.Services.CommandHandlers
             {
                 var arcLead = await CreateArcLead(command);
 
-                return await _repository.InsertArcLead(arcLead);
+                var response = await _repository.InsertArcLead(arcLead);
+
+                if (arcLead.IsDoubleOptIn == true && !string.IsNullOrEmpty(arcLead.Email))
+                {
+                    this.SendDoubleOptInMail(arcLead.ItemId, "ArcLeads");
+                }
+
+                return response;
             }
             else
             {
@@ -178,7 +185,7 @@ namespace Dalsalix.Blocks.Business.Signature.Services.CommandHandlers
                 BaseAddress address = new BaseAddress()
                 {
                     ItemId = Guid.NewGuid().ToString(),
-                    AddressLine = command.AddressLine.Trim(),
+                    AddressLine = command.AddressLine?.Trim(),
                     Street = command.Street.Trim(),
                     State = command.State.Trim(),
                     City = command.City.Trim(),
@@ -213,7 +220,7 @@ namespace Dalsalix.Blocks.Business.Signature.Services.CommandHandlers
                     // "1990-03-14" falls through.
                     if (
                         dateFragments.Length == 3
-                        && DateTime.TryParse(command.DateOfBirth.Trim(), out var parsedDate)
+                        && DateTime.TryParseExact(command.DateOfBirth.Trim(), new[] { "d/M/yyyy", "d/M/yy" }, CultureInfo.InvariantCulture, DateTimeStyles.None, out var parsedDate)
                         && DateTime.Compare(parsedDate, DateTime.Now.AddDays(-1)) <= 0
                         )
                     {
@@ -252,12 +259,10 @@ namespace Dalsalix.Blocks.Business.Signature.Services.CommandHandlers
                 lead.Email = command.Email.Trim().ToLower();
             }
 
-            // Sending the confirmation mail here happens before the caller inserts the lead, so
-            // the listener receives an id that may not be stored yet.
+            // The confirmation mail is queued by the caller once the lead has been inserted.
             if (command.IsDoubleOptIn == true)
             {
                 lead.IsCampaignSubscribed = false;
-                this.SendDoubleOptInMail(lead.ItemId, "ArcLeads");
             }
             return lead;
         }
@@ -318,7 +323,7 @@ namespace Dalsalix.Blocks.Business.Signature.Services.CommandHandlers
                 BaseAddress address = new()
                 {
                     ItemId = Guid.NewGuid().ToString(),
-                    AddressLine = command.AddressLine.Trim(),
+                    AddressLine = command.AddressLine?.Trim(),
                     Street = command.Street.Trim(),
                     State = command.State.Trim(),
                     City = command.City.Trim(),
@@ -342,7 +347,7 @@ namespace Dalsalix.Blocks.Business.Signature.Services.CommandHandlers
                 // A new address is appended only when no stored address matches on all six fields
                 // ignoring case, so resubmitting the same address does not duplicate it.
                 if (!lead.Addresses.Exists(x =>
-                       x.AddressLine.ToLower() == command.AddressLine.ToLower().Trim()
+                       (x.AddressLine ?? string.Empty).ToLower() == command.AddressLine.ToLower().Trim()
                        && x.Street.ToLower() == command.Street.ToLower().Trim()
                        && x.City.ToLower() == command.City.ToLower().Trim()
                        && x.State.ToLower() == command.State.ToLower().Trim()
@@ -361,7 +366,7 @@ namespace Dalsalix.Blocks.Business.Signature.Services.CommandHandlers
                     // An invalid birth date on update leaves the stored date and month untouched.
                     if (
                             dateFragments.Length == 3
-                            && DateTime.TryParse(command.DateOfBirth.Trim(), out var parsedDate)
+                            && DateTime.TryParseExact(command.DateOfBirth.Trim(), new[] { "d/M/yyyy", "d/M/yy" }, CultureInfo.InvariantCulture, DateTimeStyles.None, out var parsedDate)
                             && DateTime.Compare(parsedDate, DateTime.Now.AddDays(-1)) <= 0
                     )
                     {

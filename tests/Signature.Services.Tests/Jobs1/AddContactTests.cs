@@ -23,6 +23,7 @@ public class AddContactTests : JobTestBase
         var lead = await Coll("ArcLeads").Find(new BsonDocument("Email", email)).SingleAsync();
         Assert.Equal(Org, lead["OrganizationId"].AsString);
         Assert.Equal("Dec", lead["MonthOfBirth"].AsString);
+        Assert.Equal(new DateTime(1990, 12, 10), lead["DateOfBirth"].ToLocalTime());
 
         (_, body) = await Send("AddContactCommand", Contact(email, "Augusta", "VIP", "new"));
         Assert.Equal("Successfully updated a new contact", (string)body["ExternalError"]);
