@@ -131,7 +131,7 @@ namespace Dalsalix.Blocks.Business.Signature.Services.CommandHandlers
                 EndDate = command.ScheduleDate.AddMinutes(15),
                 CronDate = campaignDate,
                 CronTime = campaignTime,
-                CronExpression = "0 " + campaignTime.Minute.ToString() + " " + campaignTime.Hour.ToString() + " " + campaignDate.Day.ToString() + " " + campaignDate.Month.ToString() + " ?"
+                CronExpression = "0 " + campaignTime.Minute.ToString() + " " + command.ScheduleDate.Hour.ToString() + " " + campaignDate.Day.ToString() + " " + campaignDate.Month.ToString() + " ?"
             };
 
             campaign.DatePublished = command.ScheduleDate;
@@ -473,6 +473,7 @@ namespace Dalsalix.Blocks.Business.Signature.Services.CommandHandlers
 
 
                     var emailTemplate = emailTemplates.Find(eTemplate => eTemplate.ItemId == emailTemplateInfo.TemplateId);
+                    if (emailTemplate == null) continue;
 
                     mediaDetails.Add(new CampaignMediaDetails
                     {

@@ -33,6 +33,7 @@ public class ArcCampaignExternalRequestTests : JobTestBase
         var log = Service.PlatformServicesLog;
         Assert.Contains("/Campaign/Campaign/MakeCampaign", log);
         Assert.Contains("'MetaTags':{'$in': ['vip']}", log.Replace("\\u0027", "'"));
+        Assert.Contains("\"CronExpression\":\"0 30 15 2 1 ?\"", log);
         Assert.Contains($"POST /api/campaign-service/Campaign/Campaign/SendScheduledCampaign {{\"Action\":\"Add\",\"ItemId\":\"{requestId}\"}}", log);
     }
 }
