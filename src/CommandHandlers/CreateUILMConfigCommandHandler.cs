@@ -36,7 +36,7 @@ namespace Dalsalix.Blocks.Business.Signature.Services.CommandHandlers
 
         public async Task<CreateUILMConfigResponse> HandleAsync(CreateUILMConfigCommand command)
         {
-            _logger.LogInformation($"{MethodBase.GetCurrentMethod()!.DeclaringType!.FullName} - {MethodBase.GetCurrentMethod()!.Name} - Time {DateTime.Now} -For Command - {JsonConvert.SerializeObject(command)}");
+            _logger.LogInformation($"{MethodBase.GetCurrentMethod()!.DeclaringType!.FullName} - {MethodBase.GetCurrentMethod()!.Name} - Time {DateTime.Now} -For ItemId - {command.ItemId} - OrganizationId - {command.OrganizationId}");
 
             var validator = await _validator.ValidateAsync(command);
 
