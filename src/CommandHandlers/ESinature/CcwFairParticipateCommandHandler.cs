@@ -56,9 +56,14 @@ public class CcwFairParticipateCommandHandler : ICommandHandler<CcwFairParticipa
         }
 
         _logger.LogInformation("++Getting client token for Email = {Email}", command.Email);
-        // A failed token request records an error on commandResponse, but the flow goes on and
-        // reuses the same response object for the clone call.
+        // A failed token request records an error on commandResponse, and the flow stops there
+        // with that response.
         var token = await GetClientToken(commandResponse);
+
+        if (!commandResponse.Errors.IsValid)
+        {
+            return commandResponse;
+        }
         
         _logger.LogInformation("++Cloning template pdf");
         // The language is known to be non-null here, so the "en-US" fallback is never used.
