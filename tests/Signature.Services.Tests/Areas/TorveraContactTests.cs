@@ -108,6 +108,9 @@ public class TorveraContactTests
         var lead = ByEmail(ctx, "TorveraLeads", "tom@example.com");
         Assert.Equal(1, ctx.C("TorveraOrders").CountDocuments(new BsonDocument("CustomerId", lead["_id"])));
         Assert.Equal(1, ctx.C("TorveraItems").CountDocuments(new BsonDocument("CustomerId", lead["_id"])));
+
+        await _fx.Send("commands", "AddFactoryStoreTorveraContactCommand", command, ctx.Security);
+        Assert.Equal(1, ctx.C("TorveraOrders").CountDocuments(new BsonDocument("CustomerId", lead["_id"])));
     }
 
     [Fact]
