@@ -78,6 +78,7 @@ public class AddHouseOfTorveraContactCommandHandler : ICommandHandler<AddHouseOf
         ValidationResult validationResult = _validator.Validate(command);
         if (!validationResult.IsValid) return new CommandResponse(validationResult);
 
+        bool anyUnsubscribedDeleted = false;
         foreach (Participant participant in command.Participants)
         {
             // add to the torvera lead table or update it if the lead already exists based on the email provided
@@ -104,7 +105,8 @@ public class AddHouseOfTorveraContactCommandHandler : ICommandHandler<AddHouseOf
                 convertedLead = await UpdateTorveraLead(participant, command.Event, convertedLead);
                 TorveraUnsubscribedDeletedLead updatedLead = JsonConvert.DeserializeObject<TorveraUnsubscribedDeletedLead>(JsonConvert.SerializeObject(convertedLead));
                 await _repository.UpdateTorveraUnsubscribedDeletedLead(updatedLead);
-                return new CommandResponse();
+                anyUnsubscribedDeleted = true;
+                continue;
             }
 
             string id = await checkDuplicateLeadService.CheckTorveraDuplicate(checkDuplicateLeadCommand);
@@ -115,6 +117,8 @@ public class AddHouseOfTorveraContactCommandHandler : ICommandHandler<AddHouseOf
                 : await UpdateTorveraLead(participant, command.Event, await _repository.GetTorveraCustomer(id));
             await _repository.UpsertTorveraLead(lead);
         }
+
+        if (anyUnsubscribedDeleted) return new CommandResponse();
 
         // Accepted is returned when every participant was processed through the active-lead path.
         return new CommandResponse

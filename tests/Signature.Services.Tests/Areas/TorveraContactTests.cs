@@ -64,9 +64,9 @@ public class TorveraContactTests
         Assert.Null(ctx.Find("TorveraUnsubscribedDeletedLeads", "l2"));
     }
 
-    private static object Participant(string email) => new
+    private static object Participant(string email, string phone = "1") => new
     {
-        Salutation = "Ms", FirstName = "Ann", LastName = "Lee", Email = email, Phone = "1", DateOfBirth = "", BillingAddressLine = "",
+        Salutation = "Ms", FirstName = "Ann", LastName = "Lee", Email = email, Phone = phone, DateOfBirth = "", BillingAddressLine = "",
         BillingStreet = "", BillingCity = "", BillingState = "", BillingPostalCode = "", BillingCountry = "", Tags = new string[0], Shop = "Bern", JoinedFrom = "event",
     };
 
@@ -77,7 +77,8 @@ public class TorveraContactTests
         var ev = new { Name = "Tasting", IsPublicEvent = true, Location = "Bern", OrderId = "o1", TotalAttendees = 2, DateOfBooking = "2024-05-01", TimeOfBooking = "10:00" };
 
         var (_, bad) = await _fx.Send("commands", "AddHouseOfTorveraContactCommand", new { Event = ev, Participants = new object[0] }, ctx.Security);
-        var (status, body) = await _fx.Send("commands", "AddHouseOfTorveraContactCommand", new { Event = ev, Participants = new[] { Participant("ann@example.com"), Participant("bob@example.com") } }, ctx.Security);
+        ctx.Seed("TorveraUnsubscribedDeletedLeads", new { _id = "l0", FirstName = "Gone", Email = "gone@example.com", Emails = new[] { new { Email = "gone@example.com" } } });
+        var (status, body) = await _fx.Send("commands", "AddHouseOfTorveraContactCommand", new { Event = ev, Participants = new[] { Participant("gone@example.com", "9"), Participant("ann@example.com"), Participant("bob@example.com") } }, ctx.Security);
 
         Assert.Contains("'Participants' must not be empty.", Errors(bad));
         Assert.Equal(200, status);
