@@ -302,19 +302,19 @@ namespace Dalsalix.Blocks.Business.Signature.Services.CommandHandlers.External
             _logger.LogInformation(
                 $"{MethodBase.GetCurrentMethod()?.DeclaringType?.FullName} - {MethodBase.GetCurrentMethod()?.Name} - Time {DateTime.Now} - For lead - {JsonConvert.SerializeObject(lead.ItemId)} - For command - {JsonConvert.SerializeObject(command)}");
 
-            lead.Salutation = string.IsNullOrEmpty(command.Salutation.Trim())
+            lead.Salutation = string.IsNullOrEmpty(command.Salutation?.Trim())
                 ? lead.Salutation
                 : command.Salutation.Trim();
             lead.FirstName =
-                string.IsNullOrEmpty(command.FirstName.Trim()) ? lead.FirstName : command.FirstName.Trim();
+                string.IsNullOrEmpty(command.FirstName?.Trim()) ? lead.FirstName : command.FirstName.Trim();
             // MirrorFirstName is recomputed from the merged first name, lowercased, with "zzzzzzz"
             // when blank.
             lead.MirrorFirstName = string.IsNullOrWhiteSpace(lead.FirstName) ? "zzzzzzz" : lead.FirstName.ToLower();
-            lead.LastName = string.IsNullOrEmpty(command.LastName.Trim()) ? lead.LastName : command.LastName.Trim();
-            lead.Email = string.IsNullOrEmpty(command.Email.Trim()) ? lead.Email : command.Email.Trim();
-            lead.Phone = string.IsNullOrEmpty(command.Phone.Trim()) ? lead.Phone : command.Phone.Trim();
+            lead.LastName = string.IsNullOrEmpty(command.LastName?.Trim()) ? lead.LastName : command.LastName.Trim();
+            lead.Email = string.IsNullOrEmpty(command.Email?.Trim()) ? lead.Email : command.Email.Trim();
+            lead.Phone = string.IsNullOrEmpty(command.Phone?.Trim()) ? lead.Phone : command.Phone.Trim();
             lead.JoinedForm =
-                string.IsNullOrEmpty(command.JoinedFrom.Trim()) ? lead.JoinedForm : command.JoinedFrom.Trim();
+                string.IsNullOrEmpty(command.JoinedFrom?.Trim()) ? lead.JoinedForm : command.JoinedFrom.Trim();
 
             // Union drops duplicates, so a JoinedFrom already present is not added twice. For
             // example, {"web"} joined with "web" stays {"web"}.
