@@ -73,7 +73,7 @@ namespace Dalsalix.Blocks.Business.Signature.Services.CommandHandlers
 
             // Each bucket runs a separate awaited query, so a long range with daily buckets makes
             // many sequential calls.
-            for (var date = fromDateTime; date <= toDateTime; date = date.AddDays(increment))
+            for (var date = fromDateTime; date <= toDateTime; date = date.Date.AddDays(increment))
             {
                 var fromDate = date;
                 // Example with increment 7 from 3 Jan 10:00: the bucket ends 9 Jan 23:59:59.999.
