@@ -52,8 +52,7 @@ public class AutoRenewalReminderCommandHandler : ICommandHandler<AutoRenewalRemi
                 // organization with the "anonymous" role, under the current tenant.
                 var token = await GetToken(expiredMarketplacePlan.CreatedBy, expiredMarketplacePlan.OrganizationIdentity);
                 await SendMail(userInfo1, orgInfo1, language, token);
-                // The ItemId is recorded once the send has been started, since SendMail does not
-                // wait for delivery to finish.
+                // The ItemId is recorded once the send has completed.
                 returnData.Add(expiredMarketplacePlan.ItemId);
             }
 
@@ -72,7 +71,7 @@ public class AutoRenewalReminderCommandHandler : ICommandHandler<AutoRenewalRemi
     /// language is exactly "de-DE", and any other value gets the English template.
     /// </summary>
     private async Task SendMail(UserBasicInfo userInfo, CompanyInfo orgInfo, string language, string token) =>
-        _emailService.SendAsync(new EmailPayload
+        await _emailService.SendAsync(new EmailPayload
         {
             To = userInfo.Mail,
             Bcc = Array.Empty<string>(),
