@@ -144,7 +144,7 @@ public class MarketplaceAutoRenewalCommandHandler :
             };
             // Each admin gets a separate payload, so one admin's names never appear in another's
             // mail.
-            _emailService.SendAsync(emailPayload, accessToken);
+            await _emailService.SendAsync(emailPayload, accessToken);
         }
     }
     
