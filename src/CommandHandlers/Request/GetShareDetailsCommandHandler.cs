@@ -262,7 +262,7 @@ public class GetShareDetailsCommandHandler : ICommandHandler<GetShareDetailsComm
             UserId = userId,
             UserName = person.FirstName + " " + person.LastName,
             OrganizationId = organizationId,
-            OrganizationName = org.Name
+            OrganizationName = org?.Name
         };
     }
 }
