@@ -209,12 +209,12 @@ public class SendShareEntityEmailCommandHandler : ICommandHandler<SendShareEntit
     {
         document.TryGetValue("Name", out var value);
 
-        if (value == null)
+        if (value == null || value.IsBsonNull)
         {
             document.TryGetValue("FullName", out value);
         }
 
-        return value == null ? string.Empty : value.AsString;
+        return value == null || value.IsBsonNull ? string.Empty : value.AsString;
     }
 
     private string GetEntity(string entityName)
