@@ -91,7 +91,15 @@ namespace Dalsalix.Blocks.Business.Signature.Services.CommandHandlers
             var createCampaignResult = await _campaignService.CreateCampaign(campaign);
             _logger.LogInformation($"Result of createCampaignResult -- {createCampaignResult}");
 
-            // Each failure here only logs: the response carries no Error when creating the
+            if (!createCampaignResult)
+            {
+                return new SendWinningABTestCampaignResponse()
+                {
+                    Error = "Winning Campaign could not be created."
+                };
+            }
+
+            // Each failure here returns a response with an Error when creating the
             // campaign or updating the ids fails, and nothing is sent.
             if (createCampaignResult)
             {
@@ -112,6 +120,13 @@ namespace Dalsalix.Blocks.Business.Signature.Services.CommandHandlers
                         ItemId = command.ABTestCampaignId,
                         SendWinner=true
                     });
+                }
+                else
+                {
+                    return new SendWinningABTestCampaignResponse()
+                    {
+                        Error = "A/B Test Campaign ids could not be updated."
+                    };
                 }
             }            
 
