@@ -33,14 +33,16 @@ namespace Dalsalix.Blocks.Business.Signature.Services.CommandHandlers.Services
         }
 
         /// <summary>
-        /// Only the host of the configured base URL is kept; its scheme, port and path are dropped
-        /// and plain http is always used.
+        /// Only the scheme and host of the configured base URL are kept; its port and path are
+        /// dropped.
         /// </summary>
         private Uri DeterminePushNotificationEndPointUri(string notifierServerBaseUrl, string serviceVersion)
         {
-            var host = new Uri(notifierServerBaseUrl).Host;
-            return string.IsNullOrWhiteSpace(serviceVersion) ? new Uri($"http://{host}/api/Notifier/Notify") :
-                new Uri($"http://{host}/{serviceVersion}/api/Notifier/Notify");
+            var baseUri = new Uri(notifierServerBaseUrl);
+            var host = baseUri.Host;
+            var scheme = baseUri.Scheme;
+            return string.IsNullOrWhiteSpace(serviceVersion) ? new Uri($"{scheme}://{host}/api/Notifier/Notify") :
+                new Uri($"{scheme}://{host}/{serviceVersion}/api/Notifier/Notify");
         }
 
         public async Task<HttpResponseMessage> NotifyAsync(object payload)
