@@ -57,7 +57,7 @@ public class SetEsignetureDocumentCommandHandler : ICommandHandler<SetEsigneture
 
     public async Task<SetEsignetureDocumentResponse> HandleAsync(SetEsignetureDocumentCommand command)
     {
-        _logger.LogInformation($"{MethodBase.GetCurrentMethod().DeclaringType.FullName} - {MethodBase.GetCurrentMethod().Name} - Time {DateTime.Now} -For Command - {JsonConvert.SerializeObject(command)}");
+        _logger.LogInformation($"{MethodBase.GetCurrentMethod().DeclaringType.FullName} - {MethodBase.GetCurrentMethod().Name} - Time {DateTime.Now} -For Command - {command.GetType().Name}");
         SetEsignetureDocumentResponse response = new SetEsignetureDocumentResponse();
         var securityContext = _securityContextProvider.GetSecurityContext();
 
@@ -290,7 +290,7 @@ public class SetEsignetureDocumentCommandHandler : ICommandHandler<SetEsigneture
             response.Success = false;
             response.Error = "6";
         }
-        response.Success = true;
+        response.Success = string.IsNullOrEmpty(response.Error);
         response.Url = $"/e-signature/{workflowId}/{workflowInstance}?documentId={workflowInstance}&activityId=ESignaturePreview";
         return response;
     }
