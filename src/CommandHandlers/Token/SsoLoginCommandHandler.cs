@@ -88,6 +88,10 @@ namespace Dalsalix.Blocks.Business.Signature.Services.CommandHandlers.Token
         private async Task<string> ProcessExternal(SsoConfiguration config, HttpRequest request)
         {
             string token;
+            if (request.ContentType == null)
+            {
+                return string.Empty;
+            }
             if (request.ContentType.Contains("multipart/form-data") ||
                         request.ContentType.Contains("application/x-www-form-urlencoded"))
             {
