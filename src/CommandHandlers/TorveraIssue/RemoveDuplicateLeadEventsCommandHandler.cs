@@ -52,17 +52,18 @@ namespace Dalsalix.Blocks.Business.Signature.Services.CommandHandlers.TorveraIss
                     _logger.LogInformation($"BEFORE Count of events - {lead.Events.Count} for lead ID  : {lead.ItemId}");
 
                     var torveraEvents = new List<TorveraEvent>();
+                    var keptOrderIds = new HashSet<string>();
                     foreach (var evnt in lead.Events)
                     {
                         // The event's OrderId is trimmed before the lookup, but the requested ids
                         // are not, and the match is case-sensitive.
-                        if (!orderIds.Contains(evnt.OrderId.Trim()))
+                        if (!orderIds.Contains(evnt.OrderId.Trim()) || keptOrderIds.Add(evnt.OrderId.Trim()))
                         {
                             torveraEvents.Add(evnt);
                         }
                     }
-                    // Every event whose order id is in the list is dropped, not just the extra
-                    // copies, so a lead keeps none of the listed events.
+                    // For each order id in the list, the first event is kept and the extra
+                    // copies are dropped.
                     lead.Events = torveraEvents;
                     _logger.LogInformation($"AFTER Count of events - {lead.Events.Count} for lead ID  : {lead.ItemId}");
                 }

@@ -86,15 +86,15 @@ public class DispatchAndIssueTests
     }
 
     [Fact]
-    public async Task RemoveDuplicateLeadEvents_drops_the_events_of_the_given_orders()
+    public async Task RemoveDuplicateLeadEvents_keeps_one_event_of_each_given_order()
     {
         var ctx = new AreaContext(_fx);
-        ctx.Seed("TorveraLeads", new { _id = "l1", Events = new[] { new { OrderId = "o1", Name = "A" }, new { OrderId = "o2", Name = "B" }, new { OrderId = "o3", Name = "C" } } });
+        ctx.Seed("TorveraLeads", new { _id = "l1", Events = new[] { new { OrderId = "o1", Name = "A" }, new { OrderId = "o1", Name = "A" }, new { OrderId = "o2", Name = "B" }, new { OrderId = "o2", Name = "B" }, new { OrderId = "o3", Name = "C" } } });
 
         var (_, body) = await _fx.Send("commands", "RemoveDuplicateLeadEventsCommand", new { EventIds = "o1,o3" }, ctx.Security);
 
         Assert.True((bool)body);
-        Assert.Equal(new[] { "o2" }, ctx.Find("TorveraLeads", "l1")["Events"].AsBsonArray.Select(x => x["OrderId"].AsString));
+        Assert.Equal(new[] { "o1", "o2", "o2", "o3" }, ctx.Find("TorveraLeads", "l1")["Events"].AsBsonArray.Select(x => x["OrderId"].AsString));
     }
 
 }
