@@ -164,7 +164,7 @@ namespace Dalsalix.Blocks.Business.Signature.CommandHandlers
                         return longValue;
                     }
                 case JsonValueKind.Object:
-                    return jsonElement.GetString();
+                    return jsonElement.EnumerateObject().ToDictionary(p => p.Name, p => GetValue(p.Value));
                 case JsonValueKind.String:
                     return jsonElement.GetString();
                 case JsonValueKind.True:
