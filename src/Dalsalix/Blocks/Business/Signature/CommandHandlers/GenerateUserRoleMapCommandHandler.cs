@@ -88,7 +88,7 @@ namespace Dalsalix.Blocks.Business.Signature.CommandHandlers
             var creatUsers = await GetGenuinePerson(person);
             person = await _requestRepository.GetPersonByUserId(creatUsers.Item2);
             var user = await _requestRepository.GetUser(creatUsers.Item2);
-            _command.ProcessTrackingInHandler.Add($"{DateTime.Now} - 4 -- Get Person -- Person -- Id -- {person.ItemId}");
+            _command.ProcessTrackingInHandler.Add($"{DateTime.Now} - 4 -- Get Person -- Person -- Id -- {person?.ItemId}");
             _logger.LogInformation($"DrataTia: User -- {user?.ItemId ?? "user is null"}");
             _command.ProcessTrackingInHandler.Add($"{DateTime.Now} - 5 -- Get User -- User -- {user?.ItemId}");
 
