@@ -44,6 +44,12 @@ namespace Dalsalix.Blocks.Business.Signature.CommandHandlers
                 var result = _emailTempleteStrategy.SendEMiaEmailByPurpose(command.Purpose).SendMailByPurpose(command);
                 if (result.Result.StatusCode == 0)
                     _logger.LogInformation("*********** Mail has been successfully sent *********");
+                else
+                {
+                    _logger.LogError("Mail sending failed with status {StatusCode}", result.Result.StatusCode);
+                    response.SetError("Mail", "Mail could not be sent");
+                    response.HttpStatusCode = HttpStatusCode.InternalServerError;
+                }
             }
             else
             {
