@@ -47,7 +47,7 @@ namespace Dalsalix.Blocks.Business.Signature.Services.DataContext
                 var decryptedSecret = isMasked ? _clientSecretGenerator.MaskSecret(cred.ClientSecret, 10) : cred.ClientSecret;
            
                 var clientCredentialDTO = new ClientCredentialDto{
-                    Active = cred.IsMarkedToDelete,
+                    Active = !cred.IsMarkedToDelete,
                     ClientId = cred.ItemId,
                     ClientSecret = decryptedSecret,
                     CreatedBy = cred.CreatedBy,

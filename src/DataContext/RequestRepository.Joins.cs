@@ -543,8 +543,6 @@ namespace Dalsalix.Blocks.Business.Signature.Services.DataContext
                 OrganizationId = context.OrganizationId,
                 Roles = new[] { role },
                 Tags = tags,
-                // GetClientSecret reports IsMarkedToDelete as the client's Active flag.
-                IsMarkedToDelete = true,
                 CreatedBy = context.UserId,
                 CreateDate = DateTime.UtcNow
             });
@@ -552,14 +550,14 @@ namespace Dalsalix.Blocks.Business.Signature.Services.DataContext
         }
 
         /// <summary>
-        /// Action true activates the client, false marks it inactive; stored in IsMarkedToDelete,
-        /// which GetClientSecret reads as Active.
+        /// Action true activates the client, false marks it inactive; stored as IsMarkedToDelete,
+        /// the opposite of the Active flag that GetClientSecret reports.
         /// </summary>
         public async Task<ActiveDeactiveClientSecretResponse> ActiveDeactiveClientSecret(ActiveDeactiveClientSecretCommand command)
         {
             var result = await _blocksMongoDbDataContextProvider.GetTenantDataContext()
                 .GetCollection<ClientCredential>(nameof(ClientCredential) + "s")
-                .UpdateOneAsync(x => x.ItemId == command.ClientId, Builders<ClientCredential>.Update.Set(x => x.IsMarkedToDelete, command.Action));
+                .UpdateOneAsync(x => x.ItemId == command.ClientId, Builders<ClientCredential>.Update.Set(x => x.IsMarkedToDelete, !command.Action));
             return result.MatchedCount > 0
                 ? new ActiveDeactiveClientSecretResponse { Success = true, Message = command.Action ? "Client activated" : "Client deactivated" }
                 : new ActiveDeactiveClientSecretResponse { Success = false, Message = "Client not found" };

@@ -30,6 +30,7 @@ public class ClientSecretTests : JobTestBase
         Assert.Equal(clientId, (string)credential["ClientId"]);
         Assert.Equal(secret, (string)credential["ClientSecret"]);
         Assert.False((bool)credential["IsMasked"]);
+        Assert.True((bool)credential["Active"]);
     }
 
     [Fact]
@@ -44,12 +45,12 @@ public class ClientSecretTests : JobTestBase
     public async Task ActiveDeactiveClientSecret_marks_the_client_and_reports_an_unknown_one()
     {
         var clientId = Guid.NewGuid().ToString();
-        await Coll("ClientCredentials").InsertOneAsync(new BsonDocument { { "_id", clientId }, { "OrganizationId", Org }, { "IsMarkedToDelete", true } });
+        await Coll("ClientCredentials").InsertOneAsync(new BsonDocument { { "_id", clientId }, { "OrganizationId", Org }, { "IsMarkedToDelete", false } });
 
         var (status, body) = await Send("ActiveDeactiveClientSecretCommand", new { ClientId = clientId, Action = false });
         Assert.Equal(200, status);
         Assert.Equal("Client deactivated", (string)body["Message"]);
-        Assert.False((await Coll("ClientCredentials").Find(new BsonDocument("_id", clientId)).SingleAsync())["IsMarkedToDelete"].AsBoolean);
+        Assert.True((await Coll("ClientCredentials").Find(new BsonDocument("_id", clientId)).SingleAsync())["IsMarkedToDelete"].AsBoolean);
 
         (_, body) = await Send("ActiveDeactiveClientSecretCommand", new { ClientId = "missing", Action = true });
         Assert.False((bool)body["Success"]);
