@@ -42,13 +42,17 @@ namespace Dalsalix.Blocks.Business.Signature.Services.DataContext
             // first matching connection is used.
             var myConnection = await connectionCollection.FindAsync(x => x.ParentEntityID == userResult.ItemId && x.ParentEntityName == nameof(User));
             var connection = await myConnection.FirstOrDefaultAsync();
+            if (connection == null)
+            {
+                return new UserOrgAvailablityResponse {IsAvailable = true, Info = "N/A", IsUserAvailable = false, UserId = userResult.ItemId, DisplayName = userResult.DisplayName};
+            }
 
             var persons = await _blocksMongoDbDataContextProvider.GetTenantDataContext().GetCollection<Person>(nameof(Person) + "s").FindAsync(x=>x.ItemId==connection.ChildEntityID);
             var firstPerson = await persons.FirstOrDefaultAsync();
 
             // The user is available only when none of the person's organizations has exactly this
             // id. The comparison is ordinal and case-sensitive.
-            bollAnswer = !(firstPerson.OrganizationList.Where(x => x.OrganizationId.Equals(organizationId)).Any());
+            bollAnswer = firstPerson?.OrganizationList == null || !(firstPerson.OrganizationList.Where(x => x.OrganizationId.Equals(organizationId)).Any());
 
 
             return new UserOrgAvailablityResponse {IsAvailable = bollAnswer, Info = "N/A", IsUserAvailable = false, UserId = userResult.ItemId, DisplayName = userResult.DisplayName};
