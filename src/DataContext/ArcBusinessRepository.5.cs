@@ -50,11 +50,12 @@ namespace Dalsalix.Blocks.Business.Signature.Services.DataContext
         /// </summary>
         public async Task<bool> PutOrganizationTagsInUserRoleMapWithOutGuid(string userId, string[] roles)
         {
-            var userRoleMapIdList = (await _blocksMongoDbDataContextProvider.GetTenantDataContext().GetCollection<UserRoleMap>(nameof(UserRoleMap) + 's').FindAsync(x => x.UserId== userId)).ToList().Select(x => x.ItemId).ToList();
-            // Each role narrows the id list further, so an id is kept only if it contains every
-            // role string.
-            roles.ToList().ForEach(var => { userRoleMapIdList = userRoleMapIdList.Where(x => x.Contains(var)).ToList(); });
-            FilterDefinition<UserRoleMap> filter = Builders<UserRoleMap>.Filter.In(x => x.UserId,userRoleMapIdList);
+            var userRoleMapList = (await _blocksMongoDbDataContextProvider.GetTenantDataContext().GetCollection<UserRoleMap>(nameof(UserRoleMap) + 's').FindAsync(x => x.UserId== userId)).ToList();
+            // Each role narrows the map list further, so a map is kept only if its role name
+            // contains every role string.
+            roles.ToList().ForEach(var => { userRoleMapList = userRoleMapList.Where(x => x.RoleName.Contains(var)).ToList(); });
+            var userRoleMapIdList = userRoleMapList.Select(x => x.ItemId).ToList();
+            FilterDefinition<UserRoleMap> filter = Builders<UserRoleMap>.Filter.In(x => x.ItemId,userRoleMapIdList);
             UpdateDefinition<UserRoleMap> update = Builders<UserRoleMap>.Update.Push(x => x.Tags, _securityContextProvider.GetSecurityContext().OrganizationId);
             await _blocksMongoDbDataContextProvider.GetTenantDataContext().GetCollection<UserRoleMap>(nameof(UserRoleMap) +'s').UpdateManyAsync(filter, update);
             return false;
@@ -66,9 +67,10 @@ namespace Dalsalix.Blocks.Business.Signature.Services.DataContext
         /// </summary>
         public async Task<bool> RemoveOrganizationTagsInUserRoleMapWithOutGuid(string userId, string[] roles)
         {
-            var userRoleMapIdList = (await _blocksMongoDbDataContextProvider.GetTenantDataContext().GetCollection<UserRoleMap>(nameof(UserRoleMap) + 's').FindAsync(x => x.UserId == userId)).ToList().Select(x => x.ItemId).ToList();
-            roles.ToList().ForEach(var => { userRoleMapIdList = userRoleMapIdList.Where(x => x.Contains(var)).ToList(); });
-            FilterDefinition<UserRoleMap> filter = Builders<UserRoleMap>.Filter.In(x => x.UserId, userRoleMapIdList);
+            var userRoleMapList = (await _blocksMongoDbDataContextProvider.GetTenantDataContext().GetCollection<UserRoleMap>(nameof(UserRoleMap) + 's').FindAsync(x => x.UserId == userId)).ToList();
+            roles.ToList().ForEach(var => { userRoleMapList = userRoleMapList.Where(x => x.RoleName.Contains(var)).ToList(); });
+            var userRoleMapIdList = userRoleMapList.Select(x => x.ItemId).ToList();
+            FilterDefinition<UserRoleMap> filter = Builders<UserRoleMap>.Filter.In(x => x.ItemId, userRoleMapIdList);
             UpdateDefinition<UserRoleMap> update = Builders<UserRoleMap>.Update.Pull(x => x.Tags, _securityContextProvider.GetSecurityContext().OrganizationId);
             await _blocksMongoDbDataContextProvider.GetTenantDataContext().GetCollection<UserRoleMap>(nameof(UserRoleMap) + 's').UpdateManyAsync(filter, update);
             return false;
