@@ -93,16 +93,15 @@ public partial class ArcBusinessRepository : IArcBusinessRepository
         .FindAsync(x=>x.UserId==user.ItemId && roleNeedtoTagged.Contains(x.RoleName))).ToList();
         var userroleItemIds=userRoleToTag.Select(x=>x.ItemId).ToList();
         var filter= Builders<UserRoleMap>.Filter.In(x => x.ItemId, userroleItemIds);
-        // Only the first matched role map decides between Set and Push for all of them; a null
-        // Tags array on that one replaces every matched map's tags with just this organisation,
-        // otherwise the organisation is appended to each.
-        if(userRoleToTag.FirstOrDefault().Tags==null){
-            var userRoleupdateds = Builders<UserRoleMap>.Update.Set(x => x.Tags, new[] { org_id });
-            await _blocksMongoDbDataContextProvider.GetTenantDataContext().GetCollection<UserRoleMap>(typeof(UserRoleMap).Name + "s", null).UpdateManyAsync(filter, userRoleupdateds);
-        }
-        else{
+        // Matched role maps that have tags get this organisation appended first; then those with a
+        // null Tags array get a new array holding just this organisation.
+        if(userRoleToTag.Any(x=>x.Tags!=null)){
             var userRoleupdated = Builders<UserRoleMap>.Update.Push(x => x.Tags, org_id);
-            await _blocksMongoDbDataContextProvider.GetTenantDataContext().GetCollection<UserRoleMap>(typeof(UserRoleMap).Name + "s", null).UpdateManyAsync(filter, userRoleupdated);
+            await _blocksMongoDbDataContextProvider.GetTenantDataContext().GetCollection<UserRoleMap>(typeof(UserRoleMap).Name + "s", null).UpdateManyAsync(filter & Builders<UserRoleMap>.Filter.Ne(x => x.Tags, null), userRoleupdated);
+        }
+        if(userRoleToTag.Any(x=>x.Tags==null)){
+            var userRoleupdateds = Builders<UserRoleMap>.Update.Set(x => x.Tags, new[] { org_id });
+            await _blocksMongoDbDataContextProvider.GetTenantDataContext().GetCollection<UserRoleMap>(typeof(UserRoleMap).Name + "s", null).UpdateManyAsync(filter & Builders<UserRoleMap>.Filter.Eq(x => x.Tags, null), userRoleupdateds);
         }
         // Every path returns false, including a completed update, so callers cannot tell success
         // from a skipped update by the result.
