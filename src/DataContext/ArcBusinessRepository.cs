@@ -186,7 +186,7 @@ public partial class ArcBusinessRepository : IArcBusinessRepository
             ClickUnique = analyticsDetails.ClickUnique,
             ClickUniqueSubscriber = analyticsDetails.ClickUniqueSubscriber,
             ForwardCount = analyticsDetails.ForwardCount,
-            ForwardOpen = analyticsDetails.ForwardCount,
+            ForwardOpen = analyticsDetails.ForwardOpen,
             OpenRate = analyticsDetails.OpenRate,
             OpenTotal = analyticsDetails.OpenTotal,
             OpenUnique = analyticsDetails.OpenUnique,
@@ -271,7 +271,7 @@ public partial class ArcBusinessRepository : IArcBusinessRepository
         var doc = await _blocksMongoDbDataContextProvider.GetTenantDataContext()
             .GetCollection<ArcCampaignAnalytics>(nameof(ArcCampaignAnalytics) + "s").Find(x => x.CampaignId == campaignId)
             .FirstOrDefaultAsync();
-        return doc.OrganizationId;
+        return doc?.OrganizationId;
     }
 
      public Task<ArcConfiguration> GetArcConfigurationAsync()

@@ -17,6 +17,7 @@ public class AnalyticsDetails
     public int ClickUnique { get; set; }
     public int ClickUniqueSubscriber { get; set; }
     public int ForwardCount { get; set; }
+    public int ForwardOpen { get; set; }
     public double OpenRate { get; set; }
     public int OpenTotal { get; set; }
     public int OpenUnique { get; set; }

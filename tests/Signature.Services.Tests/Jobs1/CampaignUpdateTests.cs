@@ -15,13 +15,14 @@ public class CampaignUpdateTests : JobTestBase
         var campaignId = Guid.NewGuid().ToString();
         await Coll("ArcCampaignAnalyticss").InsertOneAsync(new BsonDocument { { "_id", campaignId }, { "CampaignId", campaignId } });
 
-        var (status, body) = await Send("CampaignUpdateCommand", new { CampaignId = campaignId, AnalyticsDetails = new { EmailSent = 7, OpenTotal = 3, ReportingTime = "now" } });
+        var (status, body) = await Send("CampaignUpdateCommand", new { CampaignId = campaignId, AnalyticsDetails = new { EmailSent = 7, OpenTotal = 3, ForwardCount = 2, ForwardOpen = 1, ReportingTime = "now" } });
 
         Assert.Equal(200, status);
         Assert.True((bool)body);
         var summary = (await Coll("ArcCampaignAnalyticss").Find(new BsonDocument("_id", campaignId)).SingleAsync())["AnalyticsSummary"];
         Assert.Equal(7, summary["EmailSent"].AsInt32);
         Assert.Equal(3, summary["OpenTotal"].AsInt32);
+        Assert.Equal(1, summary["ForwardOpen"].AsInt32);
     }
 
     [Fact]
