@@ -83,7 +83,12 @@ namespace Dalsalix.Blocks.Business.Signature.Services.DataContext
 
                     if (!string.IsNullOrWhiteSpace(command.CustomFilter))
                     {
-                        filter &= command.CustomFilter;
+                        var customFilter = BsonDocument.Parse(command.CustomFilter);
+                        if (ContainsServerSideScript(customFilter))
+                        {
+                            throw new ArgumentException("Custom filter contains unsupported operators.");
+                        }
+                        filter &= customFilter;
                     }
                 }                
 
@@ -246,5 +251,23 @@ namespace Dalsalix.Blocks.Business.Signature.Services.DataContext
         }
 
         #endregion
+
+        private static bool ContainsServerSideScript(BsonValue value)
+        {
+            if (value is BsonJavaScript)
+            {
+                return true;
+            }
+            if (value is BsonDocument document)
+            {
+                return document.Elements.Any(e => e.Name == "$where" || e.Name == "$function" || e.Name == "$accumulator"
+                                                  || ContainsServerSideScript(e.Value));
+            }
+            if (value is BsonArray array)
+            {
+                return array.Any(ContainsServerSideScript);
+            }
+            return false;
+        }
     }
 }
