@@ -25,19 +25,18 @@ namespace Dalsalix.Blocks.Business.Signature.Services.DomainServices
         public async Task<bool> ProcessAsyncCampaignLead(CampaignLeadUpdateCommand command)
         {
             var organizationId = await _arcBusinessRepository.GetTheOrganizationIdFromACampaign(command.CampaignId);
-            command.CampaignAnalyticsLeadWise.OpenerEmails.ForEach(x =>
+            foreach (var x in command.CampaignAnalyticsLeadWise.OpenerEmails)
             {
-                // The async lambda is passed to List.ForEach, which does not await it, so the
-                // saves run fire-and-forget and may still be pending, or fail unobserved, when
-                // this method returns.
-                x.OpenedTime.ForEach(async y =>
+                // Each save is awaited before the next one starts, so all saves have completed,
+                // or their failure has surfaced, when this method returns.
+                foreach (var y in x.OpenedTime)
                 {
                     await _arcBusinessRepository.SaveLeadCampaignOpenEventIfNotExists(organizationId, command.CampaignId, x.Email, y);   
-                });
-            });
+                }
+            }
 
-            // Returns false whatever the saves do.
-            return false;
+            // Returns true once every save has completed.
+            return true;
         }
 
 

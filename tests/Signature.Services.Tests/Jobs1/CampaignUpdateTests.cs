@@ -41,10 +41,8 @@ public class CampaignUpdateTests : JobTestBase
         });
 
         Assert.Equal(200, status);
-        Assert.False((bool)body); // the saves run unawaited; the job always answers false
-        BsonValue events = null;
-        for (var i = 0; i < 50 && (events == null || events.AsBsonArray.Count == 0); i++, await Task.Delay(100))
-            events = (await Coll("ArcLeads").Find(new BsonDocument("_id", leadId)).SingleAsync())["LeadEventSummaries"];
+        Assert.True((bool)body);
+        var events = (await Coll("ArcLeads").Find(new BsonDocument("_id", leadId)).SingleAsync())["LeadEventSummaries"];
         var opened = Assert.Single(events.AsBsonArray);
         Assert.Equal("CampaignOpened", opened["ActionType"].AsString);
         Assert.Equal(campaignId, opened["CampaignId"].AsString);
