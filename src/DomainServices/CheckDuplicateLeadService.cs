@@ -28,10 +28,10 @@ namespace Dalsalix.Blocks.Business.Signature.Services.DomainServices
             var duplicateLeadId = string.Empty;
             if (!string.IsNullOrEmpty(command.Email))
             {
-                JoinedFromPortalIdentifiers.Contains(command.JoinedFrom);
+                var isJoinedFromPortal = JoinedFromPortalIdentifiers.Contains(command.JoinedFrom);
                 // Email is trimmed and lower-cased before lookup, so case and surrounding spaces
                 // do not hide a duplicate.
-                duplicateLeadId = await _requestRepository.CheckIfTheLeadExistsWithEmail(command.Email.Trim().ToLower(), false);
+                duplicateLeadId = await _requestRepository.CheckIfTheLeadExistsWithEmail(command.Email.Trim().ToLower(), isJoinedFromPortal);
             }
 
             return duplicateLeadId;
