@@ -119,7 +119,7 @@ public class CreateContactForTorveraService
                         email = torveraLead.Emails != null && torveraLead.Emails.Count > 0
                             ? torveraLead.Emails.First().Email
                             : "",
-                        isSingleOptIn = torveraLead.IsDoubleOptIn ? true : false,
+                        isSingleOptIn = torveraLead.IsDoubleOptIn ? false : true,
                         organizationId = torveraLead.OrganizationId
                     }
                 },
