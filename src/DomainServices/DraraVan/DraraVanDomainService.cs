@@ -26,7 +26,16 @@ namespace Dalsalix.Blocks.Business.Signature.Services.DomainServices.DraraVan
             XmlDocument doc = new XmlDocument { XmlResolver = null };
             doc.LoadXml(decoded);
 
-            foreach (XmlNode node in doc.GetElementsByTagName("AttributeStatement"))
+            XmlNamespaceManager claimsNamespaceManager = new XmlNamespaceManager(doc.NameTable);
+            claimsNamespaceManager.AddNamespace("ds", "http://www.w3.org/2000/09/xmldsig#");
+            SignedXml claimsSignedXml = new SignedXml(doc);
+            claimsSignedXml.LoadXml((XmlElement)doc.SelectSingleNode("//ds:Signature", claimsNamespaceManager));
+            string referenceUri = ((Reference)claimsSignedXml.SignedInfo.References[0]).Uri;
+            XmlElement signedElement = string.IsNullOrEmpty(referenceUri)
+                ? doc.DocumentElement
+                : claimsSignedXml.GetIdElement(doc, referenceUri.TrimStart('#'));
+
+            foreach (XmlNode node in signedElement.GetElementsByTagName("AttributeStatement"))
             {
                 if (node.HasChildNodes)
                 {
