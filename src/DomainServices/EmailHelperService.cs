@@ -93,10 +93,10 @@ namespace Dalsalix.Blocks.Business.Signature.Services.DomainServices
                 return null;
             }
 
-            // Mutates the shared config list on every call, so repeated calls keep prepending IDs;
+            // The link ID is placed ahead of the configured variables in a local array;
             // the link ID must be argument {0} of the template.
-            config.ClickOnceSignInUriVariables.Insert(0, linkId);
-            var shortCode = string.Format(config.ClickOnceSignInUriTemplate, config.ClickOnceSignInUriVariables.ToArray());
+            var uriArguments = new object[] { linkId }.Concat(config.ClickOnceSignInUriVariables.Select(v => (object)v)).ToArray();
+            var shortCode = string.Format(config.ClickOnceSignInUriTemplate, uriArguments);
 
             if (!string.IsNullOrWhiteSpace(orgId))
             {
