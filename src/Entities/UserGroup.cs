@@ -27,7 +27,7 @@ public class UserGroup : EntityBase
         idsAllowedToRead?.AddRange(shareAcessToUsers?.Where(x => x != AllUsers && x != AllOrgAdmins).Distinct() ?? Enumerable.Empty<string>());
         IdsAllowedToRead = idsAllowedToRead?.Distinct().ToArray() ?? Array.Empty<string>();
 
-        var rolesAllowedToRead = RolesAllowedToRead?.ToList();
+        var rolesAllowedToRead = RolesAllowedToRead?.ToList() ?? new List<string>();
         // Revoking all users also drops the admin role, because "*user*" covers admins too.
         // Matching uses Contains, so any role holding the "user_" or "admin_" text followed by
         // this organization id is removed.
