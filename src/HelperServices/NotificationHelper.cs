@@ -43,17 +43,19 @@ public class NotificationHelper
     }
 
     /// <summary>
-    /// Only the host of NotifierServerBaseUrl is kept. Scheme, port and path are dropped, and the
-    /// endpoint is always plain http. A version of "v2" inserts "/v2" before
+    /// Only the scheme and host of NotifierServerBaseUrl are kept. Port and path are dropped, and the
+    /// endpoint uses the configured scheme. A version of "v2" inserts "/v2" before
     /// "/api/Notifier/Notify".
     /// </summary>
     private Uri DeterminePushNotificationEndPointUri(string serviceVersion, IAppSettings appSettings)
     {
-        var host = new Uri(appSettings.NotifierServerBaseUrl).Host;
+        var baseUri = new Uri(appSettings.NotifierServerBaseUrl);
+        var host = baseUri.Host;
+        var scheme = baseUri.Scheme;
 
         return new Uri(string.IsNullOrWhiteSpace(serviceVersion)
-            ? "http://" + host + "/api/Notifier/Notify"
-            : $"http://{host}/{serviceVersion}/api/Notifier/Notify");
+            ? scheme + "://" + host + "/api/Notifier/Notify"
+            : $"{scheme}://{host}/{serviceVersion}/api/Notifier/Notify");
     }
 
     /// <summary>
