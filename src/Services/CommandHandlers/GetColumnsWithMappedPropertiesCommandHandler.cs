@@ -93,17 +93,17 @@ public class GetColumnsWithMappedPropertiesCommandHandler : ICommandHandler<GetC
                 // "Extra::Notes" with a null target.
                 if (propertiesToColumnMap.GetValueOrDefault(columnName) != null)
                 {
-                    mappedProperties.Add(columnName, propertiesToColumnMap.GetValueOrDefault(columnName)!.ToString());
+                    mappedProperties.TryAdd(columnName, propertiesToColumnMap.GetValueOrDefault(columnName)!.ToString());
                 }
                 else if (propertiesToColumnMap.GetValueOrDefault("Extra::" + columnName) != null)
                 {
-                    mappedProperties.Add("Extra::" + columnName, propertiesToColumnMap.GetValueOrDefault("Extra::" + columnName)!.ToString());
+                    mappedProperties.TryAdd("Extra::" + columnName, propertiesToColumnMap.GetValueOrDefault("Extra::" + columnName)!.ToString());
                 }
                 else
                 {
-                    // Dictionary.Add throws if the same heading appears twice, including across
-                    // different sheets.
-                    mappedProperties.Add("Extra::" + columnName, null);
+                    // If the same heading appears twice, including across different sheets, the
+                    // first entry is kept.
+                    mappedProperties.TryAdd("Extra::" + columnName, null);
                 }
             }
         }
