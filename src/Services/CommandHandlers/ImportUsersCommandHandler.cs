@@ -605,6 +605,10 @@ namespace Services.CommandHandlers
             foreach (var f in features)
             {
                 string featureRole = PropertiesToFeatureMap.GetValueOrDefault(f.Trim());
+                if (featureRole == null)
+                {
+                    continue;
+                }
                 string parentFeatureRole = SubFeaturesToFeatureMap.GetValueOrDefault(featureRole);
                 if (!string.IsNullOrEmpty(parentFeatureRole) && parentFeatureRole != featureRole && !featureRoles.Contains(parentFeatureRole + "_" + organizationId))
                 {
