@@ -20,7 +20,8 @@ public class EntityShareCommandValidator
         // The rule targets the whole command because the permission check needs every organization
         // id at once.
         RuleFor(x => x).MustAsync(EntitySharePermissionValidation)
-            .WithMessage("Do not have permission to share with all provided organizations.");
+            .WithMessage("Do not have permission to share with all provided organizations.")
+            .When(x => x.OrganizationShareDetails != null);
     }
 
     /// <summary>
