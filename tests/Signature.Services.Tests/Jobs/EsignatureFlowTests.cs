@@ -5,7 +5,7 @@ using MongoDB.Driver;
 using Newtonsoft.Json;
 using Xunit;
 
-namespace Signature.Services.Tests.Jobs2;
+namespace Signature.Services.Tests.Jobs;
 
 [Collection("service")]
 public class EsignatureFlowTests

@@ -1,6 +1,6 @@
 using Xunit;
 
-namespace Signature.Services.Tests.Jobs1;
+namespace Signature.Services.Tests.Jobs;
 
 [Collection("service")]
 public class PlatformCallTests : JobTestBase

@@ -2,7 +2,7 @@ using MongoDB.Bson;
 using MongoDB.Driver;
 using Xunit;
 
-namespace Signature.Services.Tests.Jobs1;
+namespace Signature.Services.Tests.Jobs;
 
 [Collection("service")]
 public class ActivityConsentTests : JobTestBase

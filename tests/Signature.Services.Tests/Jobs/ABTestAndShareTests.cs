@@ -5,7 +5,7 @@ using MongoDB.Bson;
 using MongoDB.Driver;
 using Xunit;
 
-namespace Signature.Services.Tests.Jobs2;
+namespace Signature.Services.Tests.Jobs;
 
 /// <summary>The A/B test campaign commands sent directly (the scheduled path is in Marketplace/JobTests) and the share email.</summary>
 [Collection("service")]

@@ -3,7 +3,7 @@ using MongoDB.Driver;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
-namespace Signature.Services.Tests.Jobs1;
+namespace Signature.Services.Tests.Jobs;
 
 [Collection("service")]
 public class CampaignSurveyTests : JobTestBase
