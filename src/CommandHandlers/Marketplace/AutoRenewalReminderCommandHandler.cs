@@ -47,11 +47,10 @@ public class AutoRenewalReminderCommandHandler : ICommandHandler<AutoRenewalRemi
             {
                 var userInfo = await _marketPlaceRepository.GetUserInfo(expiredMarketplacePlan.CreatedBy);
                 var orgInfo = await _marketPlaceRepository.GetCompanyInfoByOrgId(expiredMarketplacePlan.OrganizationIdentity);
-                var (orgInfo1, userInfo1, language) = (orgInfo, userInfo, expiredMarketplacePlan.Language);
                 // The email is sent with a token issued for the plan's creator in the plan's
                 // organization with the "anonymous" role, under the current tenant.
                 var token = await GetToken(expiredMarketplacePlan.CreatedBy, expiredMarketplacePlan.OrganizationIdentity);
-                await SendMail(userInfo1, orgInfo1, language, token);
+                await SendMail(userInfo, orgInfo, expiredMarketplacePlan.Language, token);
                 // The ItemId is recorded once the send has completed.
                 returnData.Add(expiredMarketplacePlan.ItemId);
             }
