@@ -24,7 +24,7 @@ namespace Dalsalix.Blocks.Business.Signature.Services.DataContext
         /// </summary>
         public async Task<UserOrgAvailablityResponse> UserOrgAvailablityChecker(string userName, string organizationId)
         {
-            var bollAnswer = false;
+            var isAvailable = false;
             // Collection names follow the pattern of the entity type name plus "s", such as
             // "Users".
             var myUser = await _blocksMongoDbDataContextProvider.GetTenantDataContext().GetCollection<DalsalixBlocks.Entities.Series.Two.PrimaryEntities.Security.User>(nameof(DalsalixBlocks.Entities.Series.Two.PrimaryEntities.Security.User) + "s")
@@ -52,10 +52,10 @@ namespace Dalsalix.Blocks.Business.Signature.Services.DataContext
 
             // The user is available only when none of the person's organizations has exactly this
             // id. The comparison is ordinal and case-sensitive.
-            bollAnswer = firstPerson?.OrganizationList == null || !(firstPerson.OrganizationList.Where(x => x.OrganizationId.Equals(organizationId)).Any());
+            isAvailable = firstPerson?.OrganizationList == null || !(firstPerson.OrganizationList.Where(x => x.OrganizationId.Equals(organizationId)).Any());
 
 
-            return new UserOrgAvailablityResponse {IsAvailable = bollAnswer, Info = "N/A", IsUserAvailable = false, UserId = userResult.ItemId, DisplayName = userResult.DisplayName};
+            return new UserOrgAvailablityResponse {IsAvailable = isAvailable, Info = "N/A", IsUserAvailable = false, UserId = userResult.ItemId, DisplayName = userResult.DisplayName};
         }
 
         /// <summary>
