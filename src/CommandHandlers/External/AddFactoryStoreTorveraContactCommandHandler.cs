@@ -316,7 +316,7 @@ namespace Dalsalix.Blocks.Business.Signature.Services.CommandHandlers.External
             DateTime.TryParse(command.Date, out DateTime date);
             var order = new TorveraOrder
             {
-                ItemId = DomainServices.GuidConverter.Int2Guid(command.OrderId).ToString(),
+                ItemId = DomainServices.GuidConverter.Int2Guid(command.OrderId),
                 ExternalId = command.OrderId,
                 CustomerId = lead.ItemId,
                 Tags = new string[] { "Is-A-Factory-Store-Order" },
@@ -559,7 +559,7 @@ namespace Dalsalix.Blocks.Business.Signature.Services.CommandHandlers.External
             DateTime.TryParse(command.Date, out DateTime date);
             var order = new TorveraOrder
             {
-                ItemId = DomainServices.GuidConverter.Int2Guid(command.OrderId).ToString(),
+                ItemId = DomainServices.GuidConverter.Int2Guid(command.OrderId),
                 ExternalId = command.OrderId,
                 CustomerId = lead.ItemId,
                 Tags = new string[] { "Is-A-Factory-Store-Order" },
