@@ -91,14 +91,6 @@ namespace Dalsalix.Blocks.Business.Signature.Services.CommandHandlers
             var createCampaignResult = await _campaignService.CreateCampaign(campaign);
             _logger.LogInformation($"Result of createCampaignResult -- {createCampaignResult}");
 
-            if (!createCampaignResult)
-            {
-                return new SendWinningABTestCampaignResponse()
-                {
-                    Error = "Winning Campaign could not be created."
-                };
-            }
-
             // Each failure here returns a response with an Error when creating the
             // campaign or updating the ids fails, and nothing is sent.
             if (createCampaignResult)
@@ -129,6 +121,13 @@ namespace Dalsalix.Blocks.Business.Signature.Services.CommandHandlers
                     };
                 }
             }            
+            else
+            {
+                return new SendWinningABTestCampaignResponse()
+                {
+                    Error = "Winning Campaign could not be created."
+                };
+            }
 
             return new SendWinningABTestCampaignResponse();
         }
