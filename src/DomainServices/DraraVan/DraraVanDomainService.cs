@@ -3,18 +3,27 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Security.Claims;
 using System.Security.Cryptography;
+using System.Security.Cryptography.X509Certificates;
 using System.Security.Cryptography.Xml;
 using System.Text;
 using System.Xml;
 using Microsoft.IdentityModel.Tokens;
 using System.IdentityModel.Tokens.Jwt;
 using System.Web;
+using Microsoft.Extensions.Configuration;
 using Dalsalix.Blocks.Business.Signature.Services.Contacts;
 
 namespace Dalsalix.Blocks.Business.Signature.Services.DomainServices.DraraVan
 {
     public class DraravanDomainService : IDraravanDomainService
     {
+        private readonly IConfiguration _configuration;
+
+        public DraravanDomainService(IConfiguration configuration)
+        {
+            _configuration = configuration;
+        }
+
         public DraravanClaims GetClaimsFromToken(string encodedTokenString)
         {
             DraravanClaims claims = new DraravanClaims();
@@ -87,7 +96,7 @@ namespace Dalsalix.Blocks.Business.Signature.Services.DomainServices.DraraVan
             }
 
             JwtSecurityTokenHandler tokenHandler = new JwtSecurityTokenHandler();
-            var key = Encoding.ASCII.GetBytes("REPLACE_WITH_JWT_SIGNING_KEY_OF_AT_LEAST_32_CHARACTERS");
+            var key = Encoding.ASCII.GetBytes(_configuration["DraravanJwtSigningKey"]);
 
             var claimsIdentity = new ClaimsIdentity(new[] {
             new Claim("email", claims.email),
@@ -151,7 +160,10 @@ namespace Dalsalix.Blocks.Business.Signature.Services.DomainServices.DraraVan
             xmlNamespaceManager.AddNamespace("ds", "http://www.w3.org/2000/09/xmldsig#");
             XmlNode signature = doc.SelectSingleNode("//ds:Signature", xmlNamespaceManager);
             signedXml.LoadXml((XmlElement)signature);
-            return signedXml.CheckSignature();
+            // Only the identity provider's certificate from the settings is trusted, never a key
+            // that the token carries itself.
+            X509Certificate2 trustedCertificate = X509CertificateLoader.LoadCertificate(Convert.FromBase64String(_configuration["DraravanIdpCertificate"]));
+            return signedXml.CheckSignature(trustedCertificate, true);
         }
     }
 }
