@@ -101,6 +101,9 @@ namespace Dalsalix.Blocks.Business.Signature.Services.DataContext
             if (loginLink != null)
             {
                 var person = (await _blocksMongoDbDataContextProvider.GetTenantDataContext().GetCollection<Person>(nameof(Person) + "s").FindAsync(x => x.ItemId == loginLink.PersonId)).FirstOrDefault();
+                // A person without an organization list belongs to no organization, so the loop below
+                // rebuilds no role maps for it.
+                person.OrganizationList ??= new();
                 // Copies Roles into a new array before it is written to the user.
                 var filterRole = person.Roles.ToList();
                 person.Roles = filterRole.ToArray();

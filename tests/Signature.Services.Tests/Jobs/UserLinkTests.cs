@@ -53,6 +53,19 @@ public class UserLinkTests
         Assert.Contains(maps, m => m["RoleName"] == "user_" + _org && m["Tags"].AsBsonArray.Contains(_org));
     }
 
+    [Fact]
+    public async Task SizeUserRole_completes_for_a_person_without_an_organization_list()
+    {
+        await SeedUserWithLink();
+        await Collection("Persons").UpdateOneAsync(new BsonDocument("_id", _personId), new BsonDocument("$set", new BsonDocument("OrganizationList", BsonNull.Value)));
+        var (status, body) = await _service.Send("commands", "SizeUserRoleCommand", new { LinkId = _linkId }, Context);
+
+        Assert.True(status == 200, body?.ToString());
+        Assert.True((bool)body["Sized"]);
+        var user = await Collection("Users").Find(new BsonDocument("_id", _userId)).SingleAsync();
+        Assert.Equal(new[] { "appuser", "user_" + _org }, user["Roles"].AsBsonArray.Select(r => r.AsString));
+    }
+
     [Theory]
     [InlineData("SizePasswordCommand")]
     [InlineData("SizeUserRoleCommand")]
