@@ -7,7 +7,8 @@ using DalsalixBlocks.Genesis.Framework.Infrastructure;
 namespace Dalsalix.Blocks.Business.Signature.Services.Validator.UAM;
 
 /// <summary>
-/// Deletion needs the feature switched on and a target user that exists and is not an admin.
+/// Deletion needs the feature switched on and a target user that exists and is not an admin, unless
+/// a global admin asks for it.
 /// </summary>
 public class DeleteAccountCommandValidator : AbstractValidator<DeleteAccountCommand>
 {
@@ -42,8 +43,8 @@ public class DeleteAccountCommandValidator : AbstractValidator<DeleteAccountComm
             return false;
         }
         // Any role containing "admin_" in any letter case, for example "Org_Admin_X", blocks
-        // deletion.
-        if (user.Roles.Any(x => x.Contains("admin_", StringComparison.InvariantCultureIgnoreCase) || sc.Roles.Contains("globaladmin")))
+        // deletion, unless a global admin asks for it.
+        if (user.Roles.Any(x => x.Contains("admin_", StringComparison.InvariantCultureIgnoreCase)) && !sc.Roles.Contains("globaladmin"))
         {
             return false;
         }

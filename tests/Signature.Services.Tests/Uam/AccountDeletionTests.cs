@@ -21,6 +21,15 @@ public class AccountDeletionTests : UamBase
     }
 
     [Fact]
+    public async Task DeleteAccount_by_a_global_admin_is_not_refused_for_a_user_with_a_role()
+    {
+        var id = await SeedUser("global-del@127.0.0.1", "user_" + Org);
+        var (_, body) = await Service.Send("commands", "DeleteAccountCommand", new { UserId = id }, new { TenantId = Tenant, UserId, OrganizationId = Org, Roles = new[] { "globaladmin" } });
+        var errors = body["Errors"]["Errors"].Select(e => (string)e["ErrorMessage"]).ToList();
+        Assert.DoesNotContain("Deletion user should exist and not be an admin", errors);
+    }
+
+    [Fact]
     public async Task DeleteAccount_files_a_request_disables_the_user_and_CancelAccountDeletion_takes_it_back()
     {
         var id = await SeedUser("del@127.0.0.1", "user_" + Org);
